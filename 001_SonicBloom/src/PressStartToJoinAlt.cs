@@ -1,0 +1,144 @@
+using System.Collections.Generic;
+using Rewired;
+using UnityEngine;
+
+/// <summary>
+/// Same join flow as PressStartToJoin, but the keyboard and mouse are not given to the system
+/// player at startup, and there is no clear or remove.
+/// </summary>
+public class PressStartToJoinAlt : MonoBehaviour {
+    // tihs is a singleton class
+    private static bool created = false;
+
+    private int rewiredPlayerIdCounter;
+    private List<int> assignedJoysticks;
+
+    public int maxPlayers = 4;
+
+    private void Awake() {
+        if (!created) {
+            DontDestroyOnLoad(gameObject);
+            created = true;
+        } else {
+            Destroy(gameObject);
+        }
+
+        assignedJoysticks = new List<int>();
+
+        ReInput.ControllerConnectedEvent += OnControllerConnected;
+    }
+
+    private void Start() {
+        AssignAllJoysticksToSystemPlayer(true);
+    }
+
+    /// <summary>
+    ///  When the controller is connected, attach it to the system player
+    /// </summary>
+    /// <param name="args"></param>
+    private void OnControllerConnected(ControllerStatusChangedEventArgs args) {
+        if (args.controllerType != ControllerType.Joystick) return;
+        // A joystick that is already owned by a player stays with that player on reconnect.
+        if (assignedJoysticks.Contains(args.controllerId)) return;
+        ReInput.players.GetSystemPlayer().controllers.AddController<Joystick>(args.controllerId, true);
+    }
+
+    private void AssignAllJoysticksToSystemPlayer(bool removeFromOtherPlayers) {
+        foreach (Joystick j in ReInput.controllers.Joysticks) {
+            ReInput.players.GetSystemPlayer().controllers.AddController<Joystick>(j.id, removeFromOtherPlayers);
+        }
+    }
+
+    private void Update() {
+        if (ReInput.players.GetSystemPlayer().GetButtonDown("JoinGame")) {
+            AssignNextPlayer();
+        }
+    }
+
+    /// <summary>
+    ///  Tries to gets the next available joystick from the system player,
+    ///  then assigns it to the next available rewired player
+    /// </summary>
+    private void AssignNextPlayer() {
+        // The counter is used as the next player id and as the player count, so ids run from 0 to
+        // maxPlayers - 1.
+        if (rewiredPlayerIdCounter >= maxPlayers) {
+            Debug.Log("Max player limit already reached!");
+            return;
+        }
+
+        int newPlayerId = GetNextGamePlayerId();
+
+        Player newPlayer = ReInput.players.GetPlayer(newPlayerId);
+        Player systemPlayer = ReInput.players.GetSystemPlayer();
+        var joinGameCurrentInputSources = systemPlayer.GetCurrentInputSources("JoinGame");
+
+        int joystickCount = ReInput.controllers.joystickCount;
+        int systemPlayerJoystickCount = ReInput.players.GetPlayerIds(false).Length;
+
+        // Only the first input source that pressed JoinGame is used. Any other kind of source
+        // throws.
+        foreach (var inputSource in joinGameCurrentInputSources) {
+            if (inputSource.controllerType == ControllerType.Keyboard || inputSource.controllerType == ControllerType.Mouse) {
+                // assign keyboard and mouse to new player
+                AssignKeyboardAndMouseToPlayer(newPlayer);
+
+                // take keyboard/mouse away from system player
+                ReInput.players.GetSystemPlayer().controllers.maps.SetMapsEnabled(false, ControllerType.Keyboard, "Assignment");
+                ReInput.players.GetSystemPlayer().controllers.maps.SetMapsEnabled(false, ControllerType.Mouse, "Assignment");
+
+                newPlayer.isPlaying = true;
+                break;
+            }
+            if (inputSource.controllerType == ControllerType.Joystick) {
+                AssignJoystickToPlayer(newPlayer, inputSource.controller as Joystick);
+                newPlayer.isPlaying = true;
+                break;
+            }
+            throw new System.NotImplementedException();
+        }
+
+        // Enable all keyboard maps and mouse map for the new player
+        newPlayer.controllers.maps.SetMapsEnabled(true, "Default"); // enable all maps in "Default" category
+        newPlayer.controllers.maps.SetMapsEnabled(true, "UI"); // enable all maps in "UI" category
+    }
+
+    /// <summary>
+    /// Assigns keyboard and mouse to a player
+    /// </summary>
+    /// <param name="player"></param>
+    private void AssignKeyboardAndMouseToPlayer(Player player) {
+        player.controllers.hasMouse = true;
+        player.controllers.hasKeyboard = true;
+        player.controllers.maps.LoadMap(ControllerType.Keyboard, 0, "Default", "Default", true);
+        player.controllers.maps.LoadMap(ControllerType.Keyboard, 0, "Default", "Default", true);
+        player.controllers.maps.LoadMap(ControllerType.Keyboard, 0, "UI", "Default", true);
+        player.controllers.maps.LoadMap(ControllerType.Mouse, 0, "Default", "Default", true);
+
+        // don't allow auto-assignment of a joystick as it will pull from the system player.
+        player.controllers.excludeFromControllerAutoAssignment = true;
+
+        Debug.Log("Assigned Keyboard/Mouse to Player " + player.name);
+    }
+
+    /// <summary>
+    /// Assigns joystick to player.
+    /// </summary>
+    /// <param name="player"></param>
+    /// <param name="joystick"></param>
+    private void AssignJoystickToPlayer(Player player, Joystick joystick) {
+        player.controllers.AddController(joystick, true);
+        assignedJoysticks.Add(joystick.id);
+
+        Debug.Log("Assigned " + joystick.name + " to Player " + player.name);
+    }
+
+    /// <summary>
+    /// Gets the next available player id. To make it simple, another counter is used to track the number of players.
+    /// After the initial maxPlayerCount is reached, no more players can be added.
+    /// </summary>
+    /// <returns></returns>
+    private int GetNextGamePlayerId() {
+        return rewiredPlayerIdCounter++;
+    }
+}

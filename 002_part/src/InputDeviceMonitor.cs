@@ -1,0 +1,524 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Rewired;
+using Rewired.Utils.Classes.Data;
+
+internal class InputDeviceMonitor : IDisposable
+{
+    private const int PollIntervalMs = 250;
+
+    private const string JoystickPropertyName = "ID_INPUT_JOYSTICK";
+
+    private Thread monitorThread;
+
+    private volatile bool stopRequested;
+
+    private volatile IntPtr udevHandle;
+
+    private volatile int monitorFd;
+
+    private volatile IntPtr monitorHandle;
+
+    private volatile Queue<DeviceEventKey> pendingEvents;
+
+    private volatile Queue<DeviceEventKey> processingEvents;
+
+    private volatile List<InputDeviceBase> devices;
+
+    private NativeBuffer fdSet;
+
+    private NativeBuffer timeout;
+
+    private bool disposed;
+
+    public event Action DevicesChanged;
+
+    public InputDeviceMonitor()
+    {
+        pendingEvents = new Queue<DeviceEventKey>();
+        processingEvents = new Queue<DeviceEventKey>();
+        devices = new List<InputDeviceBase>();
+        try
+        {
+            udevHandle = UdevDispatcher.OpenLibrary();
+            // With no library handle the constructor returns early: no monitor, no thread, and an
+            // empty device list, while the queues stay usable.
+            if (udevHandle == IntPtr.Zero)
+            {
+                return;
+            }
+        }
+        catch (Exception exception)
+        {
+            throw exception;
+        }
+        InitializeMonitor(udevHandle);
+        EnumerateDevices(udevHandle);
+        monitorThread = new Thread(MonitorThreadLoop);
+        monitorThread.Start();
+        // Busy-waits until the new thread reports it has started; this spins a core for that short
+        // time.
+        while (!monitorThread.IsAlive)
+        {
+        }
+    }
+
+    public void DrainEventQueue()
+    {
+        // Events are moved to the second queue under the lock so the monitor thread is held up
+        // only for the copy, not for the refresh that follows.
+        lock (pendingEvents)
+        {
+            while (pendingEvents.Count > 0)
+            {
+                processingEvents.Enqueue(pendingEvents.Dequeue());
+            }
+        }
+        bool flag = false;
+        // Events are only counted, not inspected: any number of plug or unplug events in one batch
+        // causes a single full re-enumeration.
+        while (processingEvents.Count > 0)
+        {
+            processingEvents.Dequeue();
+            flag = true;
+        }
+        if (flag)
+        {
+            RefreshDevices();
+        }
+    }
+
+    /// <summary>
+    /// Returns a copy taken under the lock, so callers may iterate it while the monitor refreshes.
+    /// </summary>
+    public InputDeviceBase[] GetDevices()
+    {
+        InputDeviceBase[] result;
+        lock (devices)
+        {
+            result = devices.ToArray();
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Filters to InputDevice under the lock; the returned list is a new list the caller owns.
+    /// </summary>
+    public List<InputDevice> GetJoysticks()
+    {
+        List<InputDevice> list = new List<InputDevice>();
+        lock (devices)
+        {
+            for (int i = 0; i < devices.Count; i++)
+            {
+                if (devices[i] is InputDevice)
+                {
+                    list.Add(devices[i] as InputDevice);
+                }
+            }
+        }
+        return list;
+    }
+
+    private void InitializeMonitor(IntPtr udev)
+    {
+        fdSet = LinuxInputNative.CreateFdSet();
+        timeout = new NativeBuffer(InputNativeLimits.EventLimits.TimevalSize);
+        monitorHandle = UdevDispatcher.GetDeviceByPath(udev, "udev");
+        UdevDispatcher.AddMatchValue(monitorHandle, "input", null);
+        UdevDispatcher.GetDeviceCount(monitorHandle);
+        monitorFd = UdevDispatcher.GetDeviceFlag(monitorHandle);
+    }
+
+    private void EnumerateDevices(IntPtr udev)
+    {
+        DeviceBlacklist.Initialize();
+        IntPtr enumerator = IntPtr.Zero;
+        List<DeviceInfo> list = new List<DeviceInfo>();
+        try
+        {
+            enumerator = UdevDispatcher.GetDeviceName(udev);
+            UdevDispatcher.ReadSysattr(enumerator, "input");
+            UdevDispatcher.HasTag(enumerator, "event*");
+            UdevDispatcher.GetMonitorFd(enumerator);
+            IntPtr entry = UdevDispatcher.GetDeviceNode(enumerator);
+            while (entry != IntPtr.Zero)
+            {
+                string path = (string)UdevDispatcher.GetDeviceChild(entry);
+                IntPtr device = UdevDispatcher.OpenMonitor(udev, path);
+                if (device != IntPtr.Zero)
+                {
+                    IntPtr parent = UdevDispatcher.GetNextEntry(device);
+                    if (parent != IntPtr.Zero && UdevDispatcher.GetDeviceOwner(parent).ToString().StartsWith("input") && IsJoystick(parent))
+                    {
+                        DeviceInfo info = new DeviceInfo();
+                        IntPtr bluetooth = UdevDispatcher.FindDevice(device, "bluetooth", "link");
+                        // A device with a Bluetooth link ancestor takes the legacy path, which
+                        // reads its address instead of the USB manufacturer, product and serial.
+                        info.UsesLegacyMapping = (bluetooth != IntPtr.Zero);
+                        info.DisplayName = (string)UdevDispatcher.GetDeviceSysattr(parent);
+                        info.ManufacturerName = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.GetDeviceTag(parent, "name"));
+                        try
+                        {
+                            // A missing or non-hex vendor id is swallowed and the id stays at its
+                            // default, so the device is still kept and checked against the
+                            // blacklist. For example "045e" parses to 1118.
+                            info.VendorId = Convert.ToInt32((string)UdevDispatcher.GetDeviceTag(parent, "id/vendor"), 16);
+                        }
+                        catch
+                        {
+                        }
+                        try
+                        {
+                            info.ProductId = Convert.ToInt32((string)UdevDispatcher.GetDeviceTag(parent, "id/product"), 16);
+                        }
+                        catch
+                        {
+                        }
+                        // The casts to ushort keep only the low 16 bits, so the blacklist check
+                        // compares against 16-bit USB ids.
+                        if (!DeviceBlacklist.IsBlacklisted((ushort)info.VendorId, (ushort)info.ProductId))
+                        {
+                            // The entry is added before the remaining fields are filled in; it is
+                            // the same object, so the later assignments still reach the list
+                            // passed to UpdateDevices.
+                            list.Add(info);
+                            info.ClassName = (string)UdevDispatcher.GetDeviceTag(parent, "id/bustype");
+                            info.InstanceId = (string)UdevDispatcher.GetDeviceTag(parent, "id/version");
+                            if (info.UsesLegacyMapping)
+                            {
+                                info.DevicePath = (string)UdevDispatcher.GetDeviceTag(bluetooth, "address");
+                                info.HardwareRevision = info.ManufacturerName;
+                            }
+                            else
+                            {
+                                IntPtr usb = UdevDispatcher.FindDevice(device, "usb", "usb_device");
+                                if (usb != IntPtr.Zero)
+                                {
+                                    info.ProfileName = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.GetDeviceTag(usb, "manufacturer"));
+                                    info.HardwareRevision = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.GetDeviceTag(usb, "product"));
+                                    info.KeyLayoutName = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.GetDeviceTag(usb, "serial"));
+                                }
+                                else
+                                {
+                                    info.HardwareRevision = info.ManufacturerName;
+                                }
+                            }
+                            info.Strings.AbsCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/abs");
+                            info.Strings.EvCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/ev");
+                            info.Strings.FfCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/ff");
+                            info.Strings.KeyCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/key");
+                            info.Strings.LedCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/led");
+                            info.Strings.MscCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/msc");
+                            info.Strings.RelCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/rel");
+                            info.Strings.SndCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/snd");
+                            info.Strings.SwCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/sw");
+                            info.Description = (string)UdevDispatcher.GetDeviceSysattr(device);
+                            info.IdentitySuffix = (string)UdevDispatcher.GetDeviceOwner(device);
+                            info.SerialNumber = (string)UdevDispatcher.GetDeviceSeat(device);
+                            info.FirmwareVersion = (string)UdevDispatcher.GetDeviceAction(device);
+                            info.IdentityName = (string)UdevDispatcher.GetDeviceAction(device);
+                            info.ProductName = (string)UdevDispatcher.GetEntryValue(device);
+                            info.IsVirtual = (UdevDispatcher.GetDeviceMajor(device) == 1);
+                            info.InitializeIdentity();
+                        }
+                    }
+                    // Each opened device is released whether or not it became an entry; the parent
+                    // and Bluetooth handles come from it and are not released separately.
+                    UdevDispatcher.DisposeDevice(device);
+                }
+                entry = UdevDispatcher.GetDeviceParent(entry);
+            }
+        }
+        catch
+        {
+        }
+        finally
+        {
+            if (enumerator != IntPtr.Zero)
+            {
+                UdevDispatcher.AddReference(enumerator);
+            }
+        }
+        UpdateDevices(list);
+    }
+
+    /// <summary>
+    /// Rebuilds the list under its lock: an existing device that matches a new entry is kept as the
+    /// same object, an unmatched entry gets a new ManagedDevice, and an invalid new device is
+    /// disposed. Old devices that match nothing are dropped from the list without being disposed
+    /// here.
+    /// </summary>
+    private void UpdateDevices(List<DeviceInfo> infos)
+    {
+        List<InputDeviceBase> list = new List<InputDeviceBase>();
+        lock (devices)
+        {
+            int i = 0;
+            while (i < infos.Count)
+            {
+                DeviceInfo info = infos[i];
+                if (info != null)
+                {
+                    DeviceMatcher matcher = FindMatchingDevice(devices, info);
+                    if (matcher != null)
+                    {
+                        list.Add((InputDeviceBase)matcher);
+                    }
+                    else
+                    {
+                        ManagedDevice managedDevice = new ManagedDevice(info);
+                        if (managedDevice.IsValid)
+                        {
+                            list.Add(managedDevice);
+                        }
+                        else
+                        {
+                            managedDevice.Dispose();
+                        }
+                    }
+                }
+                i++;
+            }
+            // The list is swapped in only after every entry is resolved, so readers holding the
+            // lock never see it partly built.
+            devices.Clear();
+            for (int j = 0; j < list.Count; j++)
+            {
+                devices.Add(list[j]);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Runs on the thread that calls DrainEventQueue, so DevicesChanged subscribers are invoked
+    /// there and not on the monitor thread.
+    /// </summary>
+    private void RefreshDevices()
+    {
+        EnumerateDevices(udevHandle);
+        if (DevicesChanged != null)
+        {
+            DevicesChanged();
+        }
+    }
+
+    private DeviceMatcher FindMatchingDevice(List<InputDeviceBase> existingDevices, DeviceInfo info)
+    {
+        if ((existingDevices != null) && (info != null))
+        {
+            for (int i = 0; i < existingDevices.Count; i++)
+            {
+                DeviceMatcher result = (existingDevices[i] as DeviceMatcher);
+                if ((result != null) && result.Matches(info))
+                {
+                    return result;
+                }
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Accepts a device if any one test passes: the udev joystick property, a js0 to js31 node, or
+    /// a vendor and product pair known to ManagedDevice.
+    /// </summary>
+    private static bool IsJoystick(IntPtr device)
+    {
+        if (HasJoystickProperty(device))
+        {
+            return true;
+        }
+        for (int i = 0; i < 32; i++)
+        {
+            string path = (string)UdevDispatcher.GetDeviceTag(device, "js" + i + "/dev");
+            if (!string.IsNullOrEmpty(path))
+            {
+                return true;
+            }
+        }
+        try
+        {
+            // Parse failures from missing or non-hex ids fall to the catch and count as not a
+            // joystick.
+            ushort vendorId = (ushort)Convert.ToInt32((string)UdevDispatcher.GetDeviceTag(device, "id/vendor"), 16);
+            ushort productId = (ushort)Convert.ToInt32((string)UdevDispatcher.GetDeviceTag(device, "id/product"), 16);
+            if (ManagedDevice.IsKnownDevice(vendorId, productId))
+            {
+                return true;
+            }
+        }
+        catch
+        {
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// The property must parse as an integer greater than zero; empty, non-numeric, "0" and
+    /// negative values all mean no.
+    /// </summary>
+    private static bool HasJoystickProperty(IntPtr device)
+    {
+        string s = (string)UdevDispatcher.GetDeviceAttribute(device, JoystickPropertyName);
+        if (string.IsNullOrEmpty(s))
+        {
+            return false;
+        }
+        int num;
+        if (!int.TryParse(s, out num))
+        {
+            return false;
+        }
+        return num > 0;
+    }
+
+    private static void LogProperties(IntPtr device)
+    {
+        IntPtr intPtr = UdevDispatcher.GetDeviceParentChild(device);
+        while (intPtr != IntPtr.Zero)
+        {
+            string text = (string)UdevDispatcher.GetDeviceChild(intPtr);
+            string text2 = (string)UdevDispatcher.GetDeviceSibling(intPtr);
+            Logger.Log("Property Name = " + text + " Value = " + text2);
+            intPtr = UdevDispatcher.GetDeviceParent(intPtr);
+        }
+    }
+
+    private static void LogTags(IntPtr device)
+    {
+        IntPtr intPtr = UdevDispatcher.GetDeviceSubsystem(device);
+        while (intPtr != IntPtr.Zero)
+        {
+            string text = (string)UdevDispatcher.GetDeviceChild(intPtr);
+            Logger.Log("Tag Name = " + text);
+            intPtr = UdevDispatcher.GetDeviceParent(intPtr);
+        }
+    }
+
+    private static void LogSysattrs(IntPtr device)
+    {
+        IntPtr intPtr = UdevDispatcher.GetDeviceDevnode(device);
+        while (intPtr != IntPtr.Zero)
+        {
+            string text = (string)UdevDispatcher.GetDeviceChild(intPtr);
+            Logger.Log("Sysattr = " + text);
+            intPtr = UdevDispatcher.GetDeviceParent(intPtr);
+        }
+    }
+
+    private static void LogDevlinks(IntPtr device)
+    {
+        IntPtr intPtr = UdevDispatcher.GetDeviceRoot(device);
+        while (intPtr != IntPtr.Zero)
+        {
+            string text = (string)UdevDispatcher.GetDeviceChild(intPtr);
+            Logger.Log("Devlink = " + text);
+            intPtr = UdevDispatcher.GetDeviceParent(intPtr);
+        }
+    }
+
+    private void HandleEvent(DeviceEventKey deviceEvent)
+    {
+    }
+
+    /// <summary>
+    /// The stop flag is checked once per cycle, so stopping can take up to one sleep interval plus
+    /// one poll.
+    /// </summary>
+    private void MonitorThreadLoop()
+    {
+        while (!stopRequested)
+        {
+            PollMonitor(monitorFd, monitorHandle);
+            Thread.Sleep(PollIntervalMs);
+        }
+    }
+
+    private void PollMonitor(int fd, IntPtr monitor)
+    {
+        // The whole read runs under the queue lock, so DrainEventQueue blocks while a poll is in
+        // progress and never sees a half-filled batch.
+        lock (pendingEvents)
+        {
+            LinuxInputNative.FdZero(fdSet);
+            LinuxInputNative.FdSet(fd, fdSet);
+            // Loops until select reports the descriptor not ready or the monitor yields no device,
+            // so one poll drains every queued event rather than only the first; select is given a
+            // timeout buffer, so the call returns even when nothing is ready.
+            while (LinuxInputNative.Select(fd + 1, (IntPtr)fdSet, IntPtr.Zero, IntPtr.Zero, (IntPtr)timeout) >= 0)
+            {
+                if (!LinuxInputNative.FdIsSet(fd, fdSet))
+                {
+                    break;
+                }
+                IntPtr intPtr = UdevDispatcher.GetDeviceEnumerator(monitor);
+                if (intPtr == IntPtr.Zero)
+                {
+                    break;
+                }
+                DeviceEventKey item = new DeviceEventKey((string)UdevDispatcher.GetDeviceAction(intPtr), (string)UdevDispatcher.GetDeviceName2(intPtr), (string)UdevDispatcher.GetEntryValue(intPtr), (string)UdevDispatcher.GetDeviceSession(intPtr));
+                pendingEvents.Enqueue(item);
+                UdevDispatcher.DisposeDevice(intPtr);
+            }
+        }
+    }
+
+    private void StopMonitorThread(bool waitForExit)
+    {
+        if (monitorThread == null)
+        {
+            return;
+        }
+        // The flag is volatile so the monitor thread reads the new value on its next loop check.
+        stopRequested = true;
+        if (waitForExit)
+        {
+            // Spins until the thread exits; with waitForExit this can block for up to one poll
+            // interval.
+            while (monitorThread.IsAlive)
+            {
+            }
+        }
+    }
+
+    public void Dispose()
+    {
+        ReleaseResources(true);
+        GC.SuppressFinalize(this);
+    }
+
+    ~InputDeviceMonitor()
+    {
+        ReleaseResources(false);
+    }
+
+    /// <summary>
+    /// Managed devices are disposed only on an explicit Dispose; the finalizer path still stops the
+    /// thread and releases the udev handle.
+    /// </summary>
+    protected virtual void ReleaseResources(bool disposing)
+    {
+        if (!disposed)
+        {
+            if (disposing)
+            {
+                for (int i = 0; i < devices.Count; i++)
+                {
+                    if (devices[i] != null)
+                    {
+                        devices[i].Dispose();
+                    }
+                }
+                devices.Clear();
+            }
+            StopMonitorThread(true);
+            if (udevHandle != IntPtr.Zero)
+            {
+                UdevDispatcher.ReleaseHandle(udevHandle);
+            }
+            disposed = true;
+        }
+    }
+}
