@@ -11,7 +11,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
 
     private bool disposed;
 
-    private readonly DeviceInfo m_deviceInfo;
+    private readonly JoystickEntry m_deviceInfo;
 
     private int m_fileDescriptor = -1;
 
@@ -58,7 +58,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
         get { return m_deviceInfo.ManufacturerName; }
     }
 
-    public DeviceMatcher(DeviceInfo deviceInfo) {
+    public DeviceMatcher(JoystickEntry deviceInfo) {
 
         if (deviceInfo == null) throw new ArgumentNullException("deviceInfo");
 
@@ -71,7 +71,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
     /// <summary>
     /// Gets the device info for the joystick.
     /// </summary>
-    public DeviceInfo DeviceInfo {
+    public JoystickEntry DeviceInfo {
 
         get { return m_deviceInfo; }
     }
@@ -148,7 +148,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
         return HasSlot;
     }
 
-    public bool Matches(DeviceInfo device)
+    public bool Matches(JoystickEntry device)
     {
         if (device == null) return false;
 

@@ -135,7 +135,7 @@ internal class InputDeviceMonitor : IDisposable
     {
         DeviceBlacklist.Initialize();
         IntPtr enumerator = IntPtr.Zero;
-        List<DeviceInfo> list = new List<DeviceInfo>();
+        List<JoystickEntry> list = new List<JoystickEntry>();
         try
         {
             enumerator = UdevDispatcher.GetDeviceName(udev);
@@ -152,7 +152,7 @@ internal class InputDeviceMonitor : IDisposable
                     IntPtr parent = UdevDispatcher.GetNextEntry(device);
                     if (parent != IntPtr.Zero && UdevDispatcher.GetDeviceOwner(parent).ToString().StartsWith("input") && IsJoystick(parent))
                     {
-                        DeviceInfo info = new DeviceInfo();
+                        JoystickEntry info = new JoystickEntry();
                         IntPtr bluetooth = UdevDispatcher.FindDevice(device, "bluetooth", "link");
                         // A device with a Bluetooth link ancestor takes the legacy path, which
                         // reads its address instead of the USB manufacturer, product and serial.
@@ -250,7 +250,7 @@ internal class InputDeviceMonitor : IDisposable
     /// disposed. Old devices that match nothing are dropped from the list without being disposed
     /// here.
     /// </summary>
-    private void UpdateDevices(List<DeviceInfo> infos)
+    private void UpdateDevices(List<JoystickEntry> infos)
     {
         List<InputDeviceBase> list = new List<InputDeviceBase>();
         lock (devices)
@@ -258,7 +258,7 @@ internal class InputDeviceMonitor : IDisposable
             int i = 0;
             while (i < infos.Count)
             {
-                DeviceInfo info = infos[i];
+                JoystickEntry info = infos[i];
                 if (info != null)
                 {
                     DeviceMatcher matcher = FindMatchingDevice(devices, info);
@@ -269,7 +269,7 @@ internal class InputDeviceMonitor : IDisposable
                     else
                     {
                         ManagedDevice managedDevice = new ManagedDevice(info);
-                        if (managedDevice.IsValid)
+                        if (managedDevice.IsReady)
                         {
                             list.Add(managedDevice);
                         }
@@ -304,7 +304,7 @@ internal class InputDeviceMonitor : IDisposable
         }
     }
 
-    private DeviceMatcher FindMatchingDevice(List<InputDeviceBase> existingDevices, DeviceInfo info)
+    private DeviceMatcher FindMatchingDevice(List<InputDeviceBase> existingDevices, JoystickEntry info)
     {
         if ((existingDevices != null) && (info != null))
         {
@@ -344,7 +344,7 @@ internal class InputDeviceMonitor : IDisposable
             // joystick.
             ushort vendorId = (ushort)Convert.ToInt32((string)UdevDispatcher.GetDeviceTag(device, "id/vendor"), 16);
             ushort productId = (ushort)Convert.ToInt32((string)UdevDispatcher.GetDeviceTag(device, "id/product"), 16);
-            if (ManagedDevice.IsKnownDevice(vendorId, productId))
+            if (ManagedDevice.IsSupportedSpecialDevice(vendorId, productId))
             {
                 return true;
             }

@@ -53,14 +53,14 @@ internal class JoystickEntry {
     }
 
     public class ControllerStrings {
-        public string VendorName;
-        public string ModelName;
-        public string ShortName;
-        public string LongName;
-        public string Tag;
-        public string Category;
-        public string Alias;
-        public string Notes;
-        public string Code;
+        public string AbsCapabilities;
+        public string EvCapabilities;
+        public string FfCapabilities;
+        public string KeyCapabilities;
+        public string LedCapabilities;
+        public string MscCapabilities;
+        public string RelCapabilities;
+        public string SndCapabilities;
+        public string SwCapabilities;
     }
 }

@@ -474,8 +474,8 @@ internal partial class JoystickInputManager : PlatformInputManager {
                 }
                 // A half-range hat axis passes only its own side, so the opposite direction reads
                 // 0 rather than a negative value.
-                if (platformAxis.sourceHatRange != AxisRange.Full) {
-                    if (platformAxis.sourceHatRange == AxisRange.Positive) {
+                if (platformAxis.sourceHatRange != Rewired.AxisRange.Full) {
+                    if (platformAxis.sourceHatRange == Rewired.AxisRange.Positive) {
                         if (num < 0f) {
                             return 0f;
                         }

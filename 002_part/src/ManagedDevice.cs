@@ -130,7 +130,7 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
         }
     }
 
-    public ManagedDevice(DeviceDescriptor deviceInfo)
+    public ManagedDevice(JoystickEntry deviceInfo)
         : base(deviceInfo)
     {
         joystickId = NextJoystickId;
@@ -275,7 +275,7 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
 
     private void SendVibration()
     {
-        if (!IsDeviceOpen)
+        if (!HasSlot)
         {
             return;
         }
@@ -345,7 +345,7 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
 
             for (int i = 0; i < axisCount; i++)
             {
-                if (axes[i].HasChanged)
+                if (axes[i].Started)
                 {
                     hasChangedInput = true;
                     return true;
@@ -354,7 +354,7 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
 
             for (int i = 0; i < buttonCount; i++)
             {
-                if (buttons[i].HasChanged)
+                if (buttons[i].Started)
                 {
                     hasChangedInput = true;
                     return true;
@@ -363,7 +363,7 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
 
             for (int i = 0; i < hatCount; i++)
             {
-                if (hats[i].HasChanged)
+                if (hats[i].Started)
                 {
                     hasChangedInput = true;
                     return true;
@@ -396,7 +396,7 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
             return 0;
         }
 
-        return axes[index].RawValue;
+        return axes[index].Value;
     }
 
     public bool GetButtonValue(int index)
@@ -569,6 +569,67 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
         featureInfoFlag = (featureData == null ? 0 : 1);
     }
 
+    /// <summary>
+    /// Reads every queued input event and hands it to its element. A dropped-events report means
+    /// the queue overflowed, so the whole state is read again.
+    /// </summary>
+    private void ProcessEvents()
+    {
+        if (!HasSlot)
+        {
+            return;
+        }
+
+        double time = Rewired.ReInput.realTime;
+        int bytesRead;
+        while ((bytesRead = NativeFile.Read(SlotIndex, eventBuffer, eventBufferByteSize)) >= eventSize)
+        {
+            for (int i = 0; i < bytesRead / eventSize; i++)
+            {
+                NativeMethods.InputEvent inputEvent = eventBuffer[i];
+                int code = inputEvent.Code;
+                ButtonInput button;
+                CalibratedAxis axis;
+                AnalogStickInput hat;
+                switch (inputEvent.Type)
+                {
+                    case 0:
+                        if (code == 3)
+                        {
+                            PollState();
+                        }
+                        break;
+                    case 1:
+                        if (buttonsByCode != null && buttonsByCode.TryGetValue(code, out button))
+                        {
+                            button.SetValue(inputEvent.Value, time);
+                        }
+                        break;
+                    case 2:
+                        if (axesByCode != null && axesByCode.TryGetValue(code, out axis) && !axis.Range.IsAbsolute)
+                        {
+                            axis.Advance(inputEvent.Value, time);
+                        }
+                        break;
+                    case 3:
+                        // Hat codes come in X/Y pairs keyed by the even X code.
+                        if (code >= 16 && code <= 23)
+                        {
+                            if (hatsByCode != null && hatsByCode.TryGetValue(code & ~1, out hat))
+                            {
+                                hat.UpdateAxis(inputEvent.Value, code & 1, time);
+                            }
+                        }
+                        else if (axesByCode != null && axesByCode.TryGetValue(code, out axis) && axis.Range.IsAbsolute)
+                        {
+                            axis.Initialize(inputEvent.Value, time);
+                        }
+                        break;
+                }
+            }
+        }
+    }
+
     private void PollState()
     {
         double time = Rewired.ReInput.realTime;
@@ -705,4 +766,23 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
     {
         return Rewired.HID.SpecialDevices.IsSupportedSpecialDevice(vendorId, productId, (string)null);
     }
+
+    bool InputDevice.lgNGKhfcMJqkcSkybHdFVUYOaDh => HasChangedInput;
+    Guid InputDevice.yqlSaIJSudaKZzoWsnecKLEaYJV => InstanceGuid;
+    string InputDevice.CXCLDWBVwMsfnUeuHCKlfAgZXeg => ProductName;
+    string InputDevice.OBUlpEWjGIrgXGEowegSiIAvbJTy => DeviceName;
+    Rewired.PidVid InputDevice.vrJkiGiDyKDNDlfcIUbGAXUryNA => VendorProductId;
+    int InputDevice.XbLRjoEsghuSIiIrOEBfyqFgWMX => ProductId;
+    // The version is the id/version sysattr, kept as hex text in InstanceId.
+    int InputDevice.LdddgUUvJCOgLqkcoafvBhDFffwI { get { int version; int.TryParse(DeviceInfo.InstanceId, System.Globalization.NumberStyles.HexNumber, null, out version); return version; } }
+    ControllerKind InputDevice.kkiAEmdMEJqwpaLadEMLWZaynjHP => Template;
+    int InputDevice.fMTPLjXnylAaXimstaFmWatUjvc => JoystickId;
+    int InputDevice.sfnnfWftWupoYDfoAiXseSwUPeNP => AxisCount;
+    int InputDevice.xduahJyevqCqKefjoWZWatplNTgf => ButtonCount;
+    int InputDevice.NMwioaJBwuIaXyrliDuPqIQIeLh => HatCount;
+    bool InputDevice.ecXtFReBKlSVejVjQpHEftDgrBB => IsAvailable;
+    bool InputDevice.kaaHWkEZpPTUrupfWWnHhexzQyyk => SupportsRumble;
+    int InputDevice.SclNNvUiRMBOrtdruqAslRIWjtx => VibrationMotorCount;
+    Rewired.Controller.Extension InputDevice.mbqHdVcKYWVOAvrsWSKzkKkRYkeg => ControllerExtension;
+    Rewired.InputSource InputDevice.eUnzIUwjMsuLmghSqxNURnWoLBa => InputSource;
 }
