@@ -217,7 +217,10 @@ namespace Rewired.Internal {
         public void Update() {
             if (manager == null) return;
             manager.Update(UpdateLoopType.Update);
-            foreach (Joystick joystick in joysticks) readJoystick(joystick.source.inputManagerId, joystick.data);
+            foreach (Joystick joystick in joysticks) {
+                Array.Copy(joystick.data.buttonValues, joystick.previousButtons, joystick.previousButtons.Length);
+                readJoystick(joystick.source.inputManagerId, joystick.data);
+            }
         }
 
         public void Destroy() {

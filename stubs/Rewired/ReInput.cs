@@ -29,6 +29,7 @@ namespace Rewired {
     public class Joystick : Controller {
         internal readonly Interfaces.IInputManagerJoystick source;
         internal readonly ControllerDataUpdater data;
+        internal bool[] previousButtons;
         public readonly int hardwareAxisCount, hardwareButtonCount, hardwareHatCount, vendorId, productId;
         public readonly bool supportsVibration;
 
@@ -38,6 +39,7 @@ namespace Rewired {
             name = source.name;
             type = ControllerType.Joystick;
             data = new ControllerDataUpdater(controller.axisCount, controller.buttonCount);
+            previousButtons = new bool[controller.buttonCount];
             hardwareAxisCount = controller.hardwareAxisCount;
             hardwareButtonCount = controller.hardwareButtonCount;
             hardwareHatCount = controller.hardwareHatCount;
@@ -52,6 +54,7 @@ namespace Rewired {
         public int buttonCount { get { return data.buttonCount; } }
         public float GetAxis(int index) { return data.axisValues[index]; }
         public bool GetButton(int index) { return data.buttonValues[index]; }
+        public bool GetButtonDown(int index) { return data.buttonValues[index] && !previousButtons[index]; }
         public void SetVibration(int motorIndex, float motorLevel) { source.SetVibration(motorLevel, motorIndex); }
         public void StopVibration() { source.StopVibration(); }
     }
@@ -73,6 +76,7 @@ namespace Rewired {
         public static double realTime { get { return UnityEngine.Time.realtimeSinceStartup; } }
         public static Platform currentPlatform { get { return Platform.Linux; } }
         public static ControllerHelper controllers { get; private set; } = new ControllerHelper();
+        public static PlayerHelper players { get; private set; }
         public static bool isReady { get { return host != null; } }
         public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
         public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
@@ -81,6 +85,7 @@ namespace Rewired {
             Shutdown();
             UserData = userData;
             controllers = new ControllerHelper();
+            players = new PlayerHelper(userData);
             host = new PlatformInputManagerHost(userData.ConfigVars);
             host.Connected += joystick => {
                 controllers.joysticks.Add(joystick);
@@ -108,7 +113,7 @@ namespace Rewired {
 }
 
 namespace Rewired.Data {
-    public class UserData {
+    public partial class UserData {
         public ConfigVars ConfigVars = new ConfigVars();
     }
 }
