@@ -165,6 +165,7 @@ public class LocalPlayerDataComponent : MonoBehaviour
             // A clear colour leaves the current Color unchanged.
             Color = c == Color.clear ? Color : c;
             outline_c.a = 1;
+            OutlineColor = outline_c;
             hasChanged = false;
         }
 

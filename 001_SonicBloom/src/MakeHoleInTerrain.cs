@@ -1,4 +1,4 @@
-using CRBootstrap;
+using static CRBootstrap;
 using UnityEngine;
 
 public class MakeHoleInTerrain : MonoBehaviour

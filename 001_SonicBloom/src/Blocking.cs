@@ -1,0 +1,9 @@
+using Unity.Entities;
+
+/// <summary>
+/// Blocking since StartedAt.
+/// </summary>
+[System.Serializable]
+public struct Blocking : IComponentData {
+	public float StartedAt;
+}

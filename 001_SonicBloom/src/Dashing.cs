@@ -1,0 +1,7 @@
+using Unity.Entities;
+
+/// <summary>
+/// Dashing.
+/// </summary>
+[System.Serializable]
+public struct Dashing : IComponentData { }

@@ -1,0 +1,4 @@
+/// <summary>
+/// An update group; PlayerChargingSystem runs in it.
+/// </summary>
+public class DashingGroup { }

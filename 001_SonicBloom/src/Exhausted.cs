@@ -1,0 +1,7 @@
+using Unity.Entities;
+
+/// <summary>
+/// Out of stamina.
+/// </summary>
+[System.Serializable]
+public struct Exhausted : IComponentData { }

@@ -1,0 +1,7 @@
+using Unity.Entities;
+
+/// <summary>
+/// Throwing a fireball.
+/// </summary>
+[System.Serializable]
+public struct Fireballing : IComponentData { }

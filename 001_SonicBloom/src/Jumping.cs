@@ -1,0 +1,7 @@
+using Unity.Entities;
+
+/// <summary>
+/// In a jump.
+/// </summary>
+[System.Serializable]
+public struct Jumping : IComponentData { }

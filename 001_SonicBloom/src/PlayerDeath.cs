@@ -1,0 +1,7 @@
+using Unity.Entities;
+
+/// <summary>
+/// A fighter that has just died.
+/// </summary>
+[System.Serializable]
+public struct PlayerDeath : IComponentData { }

@@ -1,0 +1,7 @@
+using Unity.Entities;
+
+/// <summary>
+/// Marks a player spawner.
+/// </summary>
+[System.Serializable]
+public struct PlayerSpawner : IComponentData { }
