@@ -59,7 +59,7 @@ public static class Program {
     /// Settings with blank placeholder prefabs, level bounds and ground, camera, stock canvas,
     /// Rewired's input manager, PressStartToJoin, and a player slot per CPU plus one for the pad.
     /// </summary>
-    static List<LocalPlayerDataComponent> BuildScene(int cpus) {
+    public static List<LocalPlayerDataComponent> BuildScene(int cpus) {
         LayerMask.SetLayerName(8, "floor");
         var canvas = new GameObject("Canvas", typeof(Canvas));
         var stock = new GameObject("Stock", typeof(RectTransform)) { tag = "StockContainer" };
