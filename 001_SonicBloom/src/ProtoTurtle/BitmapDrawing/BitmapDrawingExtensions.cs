@@ -15,7 +15,7 @@ namespace ProtoTurtle.BitmapDrawing
         public static void DrawPixel(this Texture2D texture, int x, int y, Color color)
         {
             // Points off the texture are skipped rather than written.
-            if (x < 0 || x > texture.width || y < 0 || y > texture.height) return;
+            if (x < 0 || x >= texture.width || y < 0 || y >= texture.height) return;
             texture.SetPixel(x, TransformToLeftTop_y(y, texture.height), color);
         }
 
@@ -25,7 +25,7 @@ namespace ProtoTurtle.BitmapDrawing
         /// </summary>
         public static void DrawPixel(this Texture2D texture, int x, int y, int width, int height, Color color)
         {
-            if (x < 0 || x > width || y < 0 || y > height) return;
+            if (x < 0 || x >= width || y < 0 || y >= height) return;
             texture.SetPixel(x, TransformToLeftTop_y(y, height), color);
         }
         #region Circle
@@ -354,11 +354,11 @@ namespace ProtoTurtle.BitmapDrawing
         #endregion
 
         /// <summary>
-        /// Maps y to height - y. With height 512, y 10 becomes 502.
+        /// Maps y to height - 1 - y. With height 512, y 10 becomes 501.
         /// </summary>
         private static int TransformToLeftTop_y(int y, int height)
         {
-            return height - y;
+            return height - 1 - y;
         }
 
         private static int TransformToLeftTop_y(float y, int height)
