@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Assets.GifAssets.PowerGif.Examples.Scripts;
 using Destructible2D;
+using LinuxInputDevice;
 using ProtoTurtle.BitmapDrawing;
 using UnityEngine;
 using UnityEngine.UI;
@@ -60,6 +61,9 @@ public class TerrainTests {
     [Fact]
     public void TerrainBecomesDestructibleOnceItHasASpriteAndHolesAreCutThroughIt() {
         Game.Reset();
+        // As the start does: the scene's Rewired starts the joystick backend, whose imports must
+        // reach the virtual device library before the machine's is bound for good.
+        VirtualInput.Install(System.Reflection.Assembly.Load("LinuxInput"));
         Program.BuildScene(0);
         GameSettings settings = UnityEngine.Object.FindObjectOfType<GameSettings>();
         settings.destructibleTerrain = settings.gameObject.AddComponent<DestructibleTerrain>();
@@ -85,6 +89,8 @@ public class TerrainTests {
         Assert.Equal(255, Alpha(destructible, 1.7f, 0f));
         Assert.False(Blocks(new Vector2(1f, 0f)));
         Assert.True(Blocks(new Vector2(-1f, 0f)));
+        // Shuts the scene's Rewired down: the start, run by a later test, does not.
+        Game.Reset();
     }
 
     [Fact]
