@@ -8,10 +8,17 @@ using UnityEngine;
 static class Game {
     public static EntityManager Em { get { return World.Active.GetOrCreateManager<EntityManager>(); } }
 
-    /// <summary>Clears the engine; the scene is then built in code before Load.</summary>
+    /// <summary>
+    /// Clears the engine; the scene is then built in code before Load. The backend's libc and
+    /// libudev imports go to the virtual input device before any scene's Rewired starts it.
+    /// </summary>
     public static void Reset() {
+        LinuxInputDevice.VirtualInput.Install(typeof(JoystickInputManager).Assembly);
         Rewired.ReInput.Shutdown();
         Engine.Reset();
+        // A fresh run of the game starts without the joiners' one-per-run flags set.
+        foreach (Type joiner in new[] { typeof(PressStartToJoin), typeof(PressStartToJoinAlt) })
+            joiner.GetField("created", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
     }
 
     public static void Load() {

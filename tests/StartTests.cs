@@ -5,6 +5,7 @@ using Xunit;
 public class StartTests {
     [Fact]
     public void TheStartSpawnsTheCpusAndThePadPlayerJoinsWithItsLivesCounter() {
+        Game.Reset();
         var output = new StringWriter();
         TextWriter console = Console.Out;
         Console.SetOut(output);

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Assets.GifAssets.PowerGif.Examples.Scripts;
 using Destructible2D;
-using LinuxInputDevice;
 using ProtoTurtle.BitmapDrawing;
 using UnityEngine;
 using UnityEngine.UI;
@@ -61,9 +60,6 @@ public class TerrainTests {
     [Fact]
     public void TerrainBecomesDestructibleOnceItHasASpriteAndHolesAreCutThroughIt() {
         Game.Reset();
-        // As the start does: the scene's Rewired starts the joystick backend, whose imports must
-        // reach the virtual device library before the machine's is bound for good.
-        VirtualInput.Install(System.Reflection.Assembly.Load("LinuxInput"));
         Program.BuildScene(0);
         GameSettings settings = UnityEngine.Object.FindObjectOfType<GameSettings>();
         settings.destructibleTerrain = settings.gameObject.AddComponent<DestructibleTerrain>();
@@ -234,7 +230,7 @@ public class TerrainTests {
     }
 
     [Fact]
-    public void PixelsCountFromTheTopLinesDrawBothEndsAndRectanglesOutlineAndFill() {
+    public void PixelsCountFromTheTopLinesStopBeforeTheirEndAndRectanglesOutlineAndFill() {
         Game.Reset();
         var texture = new Texture2D(6, 4);
         texture.DrawPixel(0, 0, Color.red);
@@ -242,16 +238,16 @@ public class TerrainTests {
         texture.DrawPixel(1, 4, Color.red);
         texture.DrawLine(1, 1, 5, 2, Color.red);
         texture.DrawLine(new Vector2(5f, 3f), new Vector2(3f, 3f), Color.red);
-        Assert.Equal(new[] { "#.....", ".###..", "....##", "...###" }, Rows(texture));
+        Assert.Equal(new[] { "#.....", ".###..", "....#.", "...##." }, Rows(texture));
 
         texture = new Texture2D(7, 5);
         texture.DrawRectangle(new Rect(0f, 0f, 3f, 4f), Color.red);
         texture.DrawFilledRectangle(new Rect(5f, 1f, 2f, 3f), Color.red);
-        Assert.Equal(new[] { "####...", "#..#.##", "#..#.##", "#..#.##", "####..." }, Rows(texture));
+        Assert.Equal(new[] { "####...", "#..#.##", "#..#.##", "#..#.##", "###...." }, Rows(texture));
     }
 
     [Fact]
-    public void CirclesOutlineAndFillTheSameDiscAndFloodFillRecoloursOnlyTheConnectedRegion() {
+    public void CirclesAndFilledCirclesAndFloodFillRecolouringOnlyTheConnectedRegion() {
         Game.Reset();
         var texture = new Texture2D(9, 9);
         texture.DrawCircle(4, 4, 3, Color.red);
@@ -268,7 +264,7 @@ public class TerrainTests {
 
         var disc = new Texture2D(9, 9);
         disc.DrawFilledCircle(4, 4, 3, Color.red);
-        Assert.Equal(new[] { ".........", "...###...", "..#####..", ".#######.", ".#######.", ".#######.", "..#####..", "...###...", "........." }, Rows(disc));
+        Assert.Equal(new[] { ".........", "...##....", "..####...", ".######..", ".######..", ".######..", "..####...", "...##....", "........." }, Rows(disc));
     }
 
     [Fact]

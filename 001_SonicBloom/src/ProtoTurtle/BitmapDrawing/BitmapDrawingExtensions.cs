@@ -283,7 +283,7 @@ namespace ProtoTurtle.BitmapDrawing
         
         /// <summary>
         /// Bresenham line: swaps axes for steep lines so x always steps by one, and orders the
-        /// endpoints so x rises. The loop runs to x1, so both end pixels are drawn.
+        /// endpoints so x rises. The loop stops before x1, so the end pixel is not drawn.
         /// </summary>
         private static void Line(Texture2D texture, int x0, int y0, int x1, int y1, Color color)
         {
@@ -307,7 +307,7 @@ namespace ProtoTurtle.BitmapDrawing
             int dX = (x1 - x0);
             int dY = Math.Abs(y1 - y0);
             // error starts at half of dX, so y steps near the midpoint. For (0,0) to (4,1) the
-            // pixels are (0,0), (1,0), (2,0), (3,1), (4,1).
+            // pixels are (0,0), (1,0), (2,0), (3,1).
             int error = dX / 2;
             int ystep;
 
@@ -322,7 +322,7 @@ namespace ProtoTurtle.BitmapDrawing
                 ystep = -1;
             }
 
-            for (int x = x0; x <= x1; ++x)
+            for (int x = x0; x < x1; ++x)
             {
                 if (steep)
                 {
