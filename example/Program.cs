@@ -94,7 +94,9 @@ public static class Program {
         var camera = new GameObject("Main Camera") { tag = "MainCamera" };
         camera.transform.position = new Vector3(0f, 0f, -10f);
         camera.AddComponent<Camera>().orthographic = true;
-        camera.AddComponent<CameraOperator>();
+        var cameraOperator = camera.AddComponent<CameraOperator>();
+        cameraOperator.minZoom = 4f;
+        cameraOperator.maxZoom = 12f;
         camera.AddComponent<GameObjectEntity>();
 
         new GameObject("Rewired Input Manager").AddComponent<Rewired.InputManager>().dataFile = Path.Combine(AppContext.BaseDirectory, "data", "rewired.json");

@@ -7,17 +7,9 @@ using UnityStandardAssets.ImageEffects;
 using Xunit;
 
 // G11: the camera. The start's scene has a 40 x 24 level around the origin and a 16:9 screen.
-public class CameraTests : IDisposable {
-    // PressStartToJoin's once-per-run flag outlives Engine.Reset; cleared so that each run's start can join.
-    public void Dispose() { NewRun(); }
-
-    internal static void NewRun() {
-        typeof(PressStartToJoin).GetField("created", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-    }
-
+public class CameraTests {
     internal static CameraOperator Scene(int cpus, float minZoom, float maxZoom) {
         Game.Reset();
-        NewRun();
         Program.BuildScene(cpus);
         var op = UnityEngine.Object.FindObjectOfType<CameraOperator>();
         op.minZoom = minZoom;
@@ -223,8 +215,7 @@ public class CameraTests : IDisposable {
 
 // G12: edge markers for off-screen targets. The start's camera stays at the origin at size 5 (no fighters to
 // frame), so the view spans x -8.9..8.9 and y -5..5 inside the 40 x 24 level.
-public class OffscreenMarkerTests : IDisposable {
-    public void Dispose() { CameraTests.NewRun(); }
+public class OffscreenMarkerTests {
 
     static OffscreenFollower Marker(Transform target) {
         GameObject prefab = GameObject.CreatePrefab("Marker");
