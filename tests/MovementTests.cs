@@ -379,12 +379,13 @@ public class MovementTests {
 
         Engine.Frame();
         Assert.Equal(0.05f - 1f / 60f, Get<HitLocked>(strong).TTL, 5);
+        Engine.Frame();
         Assert.Equal(Vector2.up, Get<Staggered>(strong).staggerDir);         // not steered before the last frame
-        Engine.Frames(2);
+        Engine.Frame();
         Assert.False(Has<HitLocked>(strong));
         Staggered s = Get<Staggered>(strong);
         Assert.Equal(Time.time, s.StartedAt);
-        Assert.True(s.staggerDir.x > 0.2f && Mathf.Abs(s.staggerDir.magnitude - 1f) < 1e-4f);
+        Assert.True((s.staggerDir - new Vector2(0.2f, 0.8f).normalized).magnitude < 1e-4f); // one 20% blend
         Assert.Empty(settings.audioSource.played);
         Engine.Frames(2);
         Assert.Empty(settings.audioSource.played);                           // 0.05 s delay not yet over

@@ -73,7 +73,7 @@ public class SlowTimeSystem:ComponentSystem
         // stick and restarting the stagger timer.
         for (int i = 0; i < _toInfluence.Length; i++)
         {
-            if (_toInfluence.HitLocked[i].TTL > deltaTime)
+            if (_toInfluence.HitLocked[i].TTL > 0f)
                 continue;
             
             var stagger = _toInfluence.Staggers[i];
