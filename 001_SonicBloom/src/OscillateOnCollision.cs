@@ -35,7 +35,7 @@ public class OscillateOnCollision : MonoBehaviour
 
             // Two sine waves run along Width under a tent envelope that is 0 at the ends and 1 at
             // perc 0.5.
-            float perc = (float) i  / (float) (numPositions);
+            float perc = (float) i  / (float) (numPositions - 1);
             Positions[i] = new Vector3(
                 Width * (perc - 0.5f),
                 Mathf.Sin(timeNow * Frequency + perc * Mathf.PI * 4) * Intensity
