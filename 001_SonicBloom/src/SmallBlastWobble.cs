@@ -29,8 +29,7 @@ public class SmallBlastWobble : ComponentSystem
         
         for (int i = 0; i < _data.Length; i++)
         {
-            // This adds startedAt to the current time; only the cosine phase depends on it.
-            float elapsed = t + _data.SmallBlasts[i].startedAt;
+            float elapsed = t - _data.SmallBlasts[i].startedAt;
             // Speed ramps from 0 to 60 over the first 0.2 s alive, e.g. TimeAlive 0.1 gives 30.
             Vector2 dir = (Vector2)_data.SmallBlasts[i].direction * 60f * Mathf.Clamp01(_data.Visuals[i].TimeAlive * 5f);
             
