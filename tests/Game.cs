@@ -28,7 +28,7 @@ static class Game {
     /// <summary>A scene object that is also an entity.</summary>
     public static GameObject Entity(string name, params Type[] components) {
         var go = new GameObject(name, components);
-        go.AddComponent<GameObjectEntity>();
+        if (go.GetComponent<GameObjectEntity>() == null) go.AddComponent<GameObjectEntity>();
         return go;
     }
 
