@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using LinuxInputDevice;
 using Unity.Entities;
 using Unity.Mathematics;
 using UnityEngine;
@@ -14,15 +12,10 @@ public class MovementTests {
     static readonly string[] Clips = { "Idle", "Charge", "PreBlastCharge", "BlastCharge", "Blocking", "Grabbing", "JumpPhase",
         "FlyUp", "FlyUpForward", "FallFast", "FlyDown", "FlyDownForward", "FlyForward" };
 
-    // The start's scene (settings, ground on layer 8 with its top at y -5.5 over x -15..15). As the start does, the
-    // virtual input device is installed first, or the backend's imports bind to the real libraries for good. Joining is
-    // left off: PressStartToJoin's static singleton flag would outlive the test and turn joining off in later scenes.
+    // The start's scene (settings, ground on layer 8 with its top at y -5.5 over x -15..15).
     static List<LocalPlayerDataComponent> Scene(int cpus = 0) {
         Game.Reset();
-        VirtualInput.Install(Assembly.Load("LinuxInput"));
-        List<LocalPlayerDataComponent> slots = Program.BuildScene(cpus);
-        UnityEngine.Object.FindObjectOfType<PressStartToJoin>().gameObject.SetActive(false);
-        return slots;
+        return Program.BuildScene(cpus);
     }
 
     static GameObject Prefab { get { return UnityEngine.Object.FindObjectOfType<GameSettings>().PlayerPrefab; } }
