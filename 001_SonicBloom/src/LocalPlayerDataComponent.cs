@@ -49,6 +49,38 @@ public class LocalPlayerDataComponent : MonoBehaviour
     void Update() {
         var em = World.Active.GetOrCreateManager<EntityManager>();
 
+        if (hasChanged && CRBootstrap.Settings != null)
+        {
+            remainingLives = CRBootstrap.Settings.playerMaxStock;
+            Color c = Color.clear;
+            // Index 16 wraps to 0. A ControllerId below -1 gives a negative index, so the default
+            // colour is used.
+            Color outline_c = CRBootstrap.Settings.PlayerColors.ElementAtOrDefault((ControllerId + 1) % 16) * 0.8f;
+            
+            if (ControllerId >= 0)
+            {
+                c = CRBootstrap.Settings.GetPlayerColor(ControllerId);
+                if (CRBootstrap.Settings.OutlineColorChoices.ContainsKey(ControllerId))
+                {
+                    outline_c = CRBootstrap.Settings.OutlineColorChoices[ControllerId];
+                }
+                else
+                {
+                    outline_c = Color.black;
+                }
+            }
+            else
+            {
+                c = CRBootstrap.Settings.GetBotColor(ControllerId);
+            }
+                
+            // A clear colour leaves the current Color unchanged.
+            Color = c == Color.clear ? Color : c;
+            outline_c.a = 1;
+            OutlineColor = outline_c;
+            hasChanged = false;
+        }
+
         // Building waits until both the tagged canvas and the settings exist, so Update retries
         // until then.
         if (UiContainer == null)
@@ -135,38 +167,6 @@ public class LocalPlayerDataComponent : MonoBehaviour
                 Vector2 sd = ((RectTransform) placeholderGo.transform).sizeDelta;
                 UiContainer.transform.localScale = (Vector3.one * Mathf.Min(sd.x, sd.y)) / 100f;
             }
-        }
-
-        if (hasChanged && CRBootstrap.Settings != null)
-        {
-            remainingLives = CRBootstrap.Settings.playerMaxStock;
-            Color c = Color.clear;
-            // Index 16 wraps to 0. A ControllerId below -1 gives a negative index, so the default
-            // colour is used.
-            Color outline_c = CRBootstrap.Settings.PlayerColors.ElementAtOrDefault((ControllerId + 1) % 16) * 0.8f;
-            
-            if (ControllerId >= 0)
-            {
-                c = CRBootstrap.Settings.GetPlayerColor(ControllerId);
-                if (CRBootstrap.Settings.OutlineColorChoices.ContainsKey(ControllerId))
-                {
-                    outline_c = CRBootstrap.Settings.OutlineColorChoices[ControllerId];
-                }
-                else
-                {
-                    outline_c = Color.black;
-                }
-            }
-            else
-            {
-                c = CRBootstrap.Settings.GetBotColor(ControllerId);
-            }
-                
-            // A clear colour leaves the current Color unchanged.
-            Color = c == Color.clear ? Color : c;
-            outline_c.a = 1;
-            OutlineColor = outline_c;
-            hasChanged = false;
         }
 
         if (em.Exists(Avatar) && em.HasComponent<RecentlyJoined>(Avatar))

@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using LinuxInputDevice;
+using Rewired;
+using TMPro;
+using Unity.Entities;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Receives the spawn system's Cleanup message on an avatar.</summary>
+public class CleanupProbe : MonoBehaviour {
+    public int calls;
+    void Cleanup() { calls++; }
+}
+
+/// <summary>
+/// Round flow, lives counter, joining, menu texts and spawn helpers, as the engine stand-in runs them.
+/// </summary>
+public class RoundFlowTests : IDisposable {
+    readonly StringWriter errors = new StringWriter();
+    readonly TextWriter stderr = Console.Error;
+    List<LocalPlayerDataComponent> slots;
+
+    public RoundFlowTests() {
+        Game.Reset();
+        VirtualInput.Install(typeof(JoystickInputManager).Assembly);
+        VirtualInput.Reset();
+        Console.SetError(errors);
+    }
+
+    public void Dispose() {
+        Console.SetError(stderr);
+        Game.Reset();
+        VirtualInput.Reset();
+    }
+
+    static GameSettings Settings => CRBootstrap.Settings;
+    static string Announced => Settings.announcement.text;
+
+    /// <summary>The start's scene with the given CPUs (ids -cpus..-1) and player 0, in build index scene.</summary>
+    LocalPlayerDataComponent Slot(int id) => slots.Find(s => s.ControllerId == id);
+
+    void Start(int cpus, int scene = 1, int maxStock = 5) {
+        slots = Program.BuildScene(cpus);
+        UnityEngine.SceneManagement.SceneManager.SetBuildIndex(scene);
+        UnityEngine.Object.FindObjectOfType<GameSettings>().playerMaxStock = maxStock;
+        Game.Load();
+    }
+
+    void Run(int frames, float dt = 1f / 60f) {
+        Engine.Frames(frames, dt);
+        Assert.Equal("", errors.ToString());
+    }
+
+    static bool Spawned(LocalPlayerDataComponent slot) => Game.Em.Exists(slot.Avatar);
+    static GameObject AvatarOf(LocalPlayerDataComponent slot) => Game.Em.GetComponentObject<Transform>(slot.Avatar).gameObject;
+    static void Kill(LocalPlayerDataComponent slot) => UnityEngine.Object.DestroyImmediate(AvatarOf(slot));
+
+    // ---- G1 round flow ----
+
+    [Fact]
+    public void RoundFlowSpendsLivesOutsideSceneZeroAndAnnouncesTheLastOneStanding() {
+        Start(2, scene: 1, maxStock: 1);
+        Run(1);
+        Assert.True(Spawned(Slot(-1)) && Spawned(Slot(-2)));
+        Assert.Equal(0, Slot(-1).remainingLives);
+        Assert.Equal("", Announced);
+        Kill(Slot(-2));
+        Run(1);
+        Assert.Equal("", Announced); // the one-left condition must hold on two frames in a row
+        Run(1);
+        Assert.Equal("White and Red CPU wins!", Announced);
+        Assert.True(Settings.gameOver);
+        Run(300);
+        Assert.False(Spawned(Slot(-2)));
+        Assert.False(Slot(-2).isPlaying);
+    }
+
+    [Fact]
+    public void RespawnWaitsForTheTimerAndOnlyForCpusOrPlayingRewiredPlayers() {
+        Start(1, scene: 0);
+        Run(1);
+        Assert.True(Spawned(Slot(-1)));
+        Assert.False(Spawned(Slot(0)));
+        Kill(Slot(-1));
+        Run(29, 0.1f);
+        Assert.False(Spawned(Slot(-1)));
+        Assert.True(Slot(-1).hasBegunRespawn);
+        Run(2, 0.1f);
+        Assert.True(Spawned(Slot(-1)));
+        Assert.Equal(5, Slot(-1).remainingLives); // scene 0 spends no lives
+        Assert.False(Spawned(Slot(0)));
+        ReInput.players.GetPlayer(0).isPlaying = true;
+        Run(1);
+        Assert.True(Spawned(Slot(0)));
+    }
+
+    [Fact]
+    public void ALateJoinerIsAnnouncedAndTopsUpThoseStillIn() {
+        Start(2);
+        Run(1);
+        Assert.Equal("", Announced); // no announcement in the first second
+        Run(60);
+        Slot(-1).remainingLives = 1;
+        Slot(-2).remainingLives = 0;
+        Kill(Slot(-2));
+        ReInput.players.GetPlayer(0).isPlaying = true;
+        Run(1);
+        Assert.Equal("Red Player joined!", Announced);
+        Assert.Equal(0.01f, Time.timeScale); // the camera turns to the newcomer
+        Assert.Equal(4, Slot(-1).remainingLives);
+        Assert.Equal(4, Slot(0).remainingLives);
+        Assert.Equal(0, Slot(-2).remainingLives);
+        Kill(Slot(-1));
+        Slot(-1).remainingLives = 0;
+        Run(2);
+        Assert.Equal("Red Player wins!", Announced);
+    }
+
+    [Fact]
+    public void ARemovedPlayersAvatarIsCleanedUpAndThenThePlayerIsOut() {
+        Start(1, scene: 0);
+        Run(1);
+        GameObject avatar = AvatarOf(Slot(-1));
+        var probe = avatar.AddComponent<CleanupProbe>();
+        Slot(-1).ShouldRemove = true;
+        Run(1);
+        Assert.Equal(1, probe.calls);
+        Assert.Equal(Vector3.one * 100000, avatar.transform.position);
+        Assert.False(Spawned(Slot(-1)));
+        Run(1);
+        Assert.True(avatar == null);
+        Assert.False(Slot(-1).isPlaying);
+        Assert.Equal(0, Slot(-1).remainingLives);
+        Run(300);
+        Assert.False(Spawned(Slot(-1)));
+    }
+
+    [Fact]
+    public void CpusAndPlayersGetTheirOwnComponentsAndAnimations() {
+        Start(3);
+        var library = GameObject.CreatePrefab("Stick").AddComponent<tk2dSpriteAnimation>();
+        Resources.Register("StickAnimations", library);
+        var sprite = new GameObject("Sprite", typeof(tk2dSpriteAnimator));
+        sprite.transform.SetParent(Settings.PlayerPrefab.transform);
+        Slot(0).PlayerCharacter = PlayableCharacters.PianoMan;
+        ReInput.players.GetPlayer(0).isPlaying = true;
+        Run(1);
+        EntityManager em = Game.Em;
+        foreach (int id in new[] { -3, -2, -1 }) {
+            Assert.True(em.HasComponent<AIPlayerComponent>(Slot(id).Avatar));
+            Assert.Equal("CPU", AvatarOf(Slot(id)).GetComponent<TextMeshPro>().text);
+        }
+        Assert.False(em.HasComponent<AIInput>(Slot(-3).Avatar) || em.HasComponent<AlwaysStaggered>(Slot(-3).Avatar));
+        Assert.Equal(9f, em.GetComponentData<AlwaysStaggered>(Slot(-2).Avatar).minStrength);
+        Assert.False(em.HasComponent<AIInput>(Slot(-2).Avatar));
+        Assert.Equal(PlayerInput.ButtonState.State.Held, em.GetComponentData<AIInput>(Slot(-1).Avatar).Value.jumpButtonState.state);
+        Entity human = Slot(0).Avatar;
+        Assert.False(em.HasComponent<AIPlayerComponent>(human));
+        Assert.Equal(0, em.GetComponentData<LocalPlayerInput>(human).controllerId);
+        Assert.Equal("P1", AvatarOf(Slot(0)).GetComponent<TextMeshPro>().text);
+        Assert.Equal(Slot(0).Color, em.GetComponentData<PlayerColor>(human).Value);
+        Assert.Same(library, AvatarOf(Slot(0)).GetComponentInChildren<tk2dSpriteAnimator>().Library);
+    }
+
+    // ---- G2 lives counter ----
+
+    static GameObject Counter(LocalPlayerDataComponent slot) =>
+        (GameObject)typeof(LocalPlayerDataComponent).GetField("UiContainer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(slot);
+    static string Shown(LocalPlayerDataComponent slot) => Counter(slot).GetComponentInChildren<TextMeshProUGUI>(true).text.Split('\n')[0];
+    static Image[] Images(LocalPlayerDataComponent slot) => Counter(slot).GetComponentsInChildren<Image>(true);
+
+    [Fact]
+    public void LivesCounterShowsTheLifeInPlayShakesOnChangeAndShrinksAwayAtGameOver() {
+        Start(1);
+        ReInput.players.GetPlayer(0).isPlaying = true;
+        Run(2);
+        LocalPlayerDataComponent player = Slot(0);
+        Assert.True(Counter(player).activeSelf);
+        Assert.Equal("5", Shown(player)); // 4 left and the one in play
+        Assert.EndsWith("P1", Counter(player).GetComponentInChildren<TextMeshProUGUI>(true).text);
+        Assert.Equal(1f, Images(player)[0].fillAmount);
+        Assert.Equal(new Color(1f, 0f, 0f, 0.5f), Images(player)[0].color);
+        Assert.Equal(Color.clear, Images(player)[1].color); // black outline: no border
+        Run(90);
+        Assert.Equal(Vector3.zero, Images(player)[0].transform.localPosition);
+        Kill(player);
+        Run(3);
+        Assert.Equal("4", Shown(player)); // respawn has begun
+        Assert.Equal(0.8f, Images(player)[0].fillAmount, 4);
+        Assert.NotEqual(Vector3.zero, Images(player)[0].transform.localPosition);
+        Assert.True(Counter(player).GetComponentInChildren<ParticleSystem>().isPlaying);
+        Slot(-1).remainingLives = 0;
+        Kill(Slot(-1));
+        Run(3);
+        Assert.True(Settings.gameOver);
+        Assert.True(Counter(player).transform.localScale.x < 0.99f); // the winner's counter leaves too
+        Run(240);
+        Assert.False(Counter(Slot(-1)).activeSelf);
+    }
+
+    [Fact]
+    public void LivesCounterWaitsForItsCanvasTakesOutlinesFromTheSettingsAndNeverFillsBelowOneStock() {
+        slots = Program.BuildScene(1);
+        GameObject stock = GameObject.FindGameObjectWithTag("StockContainer");
+        stock.tag = "Untagged";
+        UnityEngine.Object.FindObjectOfType<GameSettings>().OutlineColorChoices[0] = Color.blue;
+        Game.Load();
+        Run(2);
+        Assert.Null(Counter(Slot(0)));
+        stock.tag = "StockContainer";
+        Run(1);
+        Assert.False(Counter(Slot(0)).activeSelf); // not playing
+        Assert.Equal(new Color(0f, 0f, 1f, 0.5f), Images(Slot(0))[1].color);
+        Assert.Equal(new Color(0.8f, 0f, 0f, 0.5f), Images(Slot(-1))[1].color);
+        ReInput.players.GetPlayer(0).isPlaying = true;
+        Run(2);
+        Assert.True(Counter(Slot(0)).activeSelf);
+        Kill(Slot(0));
+        Run(1);
+        Slot(0).ShouldRemove = true;
+        Run(2);
+        Assert.Equal("0", Shown(Slot(0)));
+        Assert.Equal(0.2f, Images(Slot(0))[0].fillAmount, 4);
+    }
+}
