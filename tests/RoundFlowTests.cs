@@ -25,6 +25,7 @@ public class RoundFlowTests : IDisposable {
 
     public RoundFlowTests() {
         Game.Reset();
+        ResetJoinSingletons();
         VirtualInput.Install(typeof(JoystickInputManager).Assembly);
         VirtualInput.Reset();
         Console.SetError(errors);
@@ -33,6 +34,7 @@ public class RoundFlowTests : IDisposable {
     public void Dispose() {
         Console.SetError(stderr);
         Game.Reset();
+        ResetJoinSingletons();
         VirtualInput.Reset();
     }
 
@@ -224,5 +226,123 @@ public class RoundFlowTests : IDisposable {
         Run(2);
         Assert.Equal("0", Shown(Slot(0)));
         Assert.Equal(0.2f, Images(Slot(0))[0].fillAmount, 4);
+    }
+
+    // ---- G3 joining ----
+
+    const int BtnStart = 315;
+
+    static void ResetJoinSingletons() {
+        foreach (Type t in new[] { typeof(PressStartToJoin), typeof(PressStartToJoinAlt) })
+            t.GetField("created", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+    }
+
+    static int Pad() => VirtualInput.Add(new VirtualDeviceSpec {
+        Name = "Pad", Vendor = 0x045e, Product = 0x028e,
+        Keys = new[] { 304, 305, 307, 308, 310, 311, 314, BtnStart, 316, 317, 318 },
+        Axes = new[] { new AbsAxis(0, -32768, 32767), new AbsAxis(1, -32768, 32767) }
+    });
+
+    void PressStart(int pad) {
+        VirtualInput.Key(pad, BtnStart, true);
+        Run(1);
+        VirtualInput.Key(pad, BtnStart, false);
+        Run(1);
+    }
+
+    void PressReturn() {
+        Input.SetKey(KeyCode.Return, true);
+        Run(1);
+        Input.SetKey(KeyCode.Return, false);
+        Run(1);
+    }
+
+    static Player P(int id) => id < 0 ? ReInput.players.GetSystemPlayer() : ReInput.players.GetPlayer(id);
+    static bool Holds(int player, int pad) => new List<Joystick>(P(player).controllers.Joysticks).Exists(j => j.id == ReInput.controllers.Joysticks[pad].id);
+
+    [Fact]
+    public void PressingStartOnAPadGivesTheNextPlayerThatPadAndAnAvatar() {
+        int pad = Pad();
+        Start(1);
+        Run(1);
+        Assert.True(Holds(-1, 0));
+        PressStart(pad);
+        Assert.True(P(0).isPlaying);
+        Assert.True(Holds(0, 0));
+        Assert.False(Holds(-1, 0));
+        Run(1);
+        Assert.True(Spawned(Slot(0)));
+    }
+
+    [Fact]
+    public void TheKeyboardJoinsOnceAndPadsJoinAfterItUpToMaxPlayers() {
+        int first = Pad(), second = Pad();
+        slots = Program.BuildScene(0);
+        UnityEngine.Object.FindObjectOfType<PressStartToJoin>().maxPlayers = 2;
+        Game.Load();
+        Run(1);
+        PressReturn();
+        Assert.True(P(0).isPlaying && P(0).controllers.hasKeyboard && P(0).controllers.hasMouse);
+        PressReturn(); // the system player's keyboard assignment map is off now
+        Assert.False(P(1).isPlaying);
+        PressStart(second);
+        Assert.True(P(1).isPlaying && Holds(1, 1));
+        PressStart(first); // at maxPlayers nothing more joins
+        Assert.False(P(2).isPlaying);
+        Assert.True(Holds(-1, 0));
+    }
+
+    [Fact]
+    public void AReconnectingPadStaysWithItsPlayerAndRemovedOrClearedPadsGoBackToTheSystemPlayer() {
+        int pad = Pad();
+        Pad();
+        Start(0);
+        Run(1);
+        PressStart(pad);
+        var join = UnityEngine.Object.FindObjectOfType<PressStartToJoin>();
+        VirtualInput.Remove(pad);
+        RunUntil(() => ReInput.controllers.joystickCount == 1);
+        pad = Pad();
+        RunUntil(() => ReInput.controllers.joystickCount == 2);
+        Assert.True(Holds(0, 1) && !Holds(-1, 1));
+        int fresh = Pad();
+        RunUntil(() => ReInput.controllers.joystickCount == 3);
+        Assert.True(Holds(-1, 2));
+        join.RemovePlayer(0);
+        Assert.False(P(0).isPlaying);
+        Assert.True(Holds(-1, 1) && !Holds(0, 1));
+        PressStart(fresh); // the counter went back, so player 0 joins again
+        Assert.True(P(0).isPlaying && Holds(0, 2));
+        PressReturn();
+        Assert.True(P(1).controllers.hasKeyboard);
+        join.ClearAllControllers();
+        Assert.True(Holds(-1, 2) && !Holds(0, 2));
+        PressReturn(); // the keyboard is heard by the system player again and the counter is back at 0
+        Assert.True(P(0).controllers.hasKeyboard);
+    }
+
+    void RunUntil(Func<bool> condition) {
+        for (int i = 0; i < 300 && !condition(); i++) { System.Threading.Thread.Sleep(10); Run(1); }
+        Assert.True(condition());
+    }
+
+    [Fact]
+    public void TheAltJoinerGivesPadsToPlayersUpToMaxPlayersAndKeepsThemOnReconnect() {
+        int pad = Pad(), other = Pad();
+        slots = Program.BuildScene(0);
+        UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<PressStartToJoin>().gameObject);
+        new GameObject("Alt").AddComponent<PressStartToJoinAlt>().maxPlayers = 1;
+        Game.Load();
+        Run(1);
+        Assert.True(Holds(-1, 0) && Holds(-1, 1));
+        PressStart(pad);
+        Assert.True(P(0).isPlaying && Holds(0, 0));
+        PressStart(other);
+        Assert.False(P(1).isPlaying);
+        VirtualInput.Remove(pad);
+        RunUntil(() => ReInput.controllers.joystickCount == 1);
+        Pad();
+        RunUntil(() => ReInput.controllers.joystickCount == 2);
+        Assert.True(Holds(0, 1) && !Holds(-1, 1));
     }
 }
