@@ -345,4 +345,134 @@ public class RoundFlowTests : IDisposable {
         RunUntil(() => ReInput.controllers.joystickCount == 2);
         Assert.True(Holds(0, 1) && !Holds(-1, 1));
     }
+
+    // ---- G4 menu texts ----
+
+    static (Slider, T) Menu<T>(float max, float value) where T : MonoBehaviour {
+        var slider = new GameObject("Slider").AddComponent<Slider>();
+        slider.maxValue = max;
+        slider.value = value;
+        var text = new GameObject("Text", typeof(TextMeshProUGUI)).AddComponent<T>();
+        typeof(T).GetField("parent").SetValue(text, slider);
+        slider.onValueChanged.AddListener((UnityEngine.Events.UnityAction<float>)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<float>), text, "ChangeStocktext"));
+        return (slider, text);
+    }
+
+    static string Text(MonoBehaviour menu) => menu.GetComponent<TextMeshProUGUI>().text;
+
+    [Fact]
+    public void MenuTextsShowTheirSlidersTruncatedAndTheLevelWithArrowsExceptAtTheEnds() {
+        var (playersSlider, players) = Menu<UpdateNumberOfPlayersText>(8f, 2.7f);
+        var (stockSlider, stock) = Menu<UpdateStockText>(10f, 3f);
+        var (levelSlider, level) = Menu<UpdateSelectedLevelText>(2f, 0f);
+        level.LevelNames = new[] { "Arena", "Caves", "Sky" };
+        levelSlider.value = 1f; // before Start there is no text to write to
+        levelSlider.value = 0f;
+        Game.Load();
+        Run(1);
+        Assert.Equal("Players: 2", Text(players));
+        Assert.Equal("Stock: 3", Text(stock));
+        Assert.Equal("Level:   Arena >", Text(level));
+        playersSlider.value = 3.9f;
+        stockSlider.value = 4.5f;
+        levelSlider.value = 1f;
+        Assert.Equal("Players: 3", Text(players));
+        Assert.Equal("Stock: 4", Text(stock));
+        Assert.Equal("Level: < Caves >", Text(level));
+        levelSlider.value = 2f;
+        Assert.Equal("Level: < Sky  ", Text(level));
+    }
+
+    // ---- G5 spawn helpers ----
+
+    [Fact]
+    public void TheRecoveryPlatformTakesThePlayersColourThenDetachesDriftsUpFadesAndIsCulled() {
+        Start(1);
+        GameObject prefab = Settings.PlayerPrefab;
+        var sprite = new GameObject("Platform");
+        sprite.transform.SetParent(prefab.transform);
+        var platformSprite = sprite.AddComponent<SpriteRenderer>();
+        prefab.AddComponent<RecoveryPlatformComponent>().platformSprite = platformSprite;
+        Run(2);
+        var platform = AvatarOf(Slot(-1)).GetComponent<RecoveryPlatformComponent>();
+        SpriteRenderer shown = platform.platformSprite;
+        Assert.NotSame(platformSprite, shown);
+        Assert.Equal(Slot(-1).Color, shown.color);
+        Assert.Same(platform.transform, platform.platformTransform.parent);
+        Game.Em.RemoveComponent<AwaitingInput>(Slot(-1).Avatar);
+        float y = platform.platformTransform.position.y;
+        Run(10);
+        Assert.Null(platform.platformTransform.parent);
+        Assert.True(platform.platformTransform.position.y > y + 0.5f);
+        Assert.True(shown.color.a < 0.5f);
+        Assert.False(platform.hasBeenCulled);
+        Run(55);
+        Assert.True(platform.hasBeenCulled);
+        Assert.True(shown == null);
+    }
+
+    static GameObject Capsule(Vector2 at, Vector2 velocity) {
+        var go = new GameObject("Capsule", typeof(RespawnCapsuleComponent), typeof(GroundDistanceDataComponent));
+        go.AddComponent<Position2DComponent>().Value = new Position2D { Value = new Unity.Mathematics.float2(at.x, at.y) };
+        go.AddComponent<VelocityComponent>().Value = new Velocity(velocity);
+        return go;
+    }
+
+    void CapsuleScene() {
+        slots = Program.BuildScene(0);
+        var hit = GameObject.CreatePrefab("Hit");
+        var visuals = hit.AddComponent<FireballHitVisuals>();
+        var ps = new GameObject("Particles");
+        ps.transform.SetParent(hit.transform);
+        typeof(FireballHitVisuals).GetField("ps", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(visuals, ps.AddComponent<ParticleSystem>());
+        UnityEngine.Object.FindObjectOfType<GameSettings>().FireballHitPrefab = hit;
+    }
+
+    [Fact]
+    public void ARespawnCapsuleHittingTheFloorMakesALargeGroundHitStopsAndIsReadyForRespawn() {
+        CapsuleScene();
+        GameObject capsule = Capsule(new Vector2(0f, -4f), new Vector2(0f, -60f));
+        Game.Load();
+        Run(1);
+        Entity e = Game.EntityOf(capsule);
+        Assert.True(Game.Em.HasComponent<ReadyForRespawn>(e));
+        Assert.Equal(Vector2.zero, Game.Em.GetComponentData<Velocity>(e).asVector2());
+        Assert.Equal(-6.5f, Game.Em.GetComponentData<Position2D>(e).Value.y, 3);
+        Assert.False(Game.Em.HasComponent<HitLocked>(e));
+        var hits = UnityEngine.Object.FindObjectsOfType<FireballHitVisuals>();
+        Assert.Single(hits);
+        Assert.Equal(Vector3.one * 3f, hits[0].transform.localScale);
+        Game.Em.SetComponentData(e, new Velocity(new Vector2(0f, -60f)));
+        Run(1);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<FireballHitVisuals>()); // a ready capsule is left alone
+    }
+
+    [Fact]
+    public void ARespawnCapsuleHittingAPlayerBlastsItAndHitLocksOnAHitAtTheEndOfItsTravel() {
+        CapsuleScene();
+        GameObject capsule = Capsule(Vector2.zero, new Vector2(60f, 0f));
+        var player = new GameObject("Player", typeof(StaminaComponent));
+        player.layer = 9;
+        player.transform.position = new Vector3(2.45f, 0f, 0f);
+        player.AddComponent<BoxCollider2D>().size = Vector2.one;
+        Game.Load();
+        Run(1);
+        Entity e = Game.EntityOf(capsule);
+        Assert.Equal(180f, Game.Em.GetComponentData<AttackLanded>(Game.EntityOf(player)).AttackStrength);
+        Assert.Equal(0.5f, Game.Em.GetComponentData<HitLocked>(e).Scale);
+        Assert.False(Game.Em.HasComponent<ReadyForRespawn>(e));
+        Assert.Equal(60f, Game.Em.GetComponentData<Velocity>(e).x);
+    }
+
+    [Fact]
+    public void AnEntityTakesItsPositionFromItsTransformOnce() {
+        var go = Game.Entity("Thing");
+        go.transform.position = new Vector3(3f, 4f, 1f);
+        Game.Load();
+        Run(1);
+        Assert.Equal(new Unity.Mathematics.float2(3f, 4f), Game.Em.GetComponentData<Position2D>(Game.EntityOf(go)).Value);
+        go.transform.position = new Vector3(7f, 7f, 0f);
+        Run(1);
+        Assert.Equal(new Unity.Mathematics.float2(3f, 4f), Game.Em.GetComponentData<Position2D>(Game.EntityOf(go)).Value);
+    }
 }
