@@ -10,7 +10,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Receives the spawn system's Cleanup message on an avatar.</summary>
-public class CleanupProbe : MonoBehaviour {
+public class RoundFlowCleanupProbe : MonoBehaviour {
     public int calls;
     void Cleanup() { calls++; }
 }
@@ -41,9 +41,9 @@ public class RoundFlowTests : IDisposable {
     static GameSettings Settings => CRBootstrap.Settings;
     static string Announced => Settings.announcement.text;
 
-    /// <summary>The start's scene with the given CPUs (ids -cpus..-1) and player 0, in build index scene.</summary>
     LocalPlayerDataComponent Slot(int id) => slots.Find(s => s.ControllerId == id);
 
+    /// <summary>The start's scene with the given CPUs (ids -cpus..-1) and player 0, in build index scene.</summary>
     void Start(int cpus, int scene = 1, int maxStock = 5) {
         slots = Program.BuildScene(cpus);
         UnityEngine.SceneManagement.SceneManager.SetBuildIndex(scene);
@@ -126,7 +126,7 @@ public class RoundFlowTests : IDisposable {
         Start(1, scene: 0);
         Run(1);
         GameObject avatar = AvatarOf(Slot(-1));
-        var probe = avatar.AddComponent<CleanupProbe>();
+        var probe = avatar.AddComponent<RoundFlowCleanupProbe>();
         Slot(-1).ShouldRemove = true;
         Run(1);
         Assert.Equal(1, probe.calls);
@@ -198,7 +198,7 @@ public class RoundFlowTests : IDisposable {
         Kill(Slot(-1));
         Run(3);
         Assert.True(Settings.gameOver);
-        Assert.True(Counter(player).transform.localScale.x < 0.99f); // the winner's counter leaves too
+        Assert.True(Counter(player).transform.localScale.x < 0.99f); // game over sends the winner's counter off as well
         Run(240);
         Assert.False(Counter(Slot(-1)).activeSelf);
     }
@@ -327,18 +327,22 @@ public class RoundFlowTests : IDisposable {
     }
 
     [Fact]
-    public void TheAltJoinerGivesPadsToPlayersUpToMaxPlayersAndKeepsThemOnReconnect() {
+    public void TheAltJoinerGivesPadsAndTheKeyboardToPlayersUpToMaxPlayersAndKeepsPadsOnReconnect() {
         int pad = Pad(), other = Pad();
         slots = Program.BuildScene(0);
         UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<PressStartToJoin>().gameObject);
-        new GameObject("Alt").AddComponent<PressStartToJoinAlt>().maxPlayers = 1;
+        new GameObject("Alt").AddComponent<PressStartToJoinAlt>().maxPlayers = 2;
         Game.Load();
         Run(1);
         Assert.True(Holds(-1, 0) && Holds(-1, 1));
         PressStart(pad);
         Assert.True(P(0).isPlaying && Holds(0, 0));
+        P(-1).controllers.hasKeyboard = true; // Alt leaves the keyboard to the configuration
+        PressReturn();
+        Assert.True(P(1).isPlaying && P(1).controllers.hasKeyboard);
         PressStart(other);
-        Assert.False(P(1).isPlaying);
+        Assert.False(P(2).isPlaying);
+        Assert.True(Holds(-1, 1));
         VirtualInput.Remove(pad);
         RunUntil(() => ReInput.controllers.joystickCount == 1);
         Pad();
