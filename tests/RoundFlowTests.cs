@@ -198,7 +198,7 @@ public class RoundFlowTests : IDisposable {
         Kill(Slot(-1));
         Run(3);
         Assert.True(Settings.gameOver);
-        Assert.True(Counter(player).transform.localScale.x < 0.99f); // game over sends the winner's counter off as well
+        Assert.True(Counter(player).transform.localScale.x < 0.99f); // at game over even the winner's counter is pulled smaller
         Run(240);
         Assert.False(Counter(Slot(-1)).activeSelf);
     }
