@@ -25,8 +25,6 @@ public class RoundFlowTests : IDisposable {
 
     public RoundFlowTests() {
         Game.Reset();
-        ResetJoinSingletons();
-        VirtualInput.Install(typeof(JoystickInputManager).Assembly);
         VirtualInput.Reset();
         Console.SetError(errors);
     }
@@ -34,7 +32,6 @@ public class RoundFlowTests : IDisposable {
     public void Dispose() {
         Console.SetError(stderr);
         Game.Reset();
-        ResetJoinSingletons();
         VirtualInput.Reset();
     }
 
@@ -231,11 +228,6 @@ public class RoundFlowTests : IDisposable {
     // ---- G3 joining ----
 
     const int BtnStart = 315;
-
-    static void ResetJoinSingletons() {
-        foreach (Type t in new[] { typeof(PressStartToJoin), typeof(PressStartToJoinAlt) })
-            t.GetField("created", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-    }
 
     static int Pad() => VirtualInput.Add(new VirtualDeviceSpec {
         Name = "Pad", Vendor = 0x045e, Product = 0x028e,
