@@ -329,7 +329,6 @@ public class RoundFlowTests : IDisposable {
         Assert.True(Holds(-1, 0) && Holds(-1, 1));
         PressStart(pad);
         Assert.True(P(0).isPlaying && Holds(0, 0));
-        P(-1).controllers.hasKeyboard = true; // Alt leaves the keyboard to the configuration
         PressReturn();
         Assert.True(P(1).isPlaying && P(1).controllers.hasKeyboard);
         PressStart(other);

@@ -34,7 +34,7 @@ namespace Rewired {
             this.id = id;
             name = data.name;
             isPlaying = data.startPlaying;
-            controllers = new ControllerHelper();
+            controllers = new ControllerHelper { hasKeyboard = data.hasKeyboard, hasMouse = data.hasMouse };
             foreach (UserData.PlayerMap map in data.maps) controllers.maps.LoadMap(map.controller, 0, map.category, "Default", map.enabled);
         }
 
@@ -125,7 +125,7 @@ namespace Rewired {
 namespace Rewired.Data {
     public partial class UserData {
         public class PlayerMap { public ControllerType controller { get; set; } public string category { get; set; } public bool enabled { get; set; } }
-        public class PlayerData { public string name { get; set; } public bool system { get; set; } public bool startPlaying { get; set; } public List<PlayerMap> maps { get; set; } = new List<PlayerMap>(); }
+        public class PlayerData { public string name { get; set; } public bool system { get; set; } public bool startPlaying { get; set; } public bool hasKeyboard { get; set; } public bool hasMouse { get; set; } public List<PlayerMap> maps { get; set; } = new List<PlayerMap>(); }
         public class MapData { public ControllerType controller { get; set; } public string category { get; set; } public Dictionary<string, string> buttons { get; set; } = new Dictionary<string, string>(); }
 
         public List<string> actions = new List<string>();
