@@ -10,9 +10,7 @@ public static class GroundHitSpawnSystem {
 	/// A hit facing direction, tinted with color; it lasts and reaches duration (seconds, units).
 	/// </summary>
 	public static void SpawnFireballHit(BlastSpawnData data) {
-		GameObject go = Object.Instantiate(CRBootstrap.Settings.FireballHitPrefab, data.position, Quaternion.LookRotation(Vector3.forward, data.direction));
-		go.GetComponent<FireballHitVisuals>().SetColor(data.color);
-		Object.Destroy(go, data.duration);
+		SpawnTintedHit(data.position, Quaternion.LookRotation(Vector3.forward, data.direction), data.color, data.duration);
 		PlayerAttackSpawnSystem.Attack(new PlayerAttackSpawnData {
 			position = data.position,
 			radius = data.duration,
@@ -33,10 +31,7 @@ public static class GroundHitSpawnSystem {
 	/// effects grid and, unless skipAttack, attacks within strength units.
 	/// </summary>
 	public static void SpawnGroundHit(GroundHitSpawnData data) {
-		GameObject go = Object.Instantiate(CRBootstrap.Settings.FireballHitPrefab, data.position, Quaternion.LookRotation(Vector3.forward, data.normal));
-		go.transform.localScale *= data.strength;
-		go.GetComponent<FireballHitVisuals>().SetColor(Color.white);
-		Object.Destroy(go, 1f);
+		SpawnTintedHit(data.position, Quaternion.LookRotation(Vector3.forward, data.normal), Color.white, 1f).transform.localScale *= data.strength;
 		if (CRBootstrap.Settings.fxGrid != null) {
 			CRBootstrap.Settings.fxGrid.AddGridForce(data.position, data.normal * data.strength, data.strength * 2f, Color.white, false);
 		}
@@ -61,20 +56,20 @@ public static class GroundHitSpawnSystem {
 	/// An orange hit for one second.
 	/// </summary>
 	public static GameObject SpawnFireHit(Vector3 position, Quaternion rotation) {
-		return SpawnTintedHit(position, rotation, new Color(1f, 0.5f, 0f));
+		return SpawnTintedHit(position, rotation, new Color(1f, 0.5f, 0f), 1f);
 	}
 
 	/// <summary>
 	/// A red hit for one second.
 	/// </summary>
 	public static GameObject SpawnOtherHit(Vector3 position, Quaternion rotation) {
-		return SpawnTintedHit(position, rotation, Color.red);
+		return SpawnTintedHit(position, rotation, Color.red, 1f);
 	}
 
-	static GameObject SpawnTintedHit(Vector3 position, Quaternion rotation, Color color) {
+	static GameObject SpawnTintedHit(Vector3 position, Quaternion rotation, Color color, float duration) {
 		GameObject go = Object.Instantiate(CRBootstrap.Settings.FireballHitPrefab, position, rotation);
 		go.GetComponent<FireballHitVisuals>().SetColor(color);
-		Object.Destroy(go, 1f);
+		Object.Destroy(go, duration);
 		return go;
 	}
 }

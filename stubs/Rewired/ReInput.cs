@@ -64,7 +64,7 @@ namespace Rewired {
     }
 
     public class ControllerHelper {
-        internal readonly List<Joystick> joysticks = new List<Joystick>();
+        internal List<Joystick> joysticks = new List<Joystick>();
         public IList<Joystick> Joysticks { get { return joysticks.AsReadOnly(); } }
         public int joystickCount { get { return joysticks.Count; } }
     }
@@ -84,18 +84,11 @@ namespace Rewired {
         public static void Initialize(UserData userData) {
             Shutdown();
             UserData = userData;
-            controllers = new ControllerHelper();
             players = new PlayerHelper(userData);
             host = new PlatformInputManagerHost(userData.ConfigVars);
-            host.Connected += joystick => {
-                controllers.joysticks.Add(joystick);
-                ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(joystick.name, joystick.id, ControllerType.Joystick));
-            };
-            host.Disconnected += joystick => {
-                controllers.joysticks.Remove(joystick);
-                ControllerDisconnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(joystick.name, joystick.id, ControllerType.Joystick));
-            };
-            controllers.joysticks.AddRange(host.joysticks);
+            controllers = new ControllerHelper { joysticks = host.joysticks };
+            host.Connected += joystick => ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(joystick.name, joystick.id, ControllerType.Joystick));
+            host.Disconnected += joystick => ControllerDisconnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(joystick.name, joystick.id, ControllerType.Joystick));
         }
 
         public static void Update() {
