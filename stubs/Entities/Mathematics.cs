@@ -53,7 +53,6 @@ namespace Unity.Mathematics {
         public static float dot(float2 a, float2 b) => a.x * b.x + a.y * b.y;
         public static float length(float2 v) => (float)Math.Sqrt(dot(v, v));
         public static float distance(float2 a, float2 b) => length(b - a);
-        public static float2 normalize(float2 v) => v / length(v);
         public static float2 normalizesafe(float2 v, float2 defaultvalue = default) { float l = dot(v, v); return l > 1.17549435e-38f ? v / (float)Math.Sqrt(l) : defaultvalue; }
     }
 }

@@ -31,8 +31,6 @@ namespace SonicBloom.Koreo {
 
         readonly List<Koreography> loaded = new List<Koreography>();
         readonly Dictionary<string, List<Delegate>> callbacks = new Dictionary<string, List<Delegate>>();
-        int musicSampleTime;
-        int musicSampleRate;
 
         void Awake() {
             if (Instance == null) {
@@ -68,35 +66,11 @@ namespace SonicBloom.Koreo {
             list.Add(callback);
         }
 
-        public void UnregisterForEvents(string eventID, KoreographyEventCallback callback) {
-            Unregister(eventID, callback);
-        }
-
-        public void UnregisterForEvents(string eventID, KoreographyEventCallbackWithTime callback) {
-            Unregister(eventID, callback);
-        }
-
-        void Unregister(string eventID, Delegate callback) {
-            List<Delegate> list;
-            if (callbacks.TryGetValue(eventID, out list)) {
-                list.Remove(callback);
-            }
-        }
-
         // Drops every callback whose target is obj.
         public void UnregisterForAllEvents(object obj) {
             foreach (List<Delegate> list in callbacks.Values) {
                 list.RemoveAll(d => d.Target == obj);
             }
-        }
-
-        // The sample time last reported for a clip that has Koreography loaded, and its rate.
-        public int GetMusicSampleTime() {
-            return musicSampleTime;
-        }
-
-        public int GetMusicSampleRate() {
-            return musicSampleRate;
         }
 
         // The clip's audio played the samples from startTime up to endTime (not included) this frame.
@@ -105,8 +79,6 @@ namespace SonicBloom.Koreo {
                 if (koreo.SourceClipName != clipName) {
                     continue;
                 }
-                musicSampleTime = endTime;
-                musicSampleRate = koreo.SampleRate;
                 int delay = (int)(EventDelayInSeconds * koreo.SampleRate);
                 foreach (KoreographyTrackBase track in koreo.Tracks) {
                     List<Delegate> list;

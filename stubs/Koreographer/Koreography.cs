@@ -62,10 +62,6 @@ namespace SonicBloom.Koreo {
             events.Insert(i + 1, evt);
         }
 
-        public List<KoreographyEvent> GetAllEvents() {
-            return new List<KoreographyEvent>(events);
-        }
-
         // The events that touch the samples from startSample up to, not including, endSample.
         public List<KoreographyEvent> GetEventsInRange(int startSample, int endSample) {
             return events.FindAll(e => e.StartSample < endSample && e.EndSample >= startSample);

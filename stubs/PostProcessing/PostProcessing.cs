@@ -27,7 +27,6 @@ namespace UnityEngine.Rendering.PostProcessing {
     [Serializable]
     public class ParameterOverride<T> {
         public T value;
-        public bool overrideState;
 
         public static implicit operator T(ParameterOverride<T> prop) {
             return prop.value;

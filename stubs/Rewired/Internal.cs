@@ -103,7 +103,6 @@ namespace Rewired {
         protected Action _SystemDeviceConnectedEvent, _SystemDeviceDisconnectedEvent;
         public event Action<BridgedController> DeviceConnectedEvent { add { _DeviceConnectedEvent += value; } remove { _DeviceConnectedEvent -= value; } }
         public event Action<ControllerDisconnectedEventArgs> DeviceDisconnectedEvent { add { _DeviceDisconnectedEvent += value; } remove { _DeviceDisconnectedEvent -= value; } }
-        public event Action<UpdateControllerInfoEventArgs> UpdateControllerInfoEvent { add { _UpdateControllerInfoEvent += value; } remove { _UpdateControllerInfoEvent -= value; } }
         public abstract int deviceCount { get; }
         public abstract PlatformInputManager primaryInputManager { get; }
         public abstract IInputSource inputSource { get; }

@@ -49,7 +49,6 @@ namespace Rewired {
         }
 
         public long? systemId { get { return source.systemId; } }
-        public Guid deviceInstanceGuid { get { return source.instanceGuid; } }
         public int axisCount { get { return data.axisCount; } }
         public int buttonCount { get { return data.buttonCount; } }
         public float GetAxis(int index) { return data.axisValues[index]; }
@@ -77,7 +76,6 @@ namespace Rewired {
         public static Platform currentPlatform { get { return Platform.Linux; } }
         public static ControllerHelper controllers { get; private set; } = new ControllerHelper();
         public static PlayerHelper players { get; private set; }
-        public static bool isReady { get { return host != null; } }
         public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
         public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
 

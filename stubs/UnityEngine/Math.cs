@@ -233,7 +233,6 @@ namespace UnityEngine {
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-        public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0f;
         public static float Repeat(float t, float len) => Clamp(t - Floor(t / len) * len, 0f, len);
 
         // Classic 2D gradient noise, mapped to about 0..1 like Unity's.

@@ -129,8 +129,6 @@ namespace UnityEngine {
         [NonSerialized] internal bool started;
         [NonSerialized] internal int order;
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopCoroutine(IEnumerator routine) => Engine.coroutines.ForEach(c => { if (c.root == routine) c.done = true; });
     }
 
     public class ScriptableObject : Object {
@@ -177,8 +175,6 @@ namespace UnityEngine {
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Transform parent { get => par; set => SetParent(value, true); }
         public Transform root { get { var t = this; while (t.par != null) t = t.par; return t; } }
-        public int childCount => kids.Count;
-        public Transform GetChild(int index) => kids[index];
         public void SetParent(Transform p, bool worldPositionStays = true) {
             if (p == par) return;
             Vector3 wp = position, ws = lossyScale; Quaternion wr = rotation; bool was = go.activeInHierarchy;
@@ -190,7 +186,6 @@ namespace UnityEngine {
             }
             if (was != go.activeInHierarchy) Engine.RefreshHierarchy(go);
         }
-        public void DetachChildren() { foreach (var k in kids.ToArray()) k.SetParent(null, true); }
         public Transform Find(string n) {
             var t = this;
             foreach (var part in n.Split('/')) { t = t.kids.Find(k => k.go.name == part); if (t == null) return null; }

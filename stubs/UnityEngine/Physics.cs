@@ -16,7 +16,6 @@ namespace UnityEngine {
         internal static void Reset() { names = new string[32]; names[0] = "Default"; names[1] = "TransparentFX"; names[2] = "Ignore Raycast"; names[4] = "Water"; names[5] = "UI"; }
         public static void SetLayerName(int layer, string name) => names[layer] = name;
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
-        public static int GetMask(params string[] layerNames) { int m = 0; foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
         static LayerMask() => Reset();
     }
 
@@ -190,7 +189,6 @@ namespace UnityEngine {
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => First(CastAll(origin, direction, distance, 0, layerMask));
         public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Fill(CastAll(origin, direction, distance, 0, layerMask), results);
-        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers) => First(CastAll(start, end - start, (end - start).magnitude, 0, layerMask));
         public static int LinecastNonAlloc(Vector2 start, Vector2 end, RaycastHit2D[] results, int layerMask = DefaultRaycastLayers) => Fill(CastAll(start, end - start, (end - start).magnitude, 0, layerMask), results);
         public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => First(CastAll(origin, direction, distance, radius, layerMask));
         public static RaycastHit2D[] CircleCastAll(Vector2 origin, float radius, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => CastAll(origin, direction, distance, radius, layerMask).ToArray();
@@ -257,8 +255,8 @@ namespace UnityEngine {
     }
 
     public sealed class Rigidbody : Component {
-        [NonSerialized] public Vector3 velocity, angularVelocity;
-        public bool isKinematic, useGravity = true;
+        [NonSerialized] public Vector3 velocity;
+        public bool isKinematic;
         public float mass = 1;
     }
 

@@ -31,7 +31,6 @@ namespace UnityEngine {
             float h = HalfHeight(v.z);
             return transform.rotation * new Vector3((v.x - 0.5f) * 2 * h * aspect, (v.y - 0.5f) * 2 * h, v.z) + transform.position;
         }
-        public Vector3 WorldToScreenPoint(Vector3 p) { Vector3 v = WorldToViewportPoint(p); return new Vector3(v.x * pixelWidth + rect.x * W, v.y * pixelHeight + rect.y * H, v.z); }
         public Vector3 ScreenToViewportPoint(Vector3 s) => new Vector3((s.x - rect.x * W) / pixelWidth, (s.y - rect.y * H) / pixelHeight, s.z);
         public Vector3 ScreenToWorldPoint(Vector3 s) => ViewportToWorldPoint(ScreenToViewportPoint(s));
         public Ray ScreenPointToRay(Vector3 s) {
@@ -132,7 +131,6 @@ namespace UnityEngine {
         public void SetFloat(string name, float value) => props[name] = value;
         public float GetFloat(string name) => Get(name, 0f);
         public void SetVector(string name, Vector4 value) => props[name] = value;
-        public Vector4 GetVector(string name) => Get(name, Vector4.zero);
         public void SetTexture(string name, Texture value) => props[name] = value;
         public Texture GetTexture(string name) => Get<Texture>(name, null);
         internal override Object CloneAsset() => new Material(this);
@@ -141,7 +139,6 @@ namespace UnityEngine {
     // material/materials make per-renderer copies of the shared materials on first use, as Unity does.
     public class Renderer : Component {
         public bool enabled = true;
-        public int sortingOrder;
         [SerializeField] Material[] mats = new Material[0];
         [NonSerialized] readonly List<Material> own = new List<Material>();
         public Material sharedMaterial { get => mats.Length > 0 ? mats[0] : null; set { if (mats.Length == 0) mats = new Material[1]; mats[0] = value; } }

@@ -56,11 +56,6 @@ namespace UnityEngine {
         static T Get<T>(string k, T d) => prefs.TryGetValue(k, out var v) && v is T t ? t : d;
         public static void SetFloat(string key, float value) => prefs[key] = value;
         public static float GetFloat(string key, float defaultValue = 0f) => Get(key, defaultValue);
-        public static void SetInt(string key, int value) => prefs[key] = value;
-        public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
-        public static void SetString(string key, string value) => prefs[key] = value;
-        public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
-        public static bool HasKey(string key) => prefs.ContainsKey(key);
     }
 
     public static class Resources {
@@ -98,7 +93,6 @@ namespace UnityEngine {
         public static bool GetKey(string name) => GetKey(Key(name));
         public static bool GetKeyDown(string name) => GetKeyDown(Key(name));
         public static bool GetKeyUp(string name) => GetKeyUp(Key(name));
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         // Unity's key names: "left", "a", "1", "space", "left shift", "right ctrl", "enter", "[1]", "f1" ...
@@ -118,12 +112,7 @@ namespace UnityEngine {
         }
     }
 
-    [Serializable] public class GUIStyleState { public Color textColor = Color.black; }
-    [Serializable]
-    public class GUIStyle {
-        public GUIStyleState normal = new GUIStyleState();
-        public int fontSize;
-    }
+    [Serializable] public class GUIStyle { }
     public static class GUI {
         public static readonly List<string> drawn = new List<string>();
         public static void Box(Rect position, string text, GUIStyle style) => drawn.Add(text);
@@ -148,15 +137,11 @@ namespace UnityEngine.Assertions {
     // Failures throw, as with Assert.raiseExceptions set.
     public static class Assert {
         static void That(bool ok, string message) { if (!ok) throw new AssertionException("Assertion failed. " + message); }
-        public static void IsTrue(bool condition, string message = null) => That(condition, message);
-        public static void IsFalse(bool condition, string message = null) => That(!condition, message);
         public static void AreEqual<T>(T expected, T actual, string message = null) => That(EqualityComparer<T>.Default.Equals(expected, actual), $"Expected {expected}, got {actual}. {message}");
-        public static void IsNotNull(object value, string message = null) => That(!(value == null || value is Object o && o == null), message);
     }
 }
 
 namespace UnityEngine.Experimental.PlayerLoop {
     public struct FixedUpdate { }
     public struct Update { }
-    public struct PreLateUpdate { }
 }

@@ -44,7 +44,6 @@ public class tk2dSpriteAnimator : MonoBehaviour {
     public tk2dSpriteAnimationClip CurrentClip { get { return currentClip; } }
     public tk2dSpriteAnimationClip DefaultClip { get { return Library.GetClipById(DefaultClipId); } }
     public bool Playing { get { return playing; } }
-    public int CurrentFrame { get { return (framesEntered - 1) % currentClip.frames.Length; } }
     public tk2dBaseSprite Sprite { get { return GetComponent<tk2dBaseSprite>(); } }
 
     public bool IsPlaying(string name) {
