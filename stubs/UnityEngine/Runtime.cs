@@ -9,14 +9,8 @@ namespace UnityEngine {
     public abstract class PropertyAttribute : Attribute { }
     public sealed class SerializeField : Attribute { }
     public sealed class HideInInspector : Attribute { }
-    public class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
-    public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
     public class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
-    public class SpaceAttribute : PropertyAttribute { public SpaceAttribute(float height = 8) { } }
-    public class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute(int minLines = 3, int maxLines = 3) { } }
-    public class MultilineAttribute : PropertyAttribute { public MultilineAttribute(int lines = 3) { } }
     public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
-    public sealed class ExecuteInEditMode : Attribute { }
     public sealed class DisallowMultipleComponent : Attribute { }
     public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName, int order = 0) { } }
     public sealed class HelpURLAttribute : Attribute { public HelpURLAttribute(string url) { } }
