@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using Unity.Entities;
 using Unity.Mathematics;
 using UnityEngine;
@@ -31,10 +30,6 @@ public class CameraTests {
 
     internal static void Near(Vector3 expected, Vector3 actual) {
         Assert.True((expected - actual).magnitude <= 0.001f, "expected " + expected + ", got " + actual);
-    }
-
-    internal static void Set(object target, string field, object value) {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
 
     [Fact]
@@ -159,7 +154,7 @@ public class CameraTests {
         var target = new GameObject("Target");
         target.transform.position = new Vector3(30f, -8f, 0f);
         var follow = new GameObject("Camera").AddComponent<FollowPlayer>();
-        Set(follow, "target", target.transform);
+        Game.SetField(follow, "target", target.transform);
         follow.screenBottom = -2f;
         follow.screenWidth = 10f;
         Game.Load();
@@ -226,8 +221,8 @@ public class OffscreenMarkerTests {
         var ring = new GameObject("Ring");
         ring.transform.SetParent(prefab.transform);
         var follower = prefab.AddComponent<OffscreenFollower>();
-        CameraTests.Set(follower, "_r_outerRing", ring.AddComponent<MeshRenderer>());
-        CameraTests.Set(follower, "ringTransform", ring.transform);
+        Game.SetField(follower, "_r_outerRing", ring.AddComponent<MeshRenderer>());
+        Game.SetField(follower, "ringTransform", ring.transform);
         prefab.AddComponent<GameObjectEntity>();
         follower = UnityEngine.Object.Instantiate(prefab).GetComponent<OffscreenFollower>();
         follower.SetTarget(target);
@@ -345,7 +340,7 @@ public class SmallBehaviourTests {
         keep.mix = 0.5f;
 
         var look = Add<LookAtTransform>("Look", Vector3.zero);
-        CameraTests.Set(look, "target", other);
+        Game.SetField(look, "target", other);
 
         var line = Add<LineRenderer>("Line", new Vector3(1f, 0f, 0f));
         line.useWorldSpace = false;
@@ -354,7 +349,7 @@ public class SmallBehaviourTests {
         var sprite = Add<tk2dSprite>("Sprite", Vector3.zero);
         sprite.scale = new Vector3(-2f, 1f, 1f);
         var mirror = Add<RepositionBySpriteScale>("Mirror", Vector3.zero);
-        CameraTests.Set(mirror, "ToCopy", sprite);
+        Game.SetField(mirror, "ToCopy", sprite);
 
         Game.Load();
         Engine.Frame();
@@ -401,7 +396,7 @@ public class SmallBehaviourTests {
         tinted.sharedMaterial = new Material(Shader.Find("Glow"));
         var sr = Add<SpriteRenderer>("Sprite", Vector3.zero);
         sr.color = new Color(1f, 0.5f, 0f, 1f);
-        CameraTests.Set(sr.gameObject.AddComponent<ChangeRelatedColor>(), "otherRenderer", tinted);
+        Game.SetField(sr.gameObject.AddComponent<ChangeRelatedColor>(), "otherRenderer", tinted);
 
         var frames = new[] { new tk2dSpriteAnimationFrame { triggerEvent = true }, new tk2dSpriteAnimationFrame(), new tk2dSpriteAnimationFrame() };
         var library = Add<tk2dSpriteAnimation>("Library", Vector3.zero);
@@ -426,7 +421,7 @@ public class SmallBehaviourTests {
         var charge = ps.gameObject.AddComponent<ChargeParticleComponent>();
         charge.ps = ps;
         var trail = ps.gameObject.AddComponent<PlayerTrail>();
-        CameraTests.Set(trail, "ps", ps);
+        Game.SetField(trail, "ps", ps);
 
         Game.Load();
         Engine.Frame(0.05f);

@@ -32,6 +32,11 @@ static class Game {
         return go;
     }
 
+    /// <summary>Sets a private serialized field, as the scene's inspector data would.</summary>
+    public static void SetField(object target, string field, object value) {
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+    }
+
     public static Entity EntityOf(GameObject go) {
         return go.GetComponent<GameObjectEntity>().Entity;
     }

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using Unity.Entities;
 using Unity.Mathematics;
 using UnityEngine;
@@ -24,7 +23,6 @@ public class HazardTests : IDisposable {
     static Vector3 V3(float x, float y, float z) => new Vector3(x, y, z);
     static FireballHitVisuals[] Hits() => Object.FindObjectsOfType<FireballHitVisuals>();
     static Color Tint(Component c) => c.GetComponent<ParticleSystem>().main.startColor.gradient.colorKeys[0].color;
-    static void Set(object o, string field, object value) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
     static void Near(Vector2 expected, Vector2 actual, float tolerance = 1e-3f) =>
         Assert.True((expected - actual).magnitude < tolerance, "expected " + expected + ", got " + actual);
 
@@ -37,7 +35,7 @@ public class HazardTests : IDisposable {
         settings.playerMask = 1 << 9;
         settings.groundMask = 1 << 8;
         settings.FireballHitPrefab = GameObject.CreatePrefab("FireballHit");
-        Set(settings.FireballHitPrefab.AddComponent<FireballHitVisuals>(), "ps", settings.FireballHitPrefab.AddComponent<ParticleSystem>());
+        Game.SetField(settings.FireballHitPrefab.AddComponent<FireballHitVisuals>(), "ps", settings.FireballHitPrefab.AddComponent<ParticleSystem>());
         settings.fxGrid = new GameObject("FxGrid").AddComponent<FxGrid>();
         var main = new GameObject("Main Camera") { tag = "MainCamera" }; // and the camera EyeGuys are drawn with
         main.transform.position = V3(0, 0, -10);
@@ -184,8 +182,8 @@ public class HazardTests : IDisposable {
         bounce.Direction = Vector2.up;
         bounce.Restitution = restitution;
         var wobble = pad.AddComponent<OscillateOnCollision>();
-        Set(wobble, "GuitarString", pad.GetComponent<LineRenderer>());
-        Set(wobble, "numPositions", 5);
+        Game.SetField(wobble, "GuitarString", pad.GetComponent<LineRenderer>());
+        Game.SetField(wobble, "numPositions", 5);
         wobble.Width = 4f;
         wobble.Frequency = 100f;
         return bounce;
@@ -608,8 +606,8 @@ public class HazardTests : IDisposable {
         zone.GetComponent<BoxCollider2D>().isTrigger = true;
         zone.GetComponent<BoxCollider2D>().size = V(10, 4);
         var trigger = zone.AddComponent<TriggerTail>();
-        Set(trigger, "parentSlug", slug);
-        Set(trigger, "tailAnimator", animator);
+        Game.SetField(trigger, "parentSlug", slug);
+        Game.SetField(trigger, "tailAnimator", animator);
         var player = Fighter(V(2, 0));
         Game.Load();
         Engine.Frames(30);

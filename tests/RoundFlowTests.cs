@@ -419,7 +419,7 @@ public class RoundFlowTests : IDisposable {
         var visuals = hit.AddComponent<FireballHitVisuals>();
         var ps = new GameObject("Particles");
         ps.transform.SetParent(hit.transform);
-        typeof(FireballHitVisuals).GetField("ps", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(visuals, ps.AddComponent<ParticleSystem>());
+        Game.SetField(visuals, "ps", ps.AddComponent<ParticleSystem>());
         UnityEngine.Object.FindObjectOfType<GameSettings>().FireballHitPrefab = hit;
     }
 
