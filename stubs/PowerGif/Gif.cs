@@ -1,7 +1,8 @@
 // Stand-in for Power GIF and SimpleGif: Gif.DecodeIterator hands the GIF to StbImageSharp and yields
 // each whole frame as a texture (rows turned bottom-up, as textures keep them) with its delay in
-// seconds; ExampleBase is the examples' base with the path of their sample file. The frames are
-// SimpleGif's own type: the project's GifFrame lives in the game, which this assembly cannot see.
+// seconds as the project's GifFrame (StbImageSharp gives no disposal method, so the frame keeps its
+// default); ExampleBase is the examples' base with the path of their sample file. Compiled with the
+// game (Assembly-CSharp.csproj), as Unity compiles the package's scripts beside GifFrame.
 using System.Collections.Generic;
 using System.IO;
 using StbImageSharp;
@@ -11,16 +12,9 @@ namespace SimpleGif.Enums {
     public enum DisposalMethod { NoDisposalSpecified, DoNotDispose, RestoreToBackgroundColor, RestoreToPrevious }
 }
 
-namespace SimpleGif {
-    public class GifFrameData {
-        public Texture2D Texture;
-        public float Delay;
-    }
-}
-
 namespace Assets.GifAssets.PowerGif {
     public static class Gif {
-        public static IEnumerable<SimpleGif.GifFrameData> DecodeIterator(byte[] bytes, FilterMode filterMode) {
+        public static IEnumerable<GifFrame> DecodeIterator(byte[] bytes, FilterMode filterMode) {
             foreach (AnimatedFrameResult frame in ImageResult.AnimatedGifFramesFromStream(new MemoryStream(bytes), ColorComponents.RedGreenBlueAlpha)) {
                 int w = frame.Width, h = frame.Height;
                 Color32[] pixels = new Color32[w * h];
@@ -34,7 +28,7 @@ namespace Assets.GifAssets.PowerGif {
                 texture.filterMode = filterMode;
                 texture.SetPixels32(pixels);
                 texture.Apply();
-                yield return new SimpleGif.GifFrameData { Texture = texture, Delay = frame.DelayInMs / 1000f };
+                yield return new GifFrame(texture, frame.DelayInMs / 1000f);
             }
         }
     }
