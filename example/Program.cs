@@ -9,6 +9,7 @@ using System.Reflection;
 using LinuxInputDevice;
 using TMPro;
 using Unity.Entities;
+using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -56,8 +57,9 @@ public static class Program {
     }
 
     /// <summary>
-    /// Settings with blank placeholder prefabs, level bounds and ground, camera, stock canvas,
-    /// Rewired's input manager, PressStartToJoin, and a player slot per CPU plus one for the pad.
+    /// Settings with blank placeholder prefabs (the player's holds a fighter's component data), level
+    /// bounds and ground, camera, stock canvas, Rewired's input manager, PressStartToJoin, and a
+    /// player slot per CPU plus one for the pad.
     /// </summary>
     public static List<LocalPlayerDataComponent> BuildScene(int cpus) {
         LayerMask.SetLayerName(8, "floor");
@@ -76,6 +78,11 @@ public static class Program {
         settings.PlayerPrefab.AddComponent<GameObjectEntity>();
         settings.PlayerPrefab.AddComponent<PlayerSignifier>();
         settings.PlayerPrefab.AddComponent<TextMeshPro>();
+        settings.PlayerPrefab.AddComponent<StaminaComponent>();
+        settings.PlayerPrefab.AddComponent<VelocityComponent>();
+        settings.PlayerPrefab.AddComponent<GravityDirectionComponent>().Value = new GravityDirection { Value = new float2(0f, -1f) };
+        settings.PlayerPrefab.AddComponent<GroundDistanceDataComponent>();
+        settings.PlayerPrefab.AddComponent<PlayerInputComponent>();
         settings.spawnBoom = GameObject.CreatePrefab("SpawnBoom");
         settings.spawnBoom.AddComponent<ColorParticleSystem>();
         settings.RemainingLivesPrefab = GameObject.CreatePrefab("RemainingLives");
@@ -85,7 +92,8 @@ public static class Program {
             child.AddComponent(part);
         }
 
-        var bounds = new GameObject("LevelBounds", typeof(LevelBounds));
+        // Unity's "Ignore Raycast" layer, so queries from inside the level pass through its bounds.
+        var bounds = new GameObject("LevelBounds", typeof(LevelBounds)) { layer = 2 };
         bounds.AddComponent<BoxCollider2D>().size = new Vector2(40f, 24f);
         var ground = new GameObject("Ground") { layer = 8 };
         ground.transform.position = new Vector3(0f, -6f, 0f);

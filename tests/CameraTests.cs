@@ -35,9 +35,6 @@ public class CameraTests {
     [Fact]
     public void TheCameraFramesTheSpawnedFightersAndFocusesOnAJoinerForOneAndAHalfRealSeconds() {
         CameraOperator op = Scene(2, 4f, 12f);
-        GameSettings settings = UnityEngine.Object.FindObjectOfType<GameSettings>();
-        settings.PlayerPrefab.AddComponent<StaminaComponent>();
-        settings.PlayerPrefab.AddComponent<VelocityComponent>();
         Game.Load();
         Engine.Frames(89);
         var cpus = UnityEngine.Object.FindObjectsOfType<PlayerSignifier>();
@@ -208,8 +205,9 @@ public class CameraTests {
     }
 }
 
-// G12: edge markers for off-screen targets. The start's camera stays at the origin at size 5 (no fighters to
-// frame), so the view spans x -8.9..8.9 and y -5..5 inside the 40 x 24 level.
+// G12: edge markers for off-screen targets. The start's camera stays at the origin at size 5 (its avatars
+// lose their stamina, so there are no fighters to frame): the view spans x -8.9..8.9 and y -5..5 inside
+// the 40 x 24 level.
 public class OffscreenMarkerTests {
 
     static OffscreenFollower Marker(Transform target) {
@@ -238,6 +236,7 @@ public class OffscreenMarkerTests {
     [Fact]
     public void AnOffScreenAvatarGetsAMarkerAtTheScreenEdgeSizedByItsRoomToTheLevelEdgeInItsColour() {
         CameraTests.Scene(2, 5f, 5f);
+        UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<GameSettings>().PlayerPrefab.GetComponent<StaminaComponent>());
         Game.Load();
         Engine.Frame();
         var avatars = UnityEngine.Object.FindObjectsOfType<PlayerSignifier>();

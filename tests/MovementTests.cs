@@ -59,10 +59,6 @@ public class MovementTests {
     public void G6_ASpawnedFighterFindsTheGroundIsSteeredAndKicksUpDust() {
         List<LocalPlayerDataComponent> slots = Scene(1);
         GameObject prefab = Prefab;
-        prefab.AddComponent<GravityDirectionComponent>().Value = new GravityDirection { Value = new float2(0f, -1f) };
-        prefab.AddComponent<GroundDistanceDataComponent>();
-        prefab.AddComponent<VelocityComponent>();
-        prefab.AddComponent<PlayerInputComponent>();
         prefab.AddComponent<DustParticleComponent>().ps = Part<ParticleSystem>(prefab);
         Game.Load();
         Engine.Frames(2);
@@ -179,8 +175,7 @@ public class MovementTests {
     public void G7_ASpawnedFighterChargesItsSpecialWhileTheDummyStaysStaggered() {
         List<LocalPlayerDataComponent> slots = Scene(2);
         GameObject prefab = Prefab;
-        prefab.AddComponent<VelocityComponent>().Value = new Velocity(new Vector2(10f, 0f));
-        prefab.AddComponent<PlayerInputComponent>();
+        prefab.GetComponent<VelocityComponent>().Value = new Velocity(new Vector2(10f, 0f));
         prefab.AddComponent<BlastChargeParticleComponent>().ps = Part<ParticleSystem>(prefab);
         Animated(prefab);
         Game.Load();
