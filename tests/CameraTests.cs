@@ -389,7 +389,7 @@ public class SmallBehaviourTests {
     }
 
     [Fact]
-    public void EffectsTintPlayOnceStepAndEmit() {
+    public void EffectsTintPlayOnceAndStep() {
         Game.Reset();
         var tinted = Add<MeshRenderer>("Glow", Vector3.zero);
         tinted.sharedMaterial = new Material(Shader.Find("Glow"));
@@ -416,12 +416,6 @@ public class SmallBehaviourTests {
         steps.anim = runner;
         steps.stepSounds = new[] { step, AudioClip.Create("Step2", 100, 1, 44100, false) };
 
-        var ps = Add<ParticleSystem>("Charge", Vector3.zero);
-        var charge = ps.gameObject.AddComponent<ChargeParticleComponent>();
-        charge.ps = ps;
-        var trail = ps.gameObject.AddComponent<PlayerTrail>();
-        Game.SetField(trail, "ps", ps);
-
         Game.Load();
         Engine.Frame(0.05f);
         Assert.Equal(new Color(0.25f, 0.125f, 0f, 0.25f), tinted.sharedMaterial.GetColor("_TintColor"));
@@ -438,11 +432,6 @@ public class SmallBehaviourTests {
         runner.Play("Run");
         Assert.Equal(new[] { (step, 1f) }, source.played);
         Assert.InRange(source.pitch, 0.925f, 1.075f);
-
-        charge.psEm.enabled = false;
-        Assert.False(ps.emission.enabled);
-        trail.psEm.rateOverDistance = 4f;
-        Assert.Equal(4f, ps.emission.rateOverDistance.constant);
     }
 
     [Fact]

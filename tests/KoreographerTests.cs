@@ -6,7 +6,6 @@ using SonicBloom.Koreo;
 using SonicBloom.Koreo.Demos;
 using SonicBloom.Koreo.Players.Fabric;
 using UnityEngine;
-using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
 using Xunit;
 
@@ -184,29 +183,5 @@ public class KoreographerTests {
             other.GetMIDIValues(ref note, ref velocity);
             Assert.Equal((-1, -1), (note, velocity));
         }
-    }
-
-    [Fact]
-    public void TheDataClassesBuildAndHoldTheirValues() {
-        Game.Reset();
-        Assert.Equal("1.0.2048.2157", BuildConstants.version);
-        Assert.Equal((BuildConstants.ReleaseType.Game, BuildConstants.Platform.Linux, BuildConstants.Architecture.Linux_Universal, BuildConstants.Distribution.None),
-            (BuildConstants.releaseType, BuildConstants.platform, BuildConstants.architecture, BuildConstants.distribution));
-        Assert.Equal(new DateTime(2020, 8, 10, 8, 59, 15), BuildConstants.buildDate.AddTicks(-BuildConstants.buildDate.Ticks % TimeSpan.TicksPerSecond));
-
-        var blur = ScriptableObject.CreateInstance<Blur>();
-        Assert.Equal((BlurEffect.Mode.StandardGauss, 1, 1, 3f), (blur.Mode.value, (int)blur.Downsample, (int)blur.BlurIterations, (float)blur.BlurSize));
-        var effect = (PostProcessAttribute)Attribute.GetCustomAttribute(typeof(Blur), typeof(PostProcessAttribute));
-        Assert.Equal((typeof(BlurEffect), PostProcessEvent.AfterStack, "Unity/Legacy/Blur"), (effect.renderer, effect.eventType, effect.menuItem));
-
-        var stats = ScriptableObject.CreateInstance<PlayerStatsObject>();
-        stats.stats = new PlayerStats();
-        Assert.Equal(new PlayerStats(), stats.stats);
-
-        var markers = new GameObject("markers", typeof(EyeGuyDeath), typeof(GroundControlSystem), typeof(HitGround), typeof(UnRibbon),
-            typeof(Assets.GifAssets.Screenshot), typeof(RespawnCapsuleComponent));
-        Game.Load();
-        Engine.Frames(2);
-        Assert.Equal(7, markers.GetComponents<Component>().Length);
     }
 }

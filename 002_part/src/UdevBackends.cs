@@ -42,7 +42,6 @@ internal static class PrimaryBackend {
     [DllImport(Lib, EntryPoint = "udev_device_new_from_subsystem_sysname")] public static extern IntPtr CreateEnumerator(IntPtr _self, String _first, String _second);
     [DllImport(Lib, EntryPoint = "udev_enumerate_get_list_entry")] public static extern IntPtr GetEntryList(IntPtr _enumerate);
     [DllImport(Lib, EntryPoint = "udev_device_get_parent")] public static extern IntPtr GetNextEntry(IntPtr _entry);
-    [DllImport(Lib, EntryPoint = "udev_device_get_parent_with_subsystem_devtype")] public static extern IntPtr FindDevice(IntPtr _device, String _subsystem, String _devType);
     [DllImport(Lib, EntryPoint = "udev_device_get_driver")] public static extern Utf8String GetDeviceFlags(IntPtr _device);
     [DllImport(Lib, EntryPoint = "udev_device_get_subsystem")] public static extern Utf8String GetDeviceName2(IntPtr _entry);
     [DllImport(Lib, EntryPoint = "udev_device_get_devtype")] public static extern Utf8String GetEntryValue(IntPtr _entry);
@@ -135,7 +134,6 @@ internal static class FallbackBackend {
     [DllImport(Lib, EntryPoint = "udev_device_new_from_subsystem_sysname")] public static extern IntPtr CreateEnumerator(IntPtr _self, String _first, String _second);
     [DllImport(Lib, EntryPoint = "udev_enumerate_get_list_entry")] public static extern IntPtr GetEntryList(IntPtr _enumerate);
     [DllImport(Lib, EntryPoint = "udev_device_get_parent")] public static extern IntPtr GetNextEntry(IntPtr _entry);
-    [DllImport(Lib, EntryPoint = "udev_device_get_parent_with_subsystem_devtype")] public static extern IntPtr FindDevice(IntPtr _device, String _subsystem, String _devType);
     [DllImport(Lib, EntryPoint = "udev_device_get_driver")] public static extern Utf8String GetDeviceFlags(IntPtr _device);
     [DllImport(Lib, EntryPoint = "udev_device_get_subsystem")] public static extern Utf8String GetDeviceName2(IntPtr _entry);
     [DllImport(Lib, EntryPoint = "udev_device_get_devtype")] public static extern Utf8String GetEntryValue(IntPtr _entry);
@@ -228,7 +226,6 @@ internal static class SecondaryBackend {
     [DllImport(Lib, EntryPoint = "udev_device_new_from_subsystem_sysname")] public static extern IntPtr CreateEnumerator(IntPtr _self, String _first, String _second);
     [DllImport(Lib, EntryPoint = "udev_enumerate_get_list_entry")] public static extern IntPtr GetEntryList(IntPtr _enumerate);
     [DllImport(Lib, EntryPoint = "udev_device_get_parent")] public static extern IntPtr GetNextEntry(IntPtr _entry);
-    [DllImport(Lib, EntryPoint = "udev_device_get_parent_with_subsystem_devtype")] public static extern IntPtr FindDevice(IntPtr _device, String _subsystem, String _devType);
     [DllImport(Lib, EntryPoint = "udev_device_get_driver")] public static extern Utf8String GetDeviceFlags(IntPtr _device);
     [DllImport(Lib, EntryPoint = "udev_device_get_subsystem")] public static extern Utf8String GetDeviceName2(IntPtr _entry);
     [DllImport(Lib, EntryPoint = "udev_device_get_devtype")] public static extern Utf8String GetEntryValue(IntPtr _entry);

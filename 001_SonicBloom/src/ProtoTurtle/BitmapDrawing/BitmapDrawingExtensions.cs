@@ -363,7 +363,8 @@ namespace ProtoTurtle.BitmapDrawing
 
         private static int TransformToLeftTop_y(float y, int height)
         {
-            // Truncates toward zero before flipping, so y 10.7 also gives 502 at height 512.
+            // Truncates toward zero before flipping, so y 10.7 gives 502 at height 512: a rectangle's top
+            // edge, one above its top row (501, as the int overload gives for y 10).
             return height - (int)y;
         }
 
