@@ -146,6 +146,18 @@ public class LinuxBackendTests : System.IDisposable {
     }
 
     [Fact]
+    public void AnAbsoluteAndARelativeAxisMayShareTheirCode() {
+        VirtualDeviceSpec spec = Gamepad(); spec.RelAxes = new[] { RelX };
+        int dev = VirtualInput.Add(spec);
+        Start();
+        VirtualInput.Abs(dev, AbsX, 32767);
+        VirtualInput.Rel(dev, RelX, 2);
+        Frames(1);
+        Assert.Equal(1f, Only().GetAxis(0));
+        Assert.Equal(2f, Only().GetAxis(4));
+    }
+
+    [Fact]
     public void SpecialDeviceRelativeAxesAreScaledAndReturnToRestAfterTheirTimeout() {
         int dev = VirtualInput.Add(new VirtualDeviceSpec { Name = "Six Axis", Vendor = 0x046d, Product = 0xc626, RelAxes = new[] { RelX }, Keys = new[] { 256 } });
         Start();

@@ -5,7 +5,9 @@ using Rewired.HID.Drivers;
 
 internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
 {
-    private const int sizeOfJSEvent = 50;
+    // FF_MAX: the highest force-feedback capability bit, so the gain and autocenter bits (96, 97)
+    // are covered.
+    private const int sizeOfJSEvent = 127;
 
     protected bool isInitialized;
 
@@ -224,12 +226,12 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
         if (!HasSlot) return false;
 
         // Integer division with one extra word keeps all sizeOfJSEvent bits covered. With 32 bits
-        // per word that is 1 + 50 / 32 = 2 words, so 64 bits are requested.
+        // per word that is 1 + 127 / 32 = 4 words, so 128 bits are requested.
         guidSize = 1 + sizeOfJSEvent / NativeReader.BitsPerWord;
         sizeOfBlockRead = guidSize * NativeReader.BitsPerWord;
 
-        // The byte size follows the pointer width, 8 or 4 bytes per word, so 2 words take 16 bytes
-        // on a 64-bit process.
+        // The byte size follows the pointer width, 8 or 4 bytes per word, so 4 words take 32 bytes
+        // on a 64-bit process and 16 on a 32-bit one; either holds the kernel's 16-byte bitmap.
         buffer = new NativeBuffer(guidSize * (Rewired.Utils.SystemInfo.is64Bit ? 8 : 4));
         // On a failed query the method returns before writing any button state.
         if (DeviceHandleApi.Ioctl(SlotIndex, (ulong)NativeMethods.BuildRequest(21, sizeOfBlockRead), (IntPtr)buffer) < 0) return false;

@@ -168,7 +168,9 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
             axesByCode = new Dictionary<int, CalibratedAxis>();
             for (int i = 0; i < axisCount; i++)
             {
-                axesByCode.Add(axes[i].KeyCode, axes[i]);
+                // Relative axes are keyed by the complement of their code, so an absolute and a
+                // relative axis with the same code both fit.
+                axesByCode.Add(axes[i].Range.IsAbsolute ? axes[i].KeyCode : ~axes[i].KeyCode, axes[i]);
             }
         }
 
@@ -606,7 +608,7 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
                         }
                         break;
                     case 2:
-                        if (axesByCode != null && axesByCode.TryGetValue(code, out axis) && !axis.Range.IsAbsolute)
+                        if (axesByCode != null && axesByCode.TryGetValue(~code, out axis) && !axis.Range.IsAbsolute)
                         {
                             axis.Advance(inputEvent.Value, time);
                         }
