@@ -290,6 +290,8 @@ public class RoundFlowTests : IDisposable {
         Pad();
         Start(0);
         Run(1);
+        new GameObject("Reloaded", typeof(PressStartToJoin)); // a scene reload's copy destroys itself and hears no reconnect
+        Run(1);
         PressStart(pad);
         var join = UnityEngine.Object.FindObjectOfType<PressStartToJoin>();
         VirtualInput.Remove(pad);
@@ -313,6 +315,20 @@ public class RoundFlowTests : IDisposable {
         Assert.True(P(0).controllers.hasKeyboard);
     }
 
+    [Fact]
+    public void RemovingAPlayerFreesAllItsPadsAndOnlyItsId() {
+        int first = Pad(), second = Pad(), third = Pad(), fourth = Pad();
+        Start(0);
+        Run(1);
+        foreach (int pad in new[] { first, second, third }) PressStart(pad);
+        P(0).controllers.AddController(ReInput.controllers.Joysticks[3], true); // player 0 holds two pads
+        UnityEngine.Object.FindObjectOfType<PressStartToJoin>().RemovePlayer(0);
+        Assert.True(Holds(-1, 0) && Holds(-1, 3) && P(0).controllers.joystickCount == 0);
+        PressStart(fourth); // the join takes the freed id 0, not player 2's
+        Assert.True(P(0).isPlaying && Holds(0, 3));
+        Assert.True(Holds(2, 2) && !Holds(2, 3));
+    }
+
     void RunUntil(Func<bool> condition) {
         for (int i = 0; i < 300 && !condition(); i++) { System.Threading.Thread.Sleep(10); Run(1); }
         Assert.True(condition());
@@ -327,6 +343,8 @@ public class RoundFlowTests : IDisposable {
         Game.Load();
         Run(1);
         Assert.True(Holds(-1, 0) && Holds(-1, 1));
+        new GameObject("Reloaded", typeof(PressStartToJoinAlt));
+        Run(1);
         PressStart(pad);
         Assert.True(P(0).isPlaying && Holds(0, 0));
         PressReturn();

@@ -34,6 +34,10 @@ public class PressStartToJoin : MonoBehaviour {
         AssignAllJoysticksToSystemPlayer(true);
     }
 
+    private void OnDestroy() {
+        ReInput.ControllerConnectedEvent -= OnControllerConnected;
+    }
+
     /// <summary>
     ///  When the controller is connected, attach it to the system player
     /// </summary>
@@ -65,8 +69,8 @@ public class PressStartToJoin : MonoBehaviour {
     ///  then assigns it to the next available rewired player
     /// </summary>
     private void AssignNextPlayer() {
-        // The counter is used as the next player id and as the player count, so ids run from 0 to
-        // maxPlayers - 1.
+        // The counter is the player count, and each join takes the lowest free id, so ids run from
+        // 0 to maxPlayers - 1.
         if (rewiredPlayerIdCounter >= maxPlayers) {
             Debug.Log("Max player limit already reached!");
             return;
@@ -142,6 +146,7 @@ public class PressStartToJoin : MonoBehaviour {
     ///  Clears all controllers from non-system players.
     /// </summary>
     public void ClearAllControllers() {
+        foreach (Player player in ReInput.players.Players) player.controllers.hasKeyboard = player.controllers.hasMouse = false;
         AssignAllJoysticksToSystemPlayer(true);
         ReInput.players.GetSystemPlayer().controllers.maps.SetMapsEnabled(true, ControllerType.Keyboard, "Assignment");
         ReInput.players.GetSystemPlayer().controllers.maps.SetMapsEnabled(true, ControllerType.Mouse, "Assignment");
@@ -153,7 +158,7 @@ public class PressStartToJoin : MonoBehaviour {
         Player p = ReInput.players.GetPlayer(playerId);
         // Index 0 is read each time because AddController moves that joystick to the system
         // player.
-        for (int i = 0; i < p.controllers.joystickCount; i++) {
+        while (p.controllers.joystickCount > 0) {
             var joy = p.controllers.Joysticks[0];
             ReInput.players.GetSystemPlayer().controllers.AddController<Joystick>(joy.id, true);
             assignedJoysticks.Remove(joy.id);
@@ -167,9 +172,8 @@ public class PressStartToJoin : MonoBehaviour {
         ReInput.players.GetSystemPlayer().controllers.maps.SetMapsEnabled(true, ControllerType.Keyboard, "Assignment");
         ReInput.players.GetSystemPlayer().controllers.maps.SetMapsEnabled(true, ControllerType.Mouse, "Assignment");
 
-        // The next id is taken from the number of joysticks still assigned, so the ids of keyboard
-        // players are not counted.
-        rewiredPlayerIdCounter = assignedJoysticks.Count;
+        // The counter goes back to the number of players still holding a controller.
+        rewiredPlayerIdCounter = System.Linq.Enumerable.Count(ReInput.players.Players, HoldsController);
         p.isPlaying = false;
     }
 
@@ -179,6 +183,14 @@ public class PressStartToJoin : MonoBehaviour {
     /// </summary>
     /// <returns></returns>
     private int GetNextGamePlayerId() {
-        return rewiredPlayerIdCounter++;
+        // Players still holding a controller keep their ids, so a join takes the lowest free one.
+        int id = 0;
+        while (HoldsController(ReInput.players.GetPlayer(id))) id++;
+        rewiredPlayerIdCounter++;
+        return id;
+    }
+
+    private static bool HoldsController(Player player) {
+        return player.controllers.joystickCount > 0 || player.controllers.hasKeyboard;
     }
 }

@@ -32,6 +32,10 @@ public class PressStartToJoinAlt : MonoBehaviour {
         AssignAllJoysticksToSystemPlayer(true);
     }
 
+    private void OnDestroy() {
+        ReInput.ControllerConnectedEvent -= OnControllerConnected;
+    }
+
     /// <summary>
     ///  When the controller is connected, attach it to the system player
     /// </summary>

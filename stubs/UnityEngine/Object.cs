@@ -129,6 +129,7 @@ namespace UnityEngine {
         [NonSerialized] internal bool started;
         [NonSerialized] internal int order;
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
+        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
     }
 
     public class ScriptableObject : Object {
