@@ -133,6 +133,11 @@ public class HazardTests : IDisposable {
         reverse.GetComponent<PolygonCollider2D>().points = new[] { V(-1, -1), V(1, -1), V(1, 1), V(-1, 1) };
         reverse.reverseDir = true;
         var corner = Fighter(V(0.8f, 1.3f));
+        HurtsStuff moved = Hurter(V(-20, 0), typeof(PolygonCollider2D)); // its vertices are local: corners at (-20 +- 2, +-2)
+        moved.transform.localScale = V3(2, 2, 1);
+        moved.GetComponent<PolygonCollider2D>().points = new[] { V(-1, -1), V(1, -1), V(1, 1), V(-1, 1) };
+        moved.reverseDir = true;
+        var movedCorner = Fighter(V(-18.4f, 2.3f));
         Hurter(V(20, 0));
         var drifting = Fighter(V(20, 0.9f), V(15, 0));
         Game.Load();
@@ -140,6 +145,7 @@ public class HazardTests : IDisposable {
 
         Assert.True(Vector2.Dot(Get<AttackLanded>(below).direction, Vector2.up) > 0.9f);
         Near(V(-0.2f, 0.3f).normalized, Get<AttackLanded>(corner).direction);
+        Near(V(-0.4f, 0.3f).normalized, Get<AttackLanded>(movedCorner).direction);
         Near(V(0.5f, 0.9f).normalized, Get<AttackLanded>(drifting).direction);
     }
 
@@ -418,6 +424,7 @@ public class HazardTests : IDisposable {
         ParticleSystem ps = post.GetComponent<ParticleSystem>();
         Assert.Equal(V3(6, 1, 1), ps.shape.scale);
         Assert.Equal(Color.red, ps.main.startColor.colorMin);
+        Assert.Equal(ParticleSystemGradientMode.TwoColors, ps.main.startColor.mode);
         Assert.Equal(V3(-3, 0, 0), core.GetPosition(0));
         Assert.Equal(V3(3, 0, 0), core.GetPosition(1));
         Engine.Frame();

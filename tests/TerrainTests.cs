@@ -227,6 +227,25 @@ public class TerrainTests {
         Assert.Same(texture, renderer.material.mainTexture);
         Assert.Equal(0f, texture.GetPixel(384, 128).a);
         Assert.Equal(0f, texture.GetPixel(100, 400).a);
+
+        // Eleven strokes, the first at (384, 128), then eleven right clicks: only maxUndo (10) are taken back.
+        Input.SetMouseButton(1, false);
+        Input.mousePosition = new Vector2(384f, 128f);
+        for (int stroke = 0; stroke < 11; stroke++) {
+            Input.SetMouseButton(0, true);
+            Engine.Frames(2);
+            Input.SetMouseButton(0, false);
+            Engine.Frame();
+            Input.mousePosition = new Vector2(200f, 200f);
+        }
+        for (int undo = 0; undo < 11; undo++) {
+            Input.SetMouseButton(1, true);
+            Engine.Frame();
+            Input.SetMouseButton(1, false);
+            Engine.Frame();
+        }
+        Assert.Equal(1f, texture.GetPixel(384, 128).a);
+        Assert.Equal(0f, texture.GetPixel(200, 200).a);
     }
 
     [Fact]

@@ -64,7 +64,8 @@ public class BlastVisuals : MonoBehaviour
                 new GradientAlphaKey(1, 1),
           }
       );
-        mainMesh = new Mesh();
+        // One mesh per beam, baked again on each call.
+        if (mainMesh == null) mainMesh = new Mesh();
         main.SetPositions(mainPositions);
         main.BakeMesh(mainMesh, true);
         var blastPsM = blastPs.main;

@@ -25,8 +25,8 @@ public class CameraOperator : MonoBehaviour
     {
         tempTarget = t;
         Time.timeScale = 0.01f;
-        // A second call starts another coroutine; the first to finish restores the time scale and
-        // clears the target.
+        // A second call stops the earlier focus, so the time scale and target last a full 1.5 s again.
+        if (tempFocus != null) StopCoroutine(tempFocus);
         tempFocus = StartCoroutine(deFocus());
     }
 

@@ -126,6 +126,13 @@ public class Example : MonoBehaviour {
         oldPic.SetPixels(currentTexture.GetPixels());
         oldPic.Apply();
         textures.Push(oldPic);
+        // Only the newest maxUndo states are kept; the oldest one is let go.
+        if (textures.Count > maxUndo) {
+            Texture2D[] kept = textures.ToArray();
+            textures = new Stack<Texture2D>();
+            for (int i = maxUndo - 1; i >= 0; i--) textures.Push(kept[i]);
+            if (kept[maxUndo] != currentTexture) Destroy(kept[maxUndo]);
+        }
         Debug.Log(textures.Count);
         UpdateMaterial();
     }
@@ -135,6 +142,7 @@ public class Example : MonoBehaviour {
         if (textures.Count > 0) {
             Texture2D oldTex = textures.Pop();
             currentTexture.SetPixels(oldTex.GetPixels());
+            if (oldTex != currentTexture) Destroy(oldTex);
             UpdateMaterial();
             }
     }

@@ -15,7 +15,8 @@ public class FormationFlier : MonoBehaviour {
 	
     // Use this for initialization
     void OnEnable () {
-        Fliers = new List<TargetLocation>();
+        // Fliers from an earlier enable stay in the list and keep their targets.
+        if (Fliers == null) Fliers = new List<TargetLocation>();
 		ourMesh = GetComponent<MeshFilter>();
 
         // Reading .mesh rather than sharedMesh gives this object its own mesh instance.

@@ -105,9 +105,10 @@ public class HurtStuffSystem : ComponentSystem
                             var poly = (PolygonCollider2D) currHurter.col;
                             var closest = float.PositiveInfinity;
                             // The direction ends up pointing from the vertex nearest the receiver
-                            // toward the receiver.
-                            foreach (var point in poly.points)
+                            // toward the receiver; the vertices are taken into world space first.
+                            foreach (var localPoint in poly.points)
                             {
+                                Vector2 point = poly.transform.TransformPoint(localPoint + poly.offset);
                                 var distance = Vector2.Distance(point, pos);
                                 
                                 if(distance < closest)

@@ -19,6 +19,11 @@ public class MoveRightAndHeal : MonoBehaviour
         rb = GetComponent<Rigidbody2D>();
     }
 
+    void OnDestroy()
+    {
+        Destroy(shadow);
+    }
+
     void FixedUpdate()
     {
 

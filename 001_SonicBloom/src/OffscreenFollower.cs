@@ -35,16 +35,24 @@ public class OffscreenFollower : MonoBehaviour, IComparable<OffscreenFollower>
     
     private bool colored;
 
+    private RenderTexture rt;
+
     void OnEnable()
     {
         thisCamera = GetComponentInChildren<Camera>();
         cameraTransform = thisCamera.transform;
-        var rt = new RenderTexture(128, 128, 24);
+        // The texture is made once and kept across enables; it goes with the marker.
+        if (rt == null) rt = new RenderTexture(128, 128, 24);
         // Point filtering keeps the small render crisp when it is scaled up.
         rt.filterMode = FilterMode.Point;
         thisCamera.SetTargetBuffers(rt.colorBuffer, rt.depthBuffer);
         _r = GetComponent<Renderer>();
         _r.material.SetTexture("_MainTex", rt);
+    }
+
+    void OnDestroy()
+    {
+        Destroy(rt);
     }
 
     public void SetTarget(Transform _t)

@@ -47,7 +47,8 @@ public class PlayerSpawnSystem : ComponentSystem {
 			LocalPlayerDataComponent activeCheck = _players.Players[i];
 
 			// A removed player whose avatar still exists gets it destroyed this frame; once the
-			// avatar is gone the player is marked as out for good.
+			// avatar is gone the player is marked as out for good and counted with those out of
+			// lives.
 			if (activeCheck.ShouldRemove) {
 				if (em.Exists(activeCheck.Avatar)) {
 					hasBeenRemoved = true;
@@ -56,6 +57,7 @@ public class PlayerSpawnSystem : ComponentSystem {
 					activeCheck.isPlaying = false;
 					activeCheck.remainingLives = 0;
 					activeCheck.ShouldRemove = true;
+					toRemove++;
 				}
 			} else if ((activeCheck.remainingLives > 0 || activeCheck.hasBegunRespawn) && !em.Exists(activeCheck.Avatar)
 			           && (_players.Players[i].ControllerId < 0 || ReInput.players.GetPlayer(_players.Players[i].ControllerId).isPlaying)) {

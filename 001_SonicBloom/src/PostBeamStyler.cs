@@ -29,7 +29,7 @@ public class PostBeamStyler : MonoBehaviour {
 		
 		ParticleSystem.MainModule main = particleSystem.main;
 		ParticleSystem.MinMaxGradient startColor = new ParticleSystem.MinMaxGradient(c, Color.white) {
-			mode = ParticleSystemGradientMode.Gradient
+			mode = ParticleSystemGradientMode.TwoColors
 		};
 		// The array holds four points and all four are passed to the line, while OnEnable set the
 		// line to two points.

@@ -45,12 +45,15 @@ public class RespawnCapsuleSystem : ComponentSystem {
             // Sweeps a radius-1 circle along this frame's travel, e.g. speed 20 at dt 0.05 sweeps
             // 1 unit.
             RaycastHit2D[] hits = Physics2D.CircleCastAll(_data.Positions[i].Value, 1f, vel.normalized, vel.magnitude*Time.deltaTime, layermask);
+            // One lock per capsule, however many of this sweep's hits qualify.
+            bool locked = em.HasComponent<HitLocked>(_data.Entities[i]);
 
             foreach (RaycastHit2D hit in hits) {
                 if (hit.collider != null) {
                     // Locks only on hits at least 90% of the unscaled frame travel away, e.g.
                     // speed 10 at 0.1s gives 0.9 units.
-                    if (hit.distance >= vel.magnitude*Time.unscaledDeltaTime*0.9f && !em.HasComponent<HitLocked>( _data.Entities[i] ) ) {
+                    if (hit.distance >= vel.magnitude*Time.unscaledDeltaTime*0.9f && !locked ) {
+                        locked = true;
                         EntityCommandBuffer commands = this.PostUpdateCommands;
                         // Added through the command buffer, so the lock takes effect after this
                         // update.
@@ -79,6 +82,9 @@ public class RespawnCapsuleSystem : ComponentSystem {
                             // Deferred; from the next update the capsule is excluded by the
                             // filter.
                             commands.AddComponent( _data.Entities[i], new ReadyForRespawn() );
+                            // The capsule has landed and stopped, so the farther hits of this sweep
+                            // are not reached.
+                            break;
 
                         } else {
 
