@@ -247,8 +247,7 @@ internal class InputDeviceMonitor : IDisposable
     /// <summary>
     /// Rebuilds the list under its lock: an existing device that matches a new entry is kept as the
     /// same object, an unmatched entry gets a new ManagedDevice, and an invalid new device is
-    /// disposed. Old devices that match nothing are dropped from the list without being disposed
-    /// here.
+    /// disposed. Old devices that match nothing are disposed and dropped from the list.
     /// </summary>
     private void UpdateDevices(List<JoystickEntry> infos)
     {
@@ -280,6 +279,13 @@ internal class InputDeviceMonitor : IDisposable
                     }
                 }
                 i++;
+            }
+            for (int j = 0; j < devices.Count; j++)
+            {
+                if (!list.Contains(devices[j]))
+                {
+                    devices[j].Dispose();
+                }
             }
             // The list is swapped in only after every entry is resolved, so readers holding the
             // lock never see it partly built.
@@ -496,7 +502,7 @@ internal class InputDeviceMonitor : IDisposable
 
     /// <summary>
     /// Managed devices are disposed only on an explicit Dispose; the finalizer path still stops the
-    /// thread and releases the udev handle.
+    /// thread and releases the monitor and udev handles.
     /// </summary>
     protected virtual void ReleaseResources(bool disposing)
     {
@@ -514,6 +520,10 @@ internal class InputDeviceMonitor : IDisposable
                 devices.Clear();
             }
             StopMonitorThread(true);
+            if (monitorHandle != IntPtr.Zero)
+            {
+                UdevDispatcher.RemoveDevice(monitorHandle);
+            }
             if (udevHandle != IntPtr.Zero)
             {
                 UdevDispatcher.ReleaseHandle(udevHandle);
