@@ -41,7 +41,7 @@ internal class InputDeviceMonitor : IDisposable
         devices = new List<InputDeviceBase>();
         try
         {
-            udevHandle = UdevDispatcher.OpenLibrary();
+            udevHandle = UdevDispatcher.udev_new();
             // With no library handle the constructor returns early: no monitor, no thread, and an
             // empty device list, while the queues stay usable.
             if (udevHandle == IntPtr.Zero)
@@ -125,10 +125,10 @@ internal class InputDeviceMonitor : IDisposable
     {
         fdSet = LinuxInputNative.CreateFdSet();
         timeout = new NativeBuffer(InputNativeLimits.EventLimits.TimevalSize);
-        monitorHandle = UdevDispatcher.GetDeviceByPath(udev, "udev");
-        UdevDispatcher.AddMatchValue(monitorHandle, "input", null);
-        UdevDispatcher.GetDeviceCount(monitorHandle);
-        monitorFd = UdevDispatcher.GetDeviceFlag(monitorHandle);
+        monitorHandle = UdevDispatcher.udev_monitor_new_from_netlink(udev, "udev");
+        UdevDispatcher.udev_monitor_filter_add_match_subsystem_devtype(monitorHandle, "input", null);
+        UdevDispatcher.udev_monitor_enable_receiving(monitorHandle);
+        monitorFd = UdevDispatcher.udev_monitor_get_fd(monitorHandle);
     }
 
     private void EnumerateDevices(IntPtr udev)
@@ -138,40 +138,40 @@ internal class InputDeviceMonitor : IDisposable
         List<JoystickEntry> list = new List<JoystickEntry>();
         try
         {
-            enumerator = UdevDispatcher.GetDeviceName(udev);
-            UdevDispatcher.ReadSysattr(enumerator, "input");
-            UdevDispatcher.HasTag(enumerator, "event*");
-            UdevDispatcher.GetMonitorFd(enumerator);
-            IntPtr entry = UdevDispatcher.GetDeviceNode(enumerator);
+            enumerator = UdevDispatcher.udev_enumerate_new(udev);
+            UdevDispatcher.udev_enumerate_add_match_subsystem(enumerator, "input");
+            UdevDispatcher.udev_enumerate_add_match_sysname(enumerator, "event*");
+            UdevDispatcher.udev_enumerate_scan_devices(enumerator);
+            IntPtr entry = UdevDispatcher.udev_enumerate_get_list_entry(enumerator);
             while (entry != IntPtr.Zero)
             {
-                string path = (string)UdevDispatcher.GetDeviceChild(entry);
-                IntPtr device = UdevDispatcher.OpenMonitor(udev, path);
+                string path = (string)UdevDispatcher.udev_list_entry_get_name(entry);
+                IntPtr device = UdevDispatcher.udev_device_new_from_syspath(udev, path);
                 if (device != IntPtr.Zero)
                 {
-                    IntPtr parent = UdevDispatcher.GetNextEntry(device);
-                    if (parent != IntPtr.Zero && UdevDispatcher.GetDeviceOwner(parent).ToString().StartsWith("input") && IsJoystick(parent))
+                    IntPtr parent = UdevDispatcher.udev_device_get_parent(device);
+                    if (parent != IntPtr.Zero && UdevDispatcher.udev_device_get_sysname(parent).ToString().StartsWith("input") && IsJoystick(parent))
                     {
                         JoystickEntry info = new JoystickEntry();
-                        IntPtr bluetooth = UdevDispatcher.FindDevice(device, "bluetooth", "link");
+                        IntPtr bluetooth = UdevDispatcher.udev_device_get_parent_with_subsystem_devtype(device, "bluetooth", "link");
                         // A device with a Bluetooth link ancestor takes the legacy path, which
                         // reads its address instead of the USB manufacturer, product and serial.
                         info.UsesLegacyMapping = (bluetooth != IntPtr.Zero);
-                        info.DisplayName = (string)UdevDispatcher.GetDeviceSysattr(parent);
-                        info.ManufacturerName = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.GetDeviceTag(parent, "name"));
+                        info.DisplayName = (string)UdevDispatcher.udev_device_get_syspath(parent);
+                        info.ManufacturerName = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(parent, "name"));
                         try
                         {
                             // A missing or non-hex vendor id is swallowed and the id stays at its
                             // default, so the device is still kept and checked against the
                             // blacklist. For example "045e" parses to 1118.
-                            info.VendorId = Convert.ToInt32((string)UdevDispatcher.GetDeviceTag(parent, "id/vendor"), 16);
+                            info.VendorId = Convert.ToInt32((string)UdevDispatcher.udev_device_get_sysattr_value(parent, "id/vendor"), 16);
                         }
                         catch
                         {
                         }
                         try
                         {
-                            info.ProductId = Convert.ToInt32((string)UdevDispatcher.GetDeviceTag(parent, "id/product"), 16);
+                            info.ProductId = Convert.ToInt32((string)UdevDispatcher.udev_device_get_sysattr_value(parent, "id/product"), 16);
                         }
                         catch
                         {
@@ -184,51 +184,51 @@ internal class InputDeviceMonitor : IDisposable
                             // the same object, so the later assignments still reach the list
                             // passed to UpdateDevices.
                             list.Add(info);
-                            info.ClassName = (string)UdevDispatcher.GetDeviceTag(parent, "id/bustype");
-                            info.InstanceId = (string)UdevDispatcher.GetDeviceTag(parent, "id/version");
+                            info.ClassName = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "id/bustype");
+                            info.InstanceId = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "id/version");
                             if (info.UsesLegacyMapping)
                             {
-                                info.DevicePath = (string)UdevDispatcher.GetDeviceTag(bluetooth, "address");
+                                info.DevicePath = (string)UdevDispatcher.udev_device_get_sysattr_value(bluetooth, "address");
                                 info.HardwareRevision = info.ManufacturerName;
                             }
                             else
                             {
-                                IntPtr usb = UdevDispatcher.FindDevice(device, "usb", "usb_device");
+                                IntPtr usb = UdevDispatcher.udev_device_get_parent_with_subsystem_devtype(device, "usb", "usb_device");
                                 if (usb != IntPtr.Zero)
                                 {
-                                    info.ProfileName = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.GetDeviceTag(usb, "manufacturer"));
-                                    info.HardwareRevision = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.GetDeviceTag(usb, "product"));
-                                    info.KeyLayoutName = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.GetDeviceTag(usb, "serial"));
+                                    info.ProfileName = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(usb, "manufacturer"));
+                                    info.HardwareRevision = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(usb, "product"));
+                                    info.KeyLayoutName = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(usb, "serial"));
                                 }
                                 else
                                 {
                                     info.HardwareRevision = info.ManufacturerName;
                                 }
                             }
-                            info.Strings.AbsCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/abs");
-                            info.Strings.EvCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/ev");
-                            info.Strings.FfCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/ff");
-                            info.Strings.KeyCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/key");
-                            info.Strings.LedCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/led");
-                            info.Strings.MscCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/msc");
-                            info.Strings.RelCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/rel");
-                            info.Strings.SndCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/snd");
-                            info.Strings.SwCapabilities = (string)UdevDispatcher.GetDeviceTag(parent, "capabilities/sw");
-                            info.Description = (string)UdevDispatcher.GetDeviceSysattr(device);
-                            info.IdentitySuffix = (string)UdevDispatcher.GetDeviceOwner(device);
-                            info.SerialNumber = (string)UdevDispatcher.GetDeviceSeat(device);
-                            info.FirmwareVersion = (string)UdevDispatcher.GetDeviceAction(device);
-                            info.IdentityName = (string)UdevDispatcher.GetDeviceAction(device);
-                            info.ProductName = (string)UdevDispatcher.GetEntryValue(device);
-                            info.IsVirtual = (UdevDispatcher.GetDeviceMajor(device) == 1);
+                            info.Strings.AbsCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/abs");
+                            info.Strings.EvCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/ev");
+                            info.Strings.FfCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/ff");
+                            info.Strings.KeyCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/key");
+                            info.Strings.LedCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/led");
+                            info.Strings.MscCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/msc");
+                            info.Strings.RelCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/rel");
+                            info.Strings.SndCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/snd");
+                            info.Strings.SwCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/sw");
+                            info.Description = (string)UdevDispatcher.udev_device_get_syspath(device);
+                            info.IdentitySuffix = (string)UdevDispatcher.udev_device_get_sysname(device);
+                            info.SerialNumber = (string)UdevDispatcher.udev_device_get_sysnum(device);
+                            info.FirmwareVersion = (string)UdevDispatcher.udev_device_get_devnode(device);
+                            info.IdentityName = (string)UdevDispatcher.udev_device_get_devnode(device);
+                            info.ProductName = (string)UdevDispatcher.udev_device_get_devtype(device);
+                            info.IsVirtual = (UdevDispatcher.udev_device_get_is_initialized(device) == 1);
                             info.InitializeIdentity();
                         }
                     }
                     // Each opened device is released whether or not it became an entry; the parent
                     // and Bluetooth handles come from it and are not released separately.
-                    UdevDispatcher.DisposeDevice(device);
+                    UdevDispatcher.udev_device_unref(device);
                 }
-                entry = UdevDispatcher.GetDeviceParent(entry);
+                entry = UdevDispatcher.udev_list_entry_get_next(entry);
             }
         }
         catch
@@ -238,7 +238,7 @@ internal class InputDeviceMonitor : IDisposable
         {
             if (enumerator != IntPtr.Zero)
             {
-                UdevDispatcher.AddReference(enumerator);
+                UdevDispatcher.udev_enumerate_unref(enumerator);
             }
         }
         UpdateDevices(list);
@@ -338,7 +338,7 @@ internal class InputDeviceMonitor : IDisposable
         }
         for (int i = 0; i < 32; i++)
         {
-            string path = (string)UdevDispatcher.GetDeviceTag(device, "js" + i + "/dev");
+            string path = (string)UdevDispatcher.udev_device_get_sysattr_value(device, "js" + i + "/dev");
             if (!string.IsNullOrEmpty(path))
             {
                 return true;
@@ -348,8 +348,8 @@ internal class InputDeviceMonitor : IDisposable
         {
             // Parse failures from missing or non-hex ids fall to the catch and count as not a
             // joystick.
-            ushort vendorId = (ushort)Convert.ToInt32((string)UdevDispatcher.GetDeviceTag(device, "id/vendor"), 16);
-            ushort productId = (ushort)Convert.ToInt32((string)UdevDispatcher.GetDeviceTag(device, "id/product"), 16);
+            ushort vendorId = (ushort)Convert.ToInt32((string)UdevDispatcher.udev_device_get_sysattr_value(device, "id/vendor"), 16);
+            ushort productId = (ushort)Convert.ToInt32((string)UdevDispatcher.udev_device_get_sysattr_value(device, "id/product"), 16);
             if (ManagedDevice.IsSupportedSpecialDevice(vendorId, productId))
             {
                 return true;
@@ -367,7 +367,7 @@ internal class InputDeviceMonitor : IDisposable
     /// </summary>
     private static bool HasJoystickProperty(IntPtr device)
     {
-        string s = (string)UdevDispatcher.GetDeviceAttribute(device, JoystickPropertyName);
+        string s = (string)UdevDispatcher.udev_device_get_property_value(device, JoystickPropertyName);
         if (string.IsNullOrEmpty(s))
         {
             return false;
@@ -382,46 +382,46 @@ internal class InputDeviceMonitor : IDisposable
 
     private static void LogProperties(IntPtr device)
     {
-        IntPtr intPtr = UdevDispatcher.GetDeviceParentChild(device);
+        IntPtr intPtr = UdevDispatcher.udev_device_get_properties_list_entry(device);
         while (intPtr != IntPtr.Zero)
         {
-            string text = (string)UdevDispatcher.GetDeviceChild(intPtr);
-            string text2 = (string)UdevDispatcher.GetDeviceSibling(intPtr);
+            string text = (string)UdevDispatcher.udev_list_entry_get_name(intPtr);
+            string text2 = (string)UdevDispatcher.udev_list_entry_get_value(intPtr);
             Logger.Log("Property Name = " + text + " Value = " + text2);
-            intPtr = UdevDispatcher.GetDeviceParent(intPtr);
+            intPtr = UdevDispatcher.udev_list_entry_get_next(intPtr);
         }
     }
 
     private static void LogTags(IntPtr device)
     {
-        IntPtr intPtr = UdevDispatcher.GetDeviceSubsystem(device);
+        IntPtr intPtr = UdevDispatcher.udev_device_get_tags_list_entry(device);
         while (intPtr != IntPtr.Zero)
         {
-            string text = (string)UdevDispatcher.GetDeviceChild(intPtr);
+            string text = (string)UdevDispatcher.udev_list_entry_get_name(intPtr);
             Logger.Log("Tag Name = " + text);
-            intPtr = UdevDispatcher.GetDeviceParent(intPtr);
+            intPtr = UdevDispatcher.udev_list_entry_get_next(intPtr);
         }
     }
 
     private static void LogSysattrs(IntPtr device)
     {
-        IntPtr intPtr = UdevDispatcher.GetDeviceDevnode(device);
+        IntPtr intPtr = UdevDispatcher.udev_device_get_sysattr_list_entry(device);
         while (intPtr != IntPtr.Zero)
         {
-            string text = (string)UdevDispatcher.GetDeviceChild(intPtr);
+            string text = (string)UdevDispatcher.udev_list_entry_get_name(intPtr);
             Logger.Log("Sysattr = " + text);
-            intPtr = UdevDispatcher.GetDeviceParent(intPtr);
+            intPtr = UdevDispatcher.udev_list_entry_get_next(intPtr);
         }
     }
 
     private static void LogDevlinks(IntPtr device)
     {
-        IntPtr intPtr = UdevDispatcher.GetDeviceRoot(device);
+        IntPtr intPtr = UdevDispatcher.udev_device_get_devlinks_list_entry(device);
         while (intPtr != IntPtr.Zero)
         {
-            string text = (string)UdevDispatcher.GetDeviceChild(intPtr);
+            string text = (string)UdevDispatcher.udev_list_entry_get_name(intPtr);
             Logger.Log("Devlink = " + text);
-            intPtr = UdevDispatcher.GetDeviceParent(intPtr);
+            intPtr = UdevDispatcher.udev_list_entry_get_next(intPtr);
         }
     }
 
@@ -459,14 +459,14 @@ internal class InputDeviceMonitor : IDisposable
                 {
                     break;
                 }
-                IntPtr intPtr = UdevDispatcher.GetDeviceEnumerator(monitor);
+                IntPtr intPtr = UdevDispatcher.udev_monitor_receive_device(monitor);
                 if (intPtr == IntPtr.Zero)
                 {
                     break;
                 }
-                DeviceEventKey item = new DeviceEventKey((string)UdevDispatcher.GetDeviceAction(intPtr), (string)UdevDispatcher.GetDeviceName2(intPtr), (string)UdevDispatcher.GetEntryValue(intPtr), (string)UdevDispatcher.GetDeviceSession(intPtr));
+                DeviceEventKey item = new DeviceEventKey((string)UdevDispatcher.udev_device_get_devnode(intPtr), (string)UdevDispatcher.udev_device_get_subsystem(intPtr), (string)UdevDispatcher.udev_device_get_devtype(intPtr), (string)UdevDispatcher.udev_device_get_action(intPtr));
                 pendingEvents.Enqueue(item);
-                UdevDispatcher.DisposeDevice(intPtr);
+                UdevDispatcher.udev_device_unref(intPtr);
             }
         }
     }
@@ -522,11 +522,11 @@ internal class InputDeviceMonitor : IDisposable
             StopMonitorThread(true);
             if (monitorHandle != IntPtr.Zero)
             {
-                UdevDispatcher.RemoveDevice(monitorHandle);
+                UdevDispatcher.udev_monitor_unref(monitorHandle);
             }
             if (udevHandle != IntPtr.Zero)
             {
-                UdevDispatcher.ReleaseHandle(udevHandle);
+                UdevDispatcher.udev_unref(udevHandle);
             }
             disposed = true;
         }
