@@ -23,7 +23,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
 
     // Properties
 
-    public abstract ControllerKind Template { get; }
+    public abstract ControllerKind Kind { get; }
 
     // Methods 
 
@@ -116,7 +116,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
         get { return m_deviceInfo.IdentityHash; }
     }
 
-    public bool IsAvailable {
+    public bool IsBluetooth {
 
         get { return m_deviceInfo.UsesLegacyMapping; }
     }

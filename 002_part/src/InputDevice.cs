@@ -18,23 +18,23 @@ internal interface InputDeviceBase : IDisposable
 /// </summary>
 internal interface InputDevice
 {
-    bool lgNGKhfcMJqkcSkybHdFVUYOaDh { get; }
-    Guid yqlSaIJSudaKZzoWsnecKLEaYJV { get; }
-    string CXCLDWBVwMsfnUeuHCKlfAgZXeg { get; }
-    string OBUlpEWjGIrgXGEowegSiIAvbJTy { get; }
-    PidVid vrJkiGiDyKDNDlfcIUbGAXUryNA { get; }
-    int XbLRjoEsghuSIiIrOEBfyqFgWMX { get; }
-    int LdddgUUvJCOgLqkcoafvBhDFffwI { get; }
-    ControllerKind kkiAEmdMEJqwpaLadEMLWZaynjHP { get; }
-    int fMTPLjXnylAaXimstaFmWatUjvc { get; }
-    int sfnnfWftWupoYDfoAiXseSwUPeNP { get; }
-    int xduahJyevqCqKefjoWZWatplNTgf { get; }
-    int NMwioaJBwuIaXyrliDuPqIQIeLh { get; }
-    bool ecXtFReBKlSVejVjQpHEftDgrBB { get; }
-    bool kaaHWkEZpPTUrupfWWnHhexzQyyk { get; }
-    int SclNNvUiRMBOrtdruqAslRIWjtx { get; }
-    Controller.Extension mbqHdVcKYWVOAvrsWSKzkKkRYkeg { get; }
-    InputSource eUnzIUwjMsuLmghSqxNURnWoLBa { get; }
+    bool HasChangedInput { get; }
+    Guid InstanceGuid { get; }
+    string ProductName { get; }
+    string DeviceName { get; }
+    PidVid VendorProductId { get; }
+    int ProductId { get; }
+    int Version { get; }
+    ControllerKind Kind { get; }
+    int JoystickId { get; }
+    int AxisCount { get; }
+    int ButtonCount { get; }
+    int HatCount { get; }
+    bool IsBluetooth { get; }
+    bool SupportsRumble { get; }
+    int VibrationMotorCount { get; }
+    Controller.Extension ControllerExtension { get; }
+    InputSource InputSource { get; }
 
     void Acquire();
 

@@ -315,7 +315,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
             UpdateAxes();
             UpdateButtons();
             // The flag is sticky; once set, it is never cleared for this controller.
-            if (!_hasReceivedInput && device.lgNGKhfcMJqkcSkybHdFVUYOaDh) {
+            if (!_hasReceivedInput && device.HasChangedInput) {
                 _hasReceivedInput = true;
             }
         }
@@ -687,12 +687,12 @@ internal partial class JoystickInputManager : PlatformInputManager {
         }
 
         private string CreateHardwareIdentifier() {
-            return InputTools.FormatHardwareIdentifierString(string.Format("{0}{1}{2}{3}{4}", ReInput.currentPlatform.ToString(), device.eUnzIUwjMsuLmghSqxNURnWoLBa, productName, productId, pidVid.ToProductGuid()));
+            return InputTools.FormatHardwareIdentifierString(string.Format("{0}{1}{2}{3}{4}", ReInput.currentPlatform.ToString(), device.InputSource, productName, productId, pidVid.ToProductGuid()));
         }
 
         private void FillInfo(BridgedControllerHWInfo bridgedControllerHWInfo) {
             bridgedControllerHWInfo.inputManagerSource = InputSource.Linux;
-            bridgedControllerHWInfo.inputSource = device.eUnzIUwjMsuLmghSqxNURnWoLBa;
+            bridgedControllerHWInfo.inputSource = device.InputSource;
             bridgedControllerHWInfo.deviceType = ToControlDeviceType(controllerKind);
             bridgedControllerHWInfo.hardwareIdentifier = CreateHardwareIdentifier();
             bridgedControllerHWInfo.hardwareAxisCount = hardwareAxisCount;
@@ -804,22 +804,22 @@ internal partial class JoystickInputManager : PlatformInputManager {
             InputDevice joystick = currentJoysticks[i];
             JoystickController item = new JoystickController(_getHardwareJoystickMap);
             item.device = joystick;
-            item.hardwareGuid = joystick.yqlSaIJSudaKZzoWsnecKLEaYJV;
-            item.instanceName = joystick.CXCLDWBVwMsfnUeuHCKlfAgZXeg;
-            item.productName = joystick.CXCLDWBVwMsfnUeuHCKlfAgZXeg;
-            item.systemDeviceName = joystick.OBUlpEWjGIrgXGEowegSiIAvbJTy;
-            item.pidVid = joystick.vrJkiGiDyKDNDlfcIUbGAXUryNA;
-            item.productId = joystick.XbLRjoEsghuSIiIrOEBfyqFgWMX;
-            item.versionNumber = joystick.LdddgUUvJCOgLqkcoafvBhDFffwI;
-            item.controllerKind = joystick.kkiAEmdMEJqwpaLadEMLWZaynjHP;
-            item.sortIndex = joystick.fMTPLjXnylAaXimstaFmWatUjvc;
-            item.hardwareAxisCount = joystick.sfnnfWftWupoYDfoAiXseSwUPeNP;
-            item.hardwareButtonCount = joystick.xduahJyevqCqKefjoWZWatplNTgf;
-            item.hardwareHatCount = joystick.NMwioaJBwuIaXyrliDuPqIQIeLh;
-            item.isBluetooth = joystick.ecXtFReBKlSVejVjQpHEftDgrBB;
-            item.supportsVibration = joystick.kaaHWkEZpPTUrupfWWnHhexzQyyk;
-            item.vibrationMotorCount = joystick.SclNNvUiRMBOrtdruqAslRIWjtx;
-            item.@extension = joystick.mbqHdVcKYWVOAvrsWSKzkKkRYkeg;
+            item.hardwareGuid = joystick.InstanceGuid;
+            item.instanceName = joystick.ProductName;
+            item.productName = joystick.ProductName;
+            item.systemDeviceName = joystick.DeviceName;
+            item.pidVid = joystick.VendorProductId;
+            item.productId = joystick.ProductId;
+            item.versionNumber = joystick.Version;
+            item.controllerKind = joystick.Kind;
+            item.sortIndex = joystick.JoystickId;
+            item.hardwareAxisCount = joystick.AxisCount;
+            item.hardwareButtonCount = joystick.ButtonCount;
+            item.hardwareHatCount = joystick.HatCount;
+            item.isBluetooth = joystick.IsBluetooth;
+            item.supportsVibration = joystick.SupportsRumble;
+            item.vibrationMotorCount = joystick.VibrationMotorCount;
+            item.@extension = joystick.ControllerExtension;
             // The device is acquired before setup because SetupFromHardware reads it at once.
             joystick.Acquire();
             item.device = joystick;
@@ -1024,7 +1024,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
     private bool HasDeviceListChanged(IList<InputDevice> joysticks) {
         int count = joysticks.Count;
         for (int i = 0; i < count; i++) {
-            if (joysticks[i] != null && !ContainsJoystick(joysticks[i].yqlSaIJSudaKZzoWsnecKLEaYJV)) {
+            if (joysticks[i] != null && !ContainsJoystick(joysticks[i].InstanceGuid)) {
                 return true;
             }
         }
@@ -1053,7 +1053,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
     private bool ContainsDevice(IList<InputDevice> joysticks, Guid joystickGuid) {
         int count = joysticks.Count;
         for (int i = 0; i < count; i++) {
-            if (joysticks[i] != null && joysticks[i].yqlSaIJSudaKZzoWsnecKLEaYJV == joystickGuid) {
+            if (joysticks[i] != null && joysticks[i].InstanceGuid == joystickGuid) {
                 return true;
             }
         }

@@ -122,7 +122,7 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
         }
     }
 
-    public override ControllerKind Template
+    public override ControllerKind Kind
     {
         get
         {
@@ -769,22 +769,6 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
         return Rewired.HID.SpecialDevices.IsSupportedSpecialDevice(vendorId, productId, (string)null);
     }
 
-    bool InputDevice.lgNGKhfcMJqkcSkybHdFVUYOaDh => HasChangedInput;
-    Guid InputDevice.yqlSaIJSudaKZzoWsnecKLEaYJV => InstanceGuid;
-    string InputDevice.CXCLDWBVwMsfnUeuHCKlfAgZXeg => ProductName;
-    string InputDevice.OBUlpEWjGIrgXGEowegSiIAvbJTy => DeviceName;
-    Rewired.PidVid InputDevice.vrJkiGiDyKDNDlfcIUbGAXUryNA => VendorProductId;
-    int InputDevice.XbLRjoEsghuSIiIrOEBfyqFgWMX => ProductId;
     // The version is the id/version sysattr, kept as hex text in InstanceId.
-    int InputDevice.LdddgUUvJCOgLqkcoafvBhDFffwI { get { int version; int.TryParse(DeviceInfo.InstanceId, System.Globalization.NumberStyles.HexNumber, null, out version); return version; } }
-    ControllerKind InputDevice.kkiAEmdMEJqwpaLadEMLWZaynjHP => Template;
-    int InputDevice.fMTPLjXnylAaXimstaFmWatUjvc => JoystickId;
-    int InputDevice.sfnnfWftWupoYDfoAiXseSwUPeNP => AxisCount;
-    int InputDevice.xduahJyevqCqKefjoWZWatplNTgf => ButtonCount;
-    int InputDevice.NMwioaJBwuIaXyrliDuPqIQIeLh => HatCount;
-    bool InputDevice.ecXtFReBKlSVejVjQpHEftDgrBB => IsAvailable;
-    bool InputDevice.kaaHWkEZpPTUrupfWWnHhexzQyyk => SupportsRumble;
-    int InputDevice.SclNNvUiRMBOrtdruqAslRIWjtx => VibrationMotorCount;
-    Rewired.Controller.Extension InputDevice.mbqHdVcKYWVOAvrsWSKzkKkRYkeg => ControllerExtension;
-    Rewired.InputSource InputDevice.eUnzIUwjMsuLmghSqxNURnWoLBa => InputSource;
+    int InputDevice.Version { get { int version; int.TryParse(DeviceInfo.InstanceId, System.Globalization.NumberStyles.HexNumber, null, out version); return version; } }
 }
