@@ -57,7 +57,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
 
     public string DeviceName {
 
-        get { return m_deviceInfo.ManufacturerName; }
+        get { return m_deviceInfo.Name; }
     }
 
     public DeviceMatcher(JoystickEntry deviceInfo) {
@@ -83,17 +83,17 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
     /// </summary>
     public string ProductName {
 
-        get { return m_deviceInfo.ManufacturerName; }
+        get { return m_deviceInfo.Name; }
     }
 
     public string Manufacturer {
 
-        get { return m_deviceInfo.HardwareRevision; }
+        get { return m_deviceInfo.Product; }
     }
 
     public string SerialNumber {
 
-        get { return m_deviceInfo.ProfileName; }
+        get { return m_deviceInfo.Manufacturer; }
     }
 
     public int VendorId {
@@ -118,14 +118,14 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
 
     public bool IsBluetooth {
 
-        get { return m_deviceInfo.UsesLegacyMapping; }
+        get { return m_deviceInfo.IsBluetooth; }
     }
     
     public HIDDeviceDriver HidDriver => null;
 
     public Controller.Extension ControllerExtension => null;
 
-    public bool SupportsRumble => m_deviceInfo.Layout.Button15;
+    public bool SupportsRumble => m_deviceInfo.ForceFeedback.Button15;
 
     /// <summary>
     /// Two motors are reported only when the rumble bit was set; otherwise none.
@@ -210,7 +210,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
         // If the device reports gamepad support but cannot be reopened as Active, it is reopened
         // as Disconnected, because TryClaim has already closed the first descriptor. Initialize
         // still runs even if that reopen fails.
-        if (CheckGamepadSupport(m_deviceInfo.Layout) && !TryClaim(ConnectionState.Active)) {
+        if (CheckGamepadSupport(m_deviceInfo.ForceFeedback) && !TryClaim(ConnectionState.Active)) {
 
             TryClaim(ConnectionState.Disconnected);
         }

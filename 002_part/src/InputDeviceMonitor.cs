@@ -156,9 +156,9 @@ internal class InputDeviceMonitor : IDisposable
                         IntPtr bluetooth = UdevDispatcher.udev_device_get_parent_with_subsystem_devtype(device, "bluetooth", "link");
                         // A device with a Bluetooth link ancestor takes the legacy path, which
                         // reads its address instead of the USB manufacturer, product and serial.
-                        info.UsesLegacyMapping = (bluetooth != IntPtr.Zero);
-                        info.DisplayName = (string)UdevDispatcher.udev_device_get_syspath(parent);
-                        info.ManufacturerName = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(parent, "name"));
+                        info.IsBluetooth = (bluetooth != IntPtr.Zero);
+                        info.ParentSysPath = (string)UdevDispatcher.udev_device_get_syspath(parent);
+                        info.Name = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(parent, "name"));
                         try
                         {
                             // A missing or non-hex vendor id is swallowed and the id stays at its
@@ -184,43 +184,43 @@ internal class InputDeviceMonitor : IDisposable
                             // the same object, so the later assignments still reach the list
                             // passed to UpdateDevices.
                             list.Add(info);
-                            info.ClassName = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "id/bustype");
-                            info.InstanceId = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "id/version");
-                            if (info.UsesLegacyMapping)
+                            info.BusType = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "id/bustype");
+                            info.Version = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "id/version");
+                            if (info.IsBluetooth)
                             {
-                                info.DevicePath = (string)UdevDispatcher.udev_device_get_sysattr_value(bluetooth, "address");
-                                info.HardwareRevision = info.ManufacturerName;
+                                info.BluetoothAddress = (string)UdevDispatcher.udev_device_get_sysattr_value(bluetooth, "address");
+                                info.Product = info.Name;
                             }
                             else
                             {
                                 IntPtr usb = UdevDispatcher.udev_device_get_parent_with_subsystem_devtype(device, "usb", "usb_device");
                                 if (usb != IntPtr.Zero)
                                 {
-                                    info.ProfileName = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(usb, "manufacturer"));
-                                    info.HardwareRevision = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(usb, "product"));
-                                    info.KeyLayoutName = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(usb, "serial"));
+                                    info.Manufacturer = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(usb, "manufacturer"));
+                                    info.Product = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(usb, "product"));
+                                    info.SerialNumber = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(usb, "serial"));
                                 }
                                 else
                                 {
-                                    info.HardwareRevision = info.ManufacturerName;
+                                    info.Product = info.Name;
                                 }
                             }
-                            info.Strings.AbsCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/abs");
-                            info.Strings.EvCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/ev");
-                            info.Strings.FfCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/ff");
-                            info.Strings.KeyCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/key");
-                            info.Strings.LedCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/led");
-                            info.Strings.MscCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/msc");
-                            info.Strings.RelCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/rel");
-                            info.Strings.SndCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/snd");
-                            info.Strings.SwCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/sw");
-                            info.Description = (string)UdevDispatcher.udev_device_get_syspath(device);
+                            info.Capabilities.AbsCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/abs");
+                            info.Capabilities.EvCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/ev");
+                            info.Capabilities.FfCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/ff");
+                            info.Capabilities.KeyCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/key");
+                            info.Capabilities.LedCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/led");
+                            info.Capabilities.MscCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/msc");
+                            info.Capabilities.RelCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/rel");
+                            info.Capabilities.SndCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/snd");
+                            info.Capabilities.SwCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/sw");
+                            info.SysPath = (string)UdevDispatcher.udev_device_get_syspath(device);
                             info.IdentitySuffix = (string)UdevDispatcher.udev_device_get_sysname(device);
-                            info.SerialNumber = (string)UdevDispatcher.udev_device_get_sysnum(device);
-                            info.FirmwareVersion = (string)UdevDispatcher.udev_device_get_devnode(device);
+                            info.SysNum = (string)UdevDispatcher.udev_device_get_sysnum(device);
+                            info.DevNode = (string)UdevDispatcher.udev_device_get_devnode(device);
                             info.IdentityName = (string)UdevDispatcher.udev_device_get_devnode(device);
-                            info.ProductName = (string)UdevDispatcher.udev_device_get_devtype(device);
-                            info.IsVirtual = (UdevDispatcher.udev_device_get_is_initialized(device) == 1);
+                            info.DevType = (string)UdevDispatcher.udev_device_get_devtype(device);
+                            info.IsInitialized = (UdevDispatcher.udev_device_get_is_initialized(device) == 1);
                             info.InitializeIdentity();
                         }
                     }

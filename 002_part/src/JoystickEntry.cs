@@ -1,32 +1,32 @@
 using System;
 
 internal class JoystickEntry {
-    public string DisplayName;
-    public readonly ControllerStrings Strings;
-    public readonly ButtonStates Layout;
-    public string Description;
+    public string ParentSysPath;
+    public readonly ControllerStrings Capabilities;
+    public readonly ButtonStates ForceFeedback;
+    public string SysPath;
     public string IdentitySuffix;
-    public string SerialNumber;
-    public string FirmwareVersion;
+    public string SysNum;
+    public string DevNode;
     public string IdentityName;
-    public string ProductName;
-    public string ManufacturerName;
-    public bool IsVirtual;
-    public bool UsesLegacyMapping;
-    public string ClassName;
-    public string DevicePath;
-    public string InstanceId;
+    public string DevType;
+    public string Name;
+    public bool IsInitialized;
+    public bool IsBluetooth;
+    public string BusType;
+    public string BluetoothAddress;
+    public string Version;
     public int VendorId;
     public int ProductId;
-    public string ProfileName;
-    public string HardwareRevision;
-    public string KeyLayoutName;
+    public string Manufacturer;
+    public string Product;
+    public string SerialNumber;
     public Rewired.PidVid VendorProductId;
     public Guid IdentityHash;
 
     public JoystickEntry() {
-        this.Strings = new ControllerStrings();
-        this.Layout = new ButtonStates();
+        this.Capabilities = new ControllerStrings();
+        this.ForceFeedback = new ButtonStates();
     }
     public void InitializeIdentity() {
         // PidVid takes the product number first, then the vendor number; both are cut to 16 bits,
@@ -39,15 +39,15 @@ internal class JoystickEntry {
         this.IdentityHash = Rewired.Utils.MiscTools.CreateGuidHashSHA1(identity);
     }
     /// <summary>
-    /// Compares vendor, product, hardware revision, legacy-mapping flag and identity name only;
-    /// display strings, serial number, path and instance id may differ between equivalent entries.
+    /// Compares vendor, product id, product string, Bluetooth flag and identity name only; sysfs
+    /// paths, serial number, address and version may differ between equivalent entries.
     /// </summary>
     public bool IsEquivalentTo(JoystickEntry entry) {
         if(entry == null) return false;
         if(this.VendorId != entry.VendorId) return false;
         if(this.ProductId != entry.ProductId) return false;
-        if(this.HardwareRevision != entry.HardwareRevision) return false;
-        if(this.UsesLegacyMapping != entry.UsesLegacyMapping) return false;
+        if(this.Product != entry.Product) return false;
+        if(this.IsBluetooth != entry.IsBluetooth) return false;
         if(this.IdentityName != entry.IdentityName) return false;
         return true;
     }

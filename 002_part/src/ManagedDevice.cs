@@ -769,6 +769,6 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
         return Rewired.HID.SpecialDevices.IsSupportedSpecialDevice(vendorId, productId, (string)null);
     }
 
-    // The version is the id/version sysattr, kept as hex text in InstanceId.
-    int InputDevice.Version { get { int version; int.TryParse(DeviceInfo.InstanceId, System.Globalization.NumberStyles.HexNumber, null, out version); return version; } }
+    // The version is the id/version sysattr, kept as hex text in Version.
+    int InputDevice.Version { get { int version; int.TryParse(DeviceInfo.Version, System.Globalization.NumberStyles.HexNumber, null, out version); return version; } }
 }
