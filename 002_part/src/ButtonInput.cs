@@ -13,7 +13,7 @@ internal class ButtonInput : InputElementBase
 		SetValue(initialValue, ReInput.realTime);
 	}
 
-	public void SetUpdateLoop2(UpdateLoopType updateLoop)
+	public void SetUpdateLoop(UpdateLoopType updateLoop)
 	{
 		buttonLoopSet.SetUpdateLoop(updateLoop);
 	}

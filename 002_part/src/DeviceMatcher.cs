@@ -7,9 +7,9 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
 {
     // FF_MAX: the highest force-feedback capability bit, so the gain and autocenter bits (96, 97)
     // are covered.
-    private const int sizeOfJSEvent = 127;
+    private const int FfMax = 127;
 
-    protected bool isInitialized;
+    protected bool vibrationPending;
 
     private bool disposed;
 
@@ -17,7 +17,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
 
     private int m_fileDescriptor = -1;
 
-    private ConnectionState m_joystickType;
+    private ConnectionState m_connectionState;
 
     // Abstracts
 
@@ -39,20 +39,20 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
 
     // Public Properties
 
-    protected bool HasSlot {
+    protected bool IsOpen {
 
         get { return m_fileDescriptor >= 0; }
     }
 
-    protected int SlotIndex {
+    protected int FileDescriptor {
 
         get { return m_fileDescriptor; }
     }
 
-    protected bool isTypeRecognized {
+    protected bool isWritable {
 
         // This is false while closed or while open in Disconnected mode.
-        get { return HasSlot && (m_joystickType == ConnectionState.Active || m_joystickType == ConnectionState.Connected); }
+        get { return IsOpen && (m_connectionState == ConnectionState.Active || m_connectionState == ConnectionState.Connected); }
     }
 
     public string DeviceName {
@@ -67,7 +67,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
         m_deviceInfo = deviceInfo;
         // This reaches the abstract Initialize from the base constructor, before any derived
         // constructor body has run.
-        Initialize_();
+        OpenAndInitialize();
     }
 
     /// <summary>
@@ -125,7 +125,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
 
     public Controller.Extension ControllerExtension => null;
 
-    public bool SupportsRumble => m_deviceInfo.ForceFeedback.Button15;
+    public bool SupportsRumble => m_deviceInfo.ForceFeedback.Rumble;
 
     /// <summary>
     /// Two motors are reported only when the rumble bit was set; otherwise none.
@@ -147,7 +147,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
 
     public bool IsAttached()
     {
-        return HasSlot;
+        return IsOpen;
     }
 
     public bool Matches(JoystickEntry device)
@@ -157,105 +157,105 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
         return m_deviceInfo.IsEquivalentTo(device);
     }
 
-    protected bool TryClaim(ConnectionState type) {
+    protected bool TryOpen(ConnectionState type) {
 
         // Check if already open
-        if (HasSlot) {
+        if (IsOpen) {
 
             // Already has a valid descriptor
             // Check to see if it's the same type
-            if (m_joystickType == type) return true; // already of the right type, set to success
+            if (m_connectionState == type) return true; // already of the right type, set to success
             else {
 
                 // Switching types, so close the existing device
-                if (!ReleaseSlot()) return false; // failed to close
+                if (!TryClose()) return false; // failed to close
             }
             
         }
 
         // Open the joystick device
         m_fileDescriptor = SlotAllocator.Open(m_deviceInfo.IdentityName, GetOpenFlags(type), 0);
-        // On failure the descriptor stays negative, so HasSlot is false.
+        // On failure the descriptor stays negative, so IsOpen is false.
         if (m_fileDescriptor < 0) return false; // failed to open the joystick
 
         // Joystick is open
         SlotAllocator.SetFlags(m_fileDescriptor, 4, 4000);
 
         // The mode is recorded only after a successful open.
-        m_joystickType = type;
+        m_connectionState = type;
 
         return true; // success
     }
 
-    protected bool ReleaseSlot()
+    protected bool TryClose()
     {
-        if (!HasSlot) return true; // nothing to close
+        if (!IsOpen) return true; // nothing to close
 
-        // A failed close keeps the descriptor, so HasSlot stays true and a later release can try
+        // A failed close keeps the descriptor, so IsOpen stays true and a later release can try
         // again.
         if (SlotAllocator.Close(m_fileDescriptor) < 0) return false; // failed to close
 
         // Device was closed
         m_fileDescriptor = -1;
-        m_joystickType = ConnectionState.Disconnected;
+        m_connectionState = ConnectionState.Disconnected;
         return true;
     }
 
-    private void Initialize_() {
+    private void OpenAndInitialize() {
 
         // When the first open fails, Initialize is never called, so subclasses must allow for
         // staying uninitialized.
-        if (!TryClaim(ConnectionState.Disconnected)) return;
+        if (!TryOpen(ConnectionState.Disconnected)) return;
 
-        // If the device reports gamepad support but cannot be reopened as Active, it is reopened
-        // as Disconnected, because TryClaim has already closed the first descriptor. Initialize
-        // still runs even if that reopen fails.
-        if (CheckGamepadSupport(m_deviceInfo.ForceFeedback) && !TryClaim(ConnectionState.Active)) {
+        // If the force-feedback query succeeds but the device cannot be reopened as Active, it is
+        // reopened as Disconnected, because TryOpen has already closed the first descriptor.
+        // Initialize still runs even if that reopen fails.
+        if (ReadForceFeedback(m_deviceInfo.ForceFeedback) && !TryOpen(ConnectionState.Active)) {
 
-            TryClaim(ConnectionState.Disconnected);
+            TryOpen(ConnectionState.Disconnected);
         }
 
         Initialize();
     }
 
-    private bool CheckGamepadSupport(ButtonStates buttons) {
+    private bool ReadForceFeedback(ButtonStates effects) {
 
-        int guidSize, sizeOfBlockRead;
+        int wordCount, bitCount;
         NativeBuffer buffer;
 
-        if (!HasSlot) return false;
+        if (!IsOpen) return false;
 
-        // Integer division with one extra word keeps all sizeOfJSEvent bits covered. With 32 bits
+        // Integer division with one extra word keeps all FfMax bits covered. With 32 bits
         // per word that is 1 + 127 / 32 = 4 words, so 128 bits are requested.
-        guidSize = 1 + sizeOfJSEvent / NativeReader.BitsPerWord;
-        sizeOfBlockRead = guidSize * NativeReader.BitsPerWord;
+        wordCount = 1 + FfMax / NativeReader.BitsPerWord;
+        bitCount = wordCount * NativeReader.BitsPerWord;
 
         // The byte size follows the pointer width, 8 or 4 bytes per word, so 4 words take 32 bytes
         // on a 64-bit process and 16 on a 32-bit one; either holds the kernel's 16-byte bitmap.
-        buffer = new NativeBuffer(guidSize * (Rewired.Utils.SystemInfo.is64Bit ? 8 : 4));
-        // On a failed query the method returns before writing any button state.
-        if (DeviceHandleApi.Ioctl(SlotIndex, (ulong)NativeMethods.BuildRequest(21, sizeOfBlockRead), (IntPtr)buffer) < 0) return false;
+        buffer = new NativeBuffer(wordCount * (Rewired.Utils.SystemInfo.is64Bit ? 8 : 4));
+        // On a failed query the method returns before writing any effect flag.
+        if (DeviceHandleApi.Ioctl(FileDescriptor, NativeMethods.GetBitsRequest(21, bitCount), (IntPtr)buffer) < 0) return false;
 
-        buttons.Button1 = NativeReader.ReadBit(90, (IntPtr)buffer);
-        buttons.Button2 = NativeReader.ReadBit(82, (IntPtr)buffer);
-        buttons.Button3 = NativeReader.ReadBit(88, (IntPtr)buffer);
-        buttons.Button4 = NativeReader.ReadBit(89, (IntPtr)buffer);
-        buttons.Button5 = NativeReader.ReadBit(91, (IntPtr)buffer);
-        buttons.Button6 = NativeReader.ReadBit(92, (IntPtr)buffer);
-        buttons.Button7 = NativeReader.ReadBit(87, (IntPtr)buffer);
-        buttons.Button8 = NativeReader.ReadBit(83, (IntPtr)buffer);
-        buttons.Button9 = NativeReader.ReadBit(84, (IntPtr)buffer);
-        buttons.Button10 = NativeReader.ReadBit(85, (IntPtr)buffer);
-        buttons.Button11 = NativeReader.ReadBit(86, (IntPtr)buffer);
-        buttons.Button12 = NativeReader.ReadBit(93, (IntPtr)buffer);
-        buttons.Button13 = NativeReader.ReadBit(96, (IntPtr)buffer);
-        buttons.Button14 = NativeReader.ReadBit(97, (IntPtr)buffer);
-        buttons.Button15 = NativeReader.ReadBit(80, (IntPtr)buffer);
+        effects.Sine = NativeReader.TestBit(90, (IntPtr)buffer);
+        effects.Constant = NativeReader.TestBit(82, (IntPtr)buffer);
+        effects.Square = NativeReader.TestBit(88, (IntPtr)buffer);
+        effects.Triangle = NativeReader.TestBit(89, (IntPtr)buffer);
+        effects.SawUp = NativeReader.TestBit(91, (IntPtr)buffer);
+        effects.SawDown = NativeReader.TestBit(92, (IntPtr)buffer);
+        effects.Ramp = NativeReader.TestBit(87, (IntPtr)buffer);
+        effects.Spring = NativeReader.TestBit(83, (IntPtr)buffer);
+        effects.Friction = NativeReader.TestBit(84, (IntPtr)buffer);
+        effects.Damper = NativeReader.TestBit(85, (IntPtr)buffer);
+        effects.Inertia = NativeReader.TestBit(86, (IntPtr)buffer);
+        effects.Custom = NativeReader.TestBit(93, (IntPtr)buffer);
+        effects.Gain = NativeReader.TestBit(96, (IntPtr)buffer);
+        effects.Autocenter = NativeReader.TestBit(97, (IntPtr)buffer);
+        effects.Rumble = NativeReader.TestBit(80, (IntPtr)buffer);
 
-        long index;
-        DeviceHandleApi.Ioctl(SlotIndex, (ulong)NativeMethods.GetInfoRequest(), out index);
+        long effectCount;
+        DeviceHandleApi.Ioctl(FileDescriptor, NativeMethods.GetEffectCountRequest(), out effectCount);
         // The 64-bit result is cast to int, so high bits are dropped.
-        buttons.ButtonIndex = (int)index;
+        effects.EffectCount = (int)effectCount;
 
         return true;
     }
@@ -309,7 +309,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDeviceBase
         if (disposed) return;
         
         // Release managed and unmanaged resources.
-        ReleaseSlot();
+        TryClose();
 
         disposed = true;
     }

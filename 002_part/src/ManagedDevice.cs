@@ -31,8 +31,8 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
     private NativeMethods.InputEvent[] eventBuffer;
     private int eventBufferByteSize;
     private int eventSize;
-    private NativeBuffer outputBuffer;
-    private ControllerReport report;
+    private NativeBuffer playEventBuffer;
+    private ControllerReport rumbleEffect;
     private bool disposed;
 
     private static int nextJoystickId;
@@ -183,31 +183,31 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
             }
         }
 
-        // report and outputBuffer are allocated only past this check. Every rumble entry point
-        // repeats the SupportsRumble test before touching them.
+        // rumbleEffect and playEventBuffer are allocated only past this check. Every rumble entry
+        // point repeats the SupportsRumble test before touching them.
         if (!SupportsRumble)
         {
             return;
         }
 
-        report = new ControllerReport();
-        outputBuffer = new NativeBuffer(Marshal.SizeOf(typeof(NativeMethods.InputEvent)));
+        rumbleEffect = new ControllerReport();
+        playEventBuffer = new NativeBuffer(Marshal.SizeOf(typeof(NativeMethods.InputEvent)));
     }
 
     public override void Update(Rewired.UpdateLoopType updateLoop)
     {
         for (int i = 0; i < buttonCount; i++)
         {
-            buttons[i].SetUpdateLoop2(updateLoop);
+            buttons[i].SetUpdateLoop(updateLoop);
         }
 
         ProcessEvents();
-        // isInitialized marks a pending rumble change. Any number of vibration calls between
+        // vibrationPending marks a pending rumble change. Any number of vibration calls between
         // updates are merged and sent once, after events are processed.
-        if (isInitialized)
+        if (vibrationPending)
         {
             SendVibration();
-            isInitialized = false;
+            vibrationPending = false;
         }
     }
 
@@ -234,8 +234,8 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
         // Both motors are cleared first, so only the motor set below keeps a nonzero level.
         if (stopOtherMotors)
         {
-            report.AxisY = 0;
-            report.AxisX = 0;
+            rumbleEffect.WeakMagnitude = 0;
+            rumbleEffect.StrongMagnitude = 0;
         }
 
         // Clamp01 keeps the product within ushort range. For example, 0.5 gives 32767.5, and the
@@ -243,31 +243,31 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
         ushort level = (ushort)(Rewired.Utils.MathTools.Clamp01(motorLevel) * 65535f);
         switch (motorIndex)
         {
-            // Motor 0 drives AxisX and motor 1 drives AxisY. Other indices were rejected above.
+            // Motor 0 drives the strong magnitude and motor 1 the weak one. Other indices were rejected above.
             case 0:
-                report.AxisX = level;
+                rumbleEffect.StrongMagnitude = level;
                 break;
             case 1:
-                report.AxisY = level;
+                rumbleEffect.WeakMagnitude = level;
                 break;
         }
 
-        isInitialized = true;
+        vibrationPending = true;
     }
 
     /// <summary>
-    /// The first parameter is the Y level and the second is the X level.
+    /// The first parameter is the weak motor's level and the second is the strong motor's.
     /// </summary>
-    public void SetVibrationMotors(float levelY, float levelX)
+    public void SetVibrationMotors(float weakLevel, float strongLevel)
     {
         if (!SupportsRumble)
         {
             return;
         }
 
-        report.AxisX = (ushort)(Rewired.Utils.MathTools.Clamp01(levelX) * 65535f);
-        report.AxisY = (ushort)(Rewired.Utils.MathTools.Clamp01(levelY) * 65535f);
-        isInitialized = true;
+        rumbleEffect.StrongMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(strongLevel) * 65535f);
+        rumbleEffect.WeakMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(weakLevel) * 65535f);
+        vibrationPending = true;
     }
 
     public override void StopVibration()
@@ -277,15 +277,15 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
 
     private void SendVibration()
     {
-        if (!HasSlot)
+        if (!IsOpen)
         {
             return;
         }
 
         // The effect is uploaded before the play event, because the play event refers to it by
-        // effect.Sequence.
-        UploadEffect(report);
-        PlayEffect(report);
+        // effect.Id.
+        UploadEffect(rumbleEffect);
+        PlayEffect(rumbleEffect);
     }
 
     private void UploadEffect(ReportBuffer effect)
@@ -295,7 +295,7 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
             return;
         }
 
-        DeviceHandleApi.Ioctl(SlotIndex, (ulong)NativeMethods.GetUploadEffectRequest(), (IntPtr)(NativeBuffer)effect);
+        DeviceHandleApi.Ioctl(FileDescriptor, NativeMethods.GetUploadEffectRequest(), (IntPtr)effect);
     }
 
     private void PlayEffect(ReportBuffer effect)
@@ -303,12 +303,12 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
         // The event is written as consecutive 2-byte fields starting at TypeOffset: type, then
         // code (the effect sequence), then the value 1.
         int offset = InputNativeLimits.EventLimits.TypeOffset;
-        outputBuffer.Write((ushort)21, offset);
+        playEventBuffer.Write((ushort)21, offset);
         offset += 2;
-        outputBuffer.Write((ushort)effect.Sequence, offset);
+        playEventBuffer.Write((ushort)effect.Id, offset);
         offset += 2;
-        outputBuffer.Write(1, offset);
-        NativeFile.Write(SlotIndex, (IntPtr)outputBuffer, outputBuffer.Length);
+        playEventBuffer.Write(1, offset);
+        NativeFile.Write(FileDescriptor, (IntPtr)playEventBuffer, playEventBuffer.Length);
     }
 
     public int JoystickId
@@ -331,7 +331,7 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
     {
         get
         {
-            return (Rewired.InputSource)7;
+            return Rewired.InputSource.Linux;
         }
     }
 
@@ -445,9 +445,9 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
         {
             // All three capability queries must succeed. Otherwise elementsLoaded stays false and
             // every element array ends up empty.
-            if (DeviceHandleApi.Ioctl(SlotIndex, (ulong)NativeMethods.GetBitsRequest(1, keyBitsSize), keyBits) >= 0 &&
-                DeviceHandleApi.Ioctl(SlotIndex, (ulong)NativeMethods.GetBitsRequest(3, absBitsSize), absBits) >= 0 &&
-                DeviceHandleApi.Ioctl(SlotIndex, (ulong)NativeMethods.GetBitsRequest(2, relBitsSize), relBits) >= 0)
+            if (DeviceHandleApi.Ioctl(FileDescriptor, NativeMethods.GetBitsRequest(1, keyBitsSize), keyBits) >= 0 &&
+                DeviceHandleApi.Ioctl(FileDescriptor, NativeMethods.GetBitsRequest(3, absBitsSize), absBits) >= 0 &&
+                DeviceHandleApi.Ioctl(FileDescriptor, NativeMethods.GetBitsRequest(2, relBitsSize), relBits) >= 0)
             {
                 // This loop order sets button indices. Codes 288 to 767 come first, then 256 to
                 // 287, then 0 to 255. Reordering the loops changes which index maps to which
@@ -496,7 +496,7 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
                         continue;
                     }
 
-                    axisList.Add(CalibratedAxis.CreateFromAbsolute(code, (AxisState)axisBuffer));
+                    axisList.Add(CalibratedAxis.CreateFromAbsolute(code, axisBuffer));
                 }
 
                 // Relative axes are appended after all absolute axes, so absolute axes always take
@@ -532,7 +532,7 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
                         continue;
                     }
 
-                    hatList.Add(new AnalogStickInput(code, code + 1, xState, (AxisState)axisBuffer));
+                    hatList.Add(new AnalogStickInput(code, code + 1, xState, axisBuffer));
                 }
 
                 if (NativeReader.TestBit(0, relBits) || NativeReader.TestBit(1, relBits))
@@ -577,14 +577,14 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
     /// </summary>
     private void ProcessEvents()
     {
-        if (!HasSlot)
+        if (!IsOpen)
         {
             return;
         }
 
         double time = Rewired.ReInput.realTime;
         int bytesRead;
-        while ((bytesRead = NativeFile.Read(SlotIndex, eventBuffer, eventBufferByteSize)) >= eventSize)
+        while ((bytesRead = NativeFile.Read(FileDescriptor, eventBuffer, eventBufferByteSize)) >= eventSize)
         {
             for (int i = 0; i < bytesRead / eventSize; i++)
             {
@@ -679,14 +679,14 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
     {
         // The buffer is refreshed even when the ioctl fails, so callers must check the return
         // value before using it.
-        int result = DeviceHandleApi.Ioctl(SlotIndex, (ulong)NativeMethods.GetAbsInfoRequest(code), (IntPtr)buffer);
+        int result = DeviceHandleApi.Ioctl(FileDescriptor, NativeMethods.GetAbsInfoRequest(code), (IntPtr)buffer);
         buffer.Refresh();
         return result >= 0;
     }
 
     private bool ReadKeyState(NativeBuffer buffer)
     {
-        int result = DeviceHandleApi.Ioctl(SlotIndex, (ulong)NativeMethods.GetKeyStateRequest(buffer.Length), (IntPtr)buffer);
+        int result = DeviceHandleApi.Ioctl(FileDescriptor, NativeMethods.GetKeyStateRequest(buffer.Length), (IntPtr)buffer);
 
         if (result < 0)
         {

@@ -26,14 +26,9 @@ internal static class NativeMethods
     /// <summary>
     /// EVIOCGBIT(ev, length): the capability bits of one event type.
     /// </summary>
-    public static uint BuildRequest(int eventType, int length)
-    {
-        return Request(IocRead, 0x20 + eventType, length);
-    }
-
     public static uint GetBitsRequest(int eventType, int length)
     {
-        return BuildRequest(eventType, length);
+        return Request(IocRead, 0x20 + eventType, length);
     }
 
     /// <summary>
@@ -57,13 +52,13 @@ internal static class NativeMethods
     /// </summary>
     public static uint GetUploadEffectRequest()
     {
-        return Request(IocWrite, 0x80, LinuxNative.BufferSizes.AxisStateSize);
+        return Request(IocWrite, 0x80, LinuxNative.BufferSizes.EffectSize);
     }
 
     /// <summary>
     /// EVIOCGEFFECTS: how many effects the device can hold at once.
     /// </summary>
-    public static uint GetInfoRequest()
+    public static uint GetEffectCountRequest()
     {
         return Request(IocRead, 0x84, sizeof(int));
     }
@@ -108,7 +103,7 @@ internal static class LinuxNative
         /// sizeof(struct ff_effect): a 16-byte header and a union whose largest member, the periodic
         /// effect, ends in a pointer: 48 bytes on 64-bit, 44 on 32-bit.
         /// </summary>
-        public static readonly int AxisStateSize = 40 + IntPtr.Size;
+        public static readonly int EffectSize = 40 + IntPtr.Size;
     }
 }
 
@@ -130,10 +125,5 @@ internal static class NativeReader
         int bitsPerLong = LongSize * 8;
         long word = Marshal.ReadIntPtr(bits, bit / bitsPerLong * LongSize).ToInt64();
         return (word >> (bit % bitsPerLong) & 1) != 0;
-    }
-
-    public static bool ReadBit(int bit, IntPtr bits)
-    {
-        return TestBit(bit, bits);
     }
 }

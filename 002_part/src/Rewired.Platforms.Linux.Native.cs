@@ -62,32 +62,33 @@ internal class NativeAxisBuffer
 }
 
 /// <summary>
-/// Fixed 14-byte header of 16-bit fields at even offsets; EndOffset marks where the header stops.
+/// struct ff_effect's 14-byte head of 16-bit fields at even offsets: type, id, direction, trigger
+/// and replay. EndOffset marks where the head stops.
 /// </summary>
 internal unsafe class ReportBuffer : Rewired.Utils.Classes.Data.NativeBuffer
 {
-    public const int HeaderOffset = 0;
-    public const int SequenceOffset = 2;
-    public const int StatusOffset = 4;
-    public const int LengthOffset = 6;
-    public const int ChecksumOffset = 8;
-    public const int ReservedOffset = 10;
-    public const int TimestampOffset = 12;
+    public const int TypeOffset = 0;
+    public const int IdOffset = 2;
+    public const int DirectionOffset = 4;
+    public const int TriggerButtonOffset = 6;
+    public const int TriggerIntervalOffset = 8;
+    public const int ReplayLengthOffset = 10;
+    public const int ReplayDelayOffset = 12;
     public const int EndOffset = 14;
 
-    public ushort Header { get { return ReadUShort(HeaderOffset); } set { Write(value, HeaderOffset); } }
+    public ushort Type { get { return ReadUShort(TypeOffset); } set { Write(value, TypeOffset); } }
     /// <summary>
-    /// Sequence is the only signed field, so a value of -1 can be stored.
+    /// Id is the only signed field, so a value of -1 can be stored.
     /// </summary>
-    public short Sequence { get { return ReadShort(SequenceOffset); } set { Write(value, SequenceOffset); } }
-    public ushort Status { get { return ReadUShort(StatusOffset); } set { Write(value, StatusOffset); } }
-    public ushort Length { get { return ReadUShort(LengthOffset); } set { Write(value, LengthOffset); } }
-    public ushort Checksum { get { return ReadUShort(ChecksumOffset); } set { Write(value, ChecksumOffset); } }
-    public ushort Reserved { get { return ReadUShort(ReservedOffset); } set { Write(value, ReservedOffset); } }
-    public ushort Timestamp { get { return ReadUShort(TimestampOffset); } set { Write(value, TimestampOffset); } }
+    public short Id { get { return ReadShort(IdOffset); } set { Write(value, IdOffset); } }
+    public ushort Direction { get { return ReadUShort(DirectionOffset); } set { Write(value, DirectionOffset); } }
+    public ushort TriggerButton { get { return ReadUShort(TriggerButtonOffset); } set { Write(value, TriggerButtonOffset); } }
+    public ushort TriggerInterval { get { return ReadUShort(TriggerIntervalOffset); } set { Write(value, TriggerIntervalOffset); } }
+    public ushort ReplayLength { get { return ReadUShort(ReplayLengthOffset); } set { Write(value, ReplayLengthOffset); } }
+    public ushort ReplayDelay { get { return ReadUShort(ReplayDelayOffset); } set { Write(value, ReplayDelayOffset); } }
 
     public ReportBuffer()
-        : base(LinuxNative.BufferSizes.AxisStateSize)
+        : base(LinuxNative.BufferSizes.EffectSize)
     {
     }
 }
@@ -95,28 +96,28 @@ internal unsafe class ReportBuffer : Rewired.Utils.Classes.Data.NativeBuffer
 internal class ControllerReport : ReportBuffer
 {
     /// <summary>
-    /// Axis data starts at 16, two bytes past EndOffset.
+    /// The rumble magnitudes start at 16, two bytes past EndOffset.
     /// </summary>
-    public const int AxisXOffset = 16;
-    public const int AxisYOffset = 18;
+    public const int StrongMagnitudeOffset = 16;
+    public const int WeakMagnitudeOffset = 18;
 
-    public ushort AxisX { get { return ReadUShort(AxisXOffset); } set { Write(value, AxisXOffset); } }
-    public ushort AxisY { get { return ReadUShort(AxisYOffset); } set { Write(value, AxisYOffset); } }
+    public ushort StrongMagnitude { get { return ReadUShort(StrongMagnitudeOffset); } set { Write(value, StrongMagnitudeOffset); } }
+    public ushort WeakMagnitude { get { return ReadUShort(WeakMagnitudeOffset); } set { Write(value, WeakMagnitudeOffset); } }
 
     public ControllerReport()
     {
-        // New reports start with header 80 and sequence -1.
-        Header = 80;
-        Sequence = -1;
+        // New reports start with type 80 (rumble) and id -1 (a new effect).
+        Type = 80;
+        Id = -1;
     }
 
     /// <summary>
-    /// Note the argument order is y then x.
+    /// Note the argument order is weak then strong.
     /// </summary>
-    public void SetAxes(ushort y, ushort x)
+    public void SetMagnitudes(ushort weak, ushort strong)
     {
-        AxisY = y;
-        AxisX = x;
+        WeakMagnitude = weak;
+        StrongMagnitude = strong;
     }
 }
 
