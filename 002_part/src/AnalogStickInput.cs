@@ -36,14 +36,14 @@ internal class AnalogStickInput : InputElementBase
 				return -1;
 			}
 			// Y is negated, so up gives 0 and right gives 90. The result is in whole degrees.
-			int num = (int)(Math.Atan2(CurrentValue, yValue * -1f) * 180.0 / Math.PI);
-			if (num < 0)
+			int degrees = (int)(Math.Atan2(CurrentValue, yValue * -1f) * 180.0 / Math.PI);
+			if (degrees < 0)
 			{
-				num += 360;
+				degrees += 360;
 			}
 			// The angle is scaled to hundredths of a degree, so it runs 0..35900. A centered stick
 			// returns -1.
-			return num * 100;
+			return degrees * 100;
 		}
 	}
 
@@ -58,7 +58,7 @@ internal class AnalogStickInput : InputElementBase
 		UpdateAxis(0, 0, realTime);
 		UpdateAxis(0, 1, realTime);
 		// For one second of unscaled time, every axis update is dropped.
-		ignoreUntilTime = ReInput.time.unscaledTime + 1.0;
+		ignoreUntilTime = ReInput.time.unscaledTime + StartupDelaySeconds;
 		isIgnoringInput = true;
 	}
 

@@ -83,7 +83,7 @@ internal class AxisCalibration
 	public static implicit operator AxisCalibration(AxisState source)
 	{
 		// A null source stays null instead of producing an empty calibration.
-		if ((object)source == null)
+		if (source == null)
 		{
 			return null;
 		}

@@ -23,9 +23,9 @@ internal class CalibratedAxis : InputElementBase {
             // -1 to 1.
             if(!this.isCalibrated || this.relativeRange == null) return this.CurrentValue;
             // Once no update has arrived for longer than Timeout, the stored value is reset to
-            // DeadZone, so the getter itself changes state and the axis returns to rest.
+            // Zero, so the getter itself changes state and the axis returns to rest.
             if(this.relativeRange.Timeout > 0f && ReInput.realTime > this.lastUpdateTime + this.relativeRange.Timeout) {
-                this.CurrentValue = this.relativeRange.DeadZone;
+                this.CurrentValue = this.relativeRange.Zero;
             }
             // For example, Minimum -100 and Maximum 100 map a value of 50 to 0.5.
             return MathTools.ValueInNewRange((float)this.CurrentValue, (float)this.relativeRange.Minimum, (float)this.relativeRange.Maximum, -1f, 1f);
@@ -35,14 +35,14 @@ internal class CalibratedAxis : InputElementBase {
     private CalibratedAxis(int keyCode, AxisRange relativeRange = null) : base(keyCode) {
         this.Range = AxisCalibration.CreateEmpty();
         this.relativeRange = relativeRange;
-        this.Initialize(0, ReInput.realTime);
+        this.SetValue(0, ReInput.realTime);
     }
     private CalibratedAxis(int keyCode, AxisState absoluteState) : base(keyCode) {
         this.Range = (AxisCalibration)absoluteState;
-        this.Initialize(absoluteState.Value, ReInput.realTime);
+        this.SetValue(absoluteState.Value, ReInput.realTime);
     }
 
-    public void Initialize(int value, double time) {
+    public void SetValue(int value, double time) {
         this.CurrentValue = value;
         this.lastUpdateTime = time;
         // Started latches on the first nonzero value and is never cleared here.
@@ -52,7 +52,7 @@ internal class CalibratedAxis : InputElementBase {
     /// Relative movement accumulates onto the current value and refreshes the timeout clock.
     /// </summary>
     public void Advance(int delta, double time) {
-        this.Initialize(this.CurrentValue + delta, time);
+        this.SetValue(this.CurrentValue + delta, time);
     }
 
     public static CalibratedAxis CreateDefault(int keyCode) {

@@ -9,7 +9,7 @@ using Rewired.Internal;
 internal class DeviceInputSource : IDisposable, IInputSource {
 
 	private InputDeviceMonitor
-	_inputManager;
+	_deviceMonitor;
 
 	// Joysticks
 	private List<InputDevice>
@@ -19,7 +19,7 @@ internal class DeviceInputSource : IDisposable, IInputSource {
 
 	public DeviceInputSource(Rewired.Config.UpdateLoopSetting updateLoopSetting, bool handleJoysticks, bool handleUnifiedMouse, bool handleUnifiedKeyboard, bool useCustomDrivers) {
 		try {
-			_inputManager = new InputDeviceMonitor();
+			_deviceMonitor = new InputDeviceMonitor();
 		} catch(Exception ex) {
 			// If creating the monitor throws, this only marks the object disposed, since there is
 			// no monitor yet to release; the exception still propagates.
@@ -28,7 +28,7 @@ internal class DeviceInputSource : IDisposable, IInputSource {
 		}
 		// Subscribing before the first list read means a device change after this point still
 		// triggers a refresh.
-		_inputManager.DevicesChanged += HandleDeviceInfoChangedEvent;
+		_deviceMonitor.DevicesChanged += HandleDeviceInfoChangedEvent;
 		InitLocal();
 	}
 
@@ -49,7 +49,7 @@ internal class DeviceInputSource : IDisposable, IInputSource {
 
 	[CustomObfuscation(rename=false)]
 	public void Update() {
-		_inputManager.DrainEventQueue();
+		_deviceMonitor.DrainEventQueue();
 	}
 
 	[CustomObfuscation(rename=false)]
@@ -76,7 +76,7 @@ internal class DeviceInputSource : IDisposable, IInputSource {
 	}
 
 	private void InitLocal() {
-		joystickSources = _inputManager.GetJoysticks();
+		joystickSources = _deviceMonitor.GetJoysticks();
 	}
 
 	#region Events
@@ -93,20 +93,20 @@ internal class DeviceInputSource : IDisposable, IInputSource {
 	// IDisposable
 
 	public void Dispose() {
-		Dispose2(true);
+		Dispose(true);
 		GC.SuppressFinalize(this);
 	}
 
 	~DeviceInputSource() {
 		// The finalizer leaves the monitor alone; only explicit Dispose releases it.
-		Dispose2(false);
+		Dispose(false);
 	}
 	
-	protected virtual void Dispose2(bool disposing) {
+	protected virtual void Dispose(bool disposing) {
 		// Repeated Dispose calls do nothing.
 		if(isDisposed) return;
 		if(disposing) {
-			if(_inputManager != null) _inputManager.Dispose();
+			if(_deviceMonitor != null) _deviceMonitor.Dispose();
 		}
 		isDisposed = true;
 	}

@@ -75,15 +75,15 @@ internal class InputDeviceMonitor : IDisposable
                 processingEvents.Enqueue(pendingEvents.Dequeue());
             }
         }
-        bool flag = false;
+        bool hasEvents = false;
         // Events are only counted, not inspected: any number of plug or unplug events in one batch
         // causes a single full re-enumeration.
         while (processingEvents.Count > 0)
         {
             processingEvents.Dequeue();
-            flag = true;
+            hasEvents = true;
         }
-        if (flag)
+        if (hasEvents)
         {
             RefreshDevices();
         }
@@ -145,7 +145,7 @@ internal class InputDeviceMonitor : IDisposable
             IntPtr entry = UdevDispatcher.udev_enumerate_get_list_entry(enumerator);
             while (entry != IntPtr.Zero)
             {
-                string path = (string)UdevDispatcher.udev_list_entry_get_name(entry);
+                string path = UdevDispatcher.udev_list_entry_get_name(entry);
                 IntPtr device = UdevDispatcher.udev_device_new_from_syspath(udev, path);
                 if (device != IntPtr.Zero)
                 {
@@ -157,21 +157,21 @@ internal class InputDeviceMonitor : IDisposable
                         // A device with a Bluetooth link ancestor takes the legacy path, which
                         // reads its address instead of the USB manufacturer, product and serial.
                         info.IsBluetooth = (bluetooth != IntPtr.Zero);
-                        info.ParentSysPath = (string)UdevDispatcher.udev_device_get_syspath(parent);
-                        info.Name = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(parent, "name"));
+                        info.ParentSysPath = UdevDispatcher.udev_device_get_syspath(parent);
+                        info.Name = Rewired.Utils.StringTools.SanitizeDeviceString(UdevDispatcher.udev_device_get_sysattr_value(parent, "name"));
                         try
                         {
                             // A missing or non-hex vendor id is swallowed and the id stays at its
                             // default, so the device is still kept and checked against the
                             // blacklist. For example "045e" parses to 1118.
-                            info.VendorId = Convert.ToInt32((string)UdevDispatcher.udev_device_get_sysattr_value(parent, "id/vendor"), 16);
+                            info.VendorId = Convert.ToInt32(UdevDispatcher.udev_device_get_sysattr_value(parent, "id/vendor"), 16);
                         }
                         catch
                         {
                         }
                         try
                         {
-                            info.ProductId = Convert.ToInt32((string)UdevDispatcher.udev_device_get_sysattr_value(parent, "id/product"), 16);
+                            info.ProductId = Convert.ToInt32(UdevDispatcher.udev_device_get_sysattr_value(parent, "id/product"), 16);
                         }
                         catch
                         {
@@ -184,11 +184,11 @@ internal class InputDeviceMonitor : IDisposable
                             // the same object, so the later assignments still reach the list
                             // passed to UpdateDevices.
                             list.Add(info);
-                            info.BusType = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "id/bustype");
-                            info.Version = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "id/version");
+                            info.BusType = UdevDispatcher.udev_device_get_sysattr_value(parent, "id/bustype");
+                            info.Version = UdevDispatcher.udev_device_get_sysattr_value(parent, "id/version");
                             if (info.IsBluetooth)
                             {
-                                info.BluetoothAddress = (string)UdevDispatcher.udev_device_get_sysattr_value(bluetooth, "address");
+                                info.BluetoothAddress = UdevDispatcher.udev_device_get_sysattr_value(bluetooth, "address");
                                 info.Product = info.Name;
                             }
                             else
@@ -196,30 +196,30 @@ internal class InputDeviceMonitor : IDisposable
                                 IntPtr usb = UdevDispatcher.udev_device_get_parent_with_subsystem_devtype(device, "usb", "usb_device");
                                 if (usb != IntPtr.Zero)
                                 {
-                                    info.Manufacturer = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(usb, "manufacturer"));
-                                    info.Product = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(usb, "product"));
-                                    info.SerialNumber = Rewired.Utils.StringTools.SanitizeDeviceString((string)UdevDispatcher.udev_device_get_sysattr_value(usb, "serial"));
+                                    info.Manufacturer = Rewired.Utils.StringTools.SanitizeDeviceString(UdevDispatcher.udev_device_get_sysattr_value(usb, "manufacturer"));
+                                    info.Product = Rewired.Utils.StringTools.SanitizeDeviceString(UdevDispatcher.udev_device_get_sysattr_value(usb, "product"));
+                                    info.SerialNumber = Rewired.Utils.StringTools.SanitizeDeviceString(UdevDispatcher.udev_device_get_sysattr_value(usb, "serial"));
                                 }
                                 else
                                 {
                                     info.Product = info.Name;
                                 }
                             }
-                            info.Capabilities.AbsCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/abs");
-                            info.Capabilities.EvCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/ev");
-                            info.Capabilities.FfCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/ff");
-                            info.Capabilities.KeyCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/key");
-                            info.Capabilities.LedCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/led");
-                            info.Capabilities.MscCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/msc");
-                            info.Capabilities.RelCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/rel");
-                            info.Capabilities.SndCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/snd");
-                            info.Capabilities.SwCapabilities = (string)UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/sw");
-                            info.SysPath = (string)UdevDispatcher.udev_device_get_syspath(device);
-                            info.IdentitySuffix = (string)UdevDispatcher.udev_device_get_sysname(device);
-                            info.SysNum = (string)UdevDispatcher.udev_device_get_sysnum(device);
-                            info.DevNode = (string)UdevDispatcher.udev_device_get_devnode(device);
-                            info.IdentityName = (string)UdevDispatcher.udev_device_get_devnode(device);
-                            info.DevType = (string)UdevDispatcher.udev_device_get_devtype(device);
+                            info.Capabilities.AbsCapabilities = UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/abs");
+                            info.Capabilities.EvCapabilities = UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/ev");
+                            info.Capabilities.FfCapabilities = UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/ff");
+                            info.Capabilities.KeyCapabilities = UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/key");
+                            info.Capabilities.LedCapabilities = UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/led");
+                            info.Capabilities.MscCapabilities = UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/msc");
+                            info.Capabilities.RelCapabilities = UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/rel");
+                            info.Capabilities.SndCapabilities = UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/snd");
+                            info.Capabilities.SwCapabilities = UdevDispatcher.udev_device_get_sysattr_value(parent, "capabilities/sw");
+                            info.SysPath = UdevDispatcher.udev_device_get_syspath(device);
+                            info.IdentitySuffix = UdevDispatcher.udev_device_get_sysname(device);
+                            info.SysNum = UdevDispatcher.udev_device_get_sysnum(device);
+                            info.DevNode = UdevDispatcher.udev_device_get_devnode(device);
+                            info.IdentityName = UdevDispatcher.udev_device_get_devnode(device);
+                            info.DevType = UdevDispatcher.udev_device_get_devtype(device);
                             info.IsInitialized = (UdevDispatcher.udev_device_get_is_initialized(device) == 1);
                             info.InitializeIdentity();
                         }
@@ -263,7 +263,7 @@ internal class InputDeviceMonitor : IDisposable
                     DeviceMatcher matcher = FindMatchingDevice(devices, info);
                     if (matcher != null)
                     {
-                        list.Add((InputDeviceBase)matcher);
+                        list.Add(matcher);
                     }
                     else
                     {
@@ -338,7 +338,7 @@ internal class InputDeviceMonitor : IDisposable
         }
         for (int i = 0; i < 32; i++)
         {
-            string path = (string)UdevDispatcher.udev_device_get_sysattr_value(device, "js" + i + "/dev");
+            string path = UdevDispatcher.udev_device_get_sysattr_value(device, "js" + i + "/dev");
             if (!string.IsNullOrEmpty(path))
             {
                 return true;
@@ -348,8 +348,8 @@ internal class InputDeviceMonitor : IDisposable
         {
             // Parse failures from missing or non-hex ids fall to the catch and count as not a
             // joystick.
-            ushort vendorId = (ushort)Convert.ToInt32((string)UdevDispatcher.udev_device_get_sysattr_value(device, "id/vendor"), 16);
-            ushort productId = (ushort)Convert.ToInt32((string)UdevDispatcher.udev_device_get_sysattr_value(device, "id/product"), 16);
+            ushort vendorId = (ushort)Convert.ToInt32(UdevDispatcher.udev_device_get_sysattr_value(device, "id/vendor"), 16);
+            ushort productId = (ushort)Convert.ToInt32(UdevDispatcher.udev_device_get_sysattr_value(device, "id/product"), 16);
             if (ManagedDevice.IsSupportedSpecialDevice(vendorId, productId))
             {
                 return true;
@@ -367,61 +367,61 @@ internal class InputDeviceMonitor : IDisposable
     /// </summary>
     private static bool HasJoystickProperty(IntPtr device)
     {
-        string s = (string)UdevDispatcher.udev_device_get_property_value(device, JoystickPropertyName);
+        string s = UdevDispatcher.udev_device_get_property_value(device, JoystickPropertyName);
         if (string.IsNullOrEmpty(s))
         {
             return false;
         }
-        int num;
-        if (!int.TryParse(s, out num))
+        int value;
+        if (!int.TryParse(s, out value))
         {
             return false;
         }
-        return num > 0;
+        return value > 0;
     }
 
     private static void LogProperties(IntPtr device)
     {
-        IntPtr intPtr = UdevDispatcher.udev_device_get_properties_list_entry(device);
-        while (intPtr != IntPtr.Zero)
+        IntPtr entry = UdevDispatcher.udev_device_get_properties_list_entry(device);
+        while (entry != IntPtr.Zero)
         {
-            string text = (string)UdevDispatcher.udev_list_entry_get_name(intPtr);
-            string text2 = (string)UdevDispatcher.udev_list_entry_get_value(intPtr);
-            Logger.Log("Property Name = " + text + " Value = " + text2);
-            intPtr = UdevDispatcher.udev_list_entry_get_next(intPtr);
+            string name = UdevDispatcher.udev_list_entry_get_name(entry);
+            string value = UdevDispatcher.udev_list_entry_get_value(entry);
+            Logger.Log("Property Name = " + name + " Value = " + value);
+            entry = UdevDispatcher.udev_list_entry_get_next(entry);
         }
     }
 
     private static void LogTags(IntPtr device)
     {
-        IntPtr intPtr = UdevDispatcher.udev_device_get_tags_list_entry(device);
-        while (intPtr != IntPtr.Zero)
+        IntPtr entry = UdevDispatcher.udev_device_get_tags_list_entry(device);
+        while (entry != IntPtr.Zero)
         {
-            string text = (string)UdevDispatcher.udev_list_entry_get_name(intPtr);
-            Logger.Log("Tag Name = " + text);
-            intPtr = UdevDispatcher.udev_list_entry_get_next(intPtr);
+            string name = UdevDispatcher.udev_list_entry_get_name(entry);
+            Logger.Log("Tag Name = " + name);
+            entry = UdevDispatcher.udev_list_entry_get_next(entry);
         }
     }
 
     private static void LogSysattrs(IntPtr device)
     {
-        IntPtr intPtr = UdevDispatcher.udev_device_get_sysattr_list_entry(device);
-        while (intPtr != IntPtr.Zero)
+        IntPtr entry = UdevDispatcher.udev_device_get_sysattr_list_entry(device);
+        while (entry != IntPtr.Zero)
         {
-            string text = (string)UdevDispatcher.udev_list_entry_get_name(intPtr);
-            Logger.Log("Sysattr = " + text);
-            intPtr = UdevDispatcher.udev_list_entry_get_next(intPtr);
+            string name = UdevDispatcher.udev_list_entry_get_name(entry);
+            Logger.Log("Sysattr = " + name);
+            entry = UdevDispatcher.udev_list_entry_get_next(entry);
         }
     }
 
     private static void LogDevlinks(IntPtr device)
     {
-        IntPtr intPtr = UdevDispatcher.udev_device_get_devlinks_list_entry(device);
-        while (intPtr != IntPtr.Zero)
+        IntPtr entry = UdevDispatcher.udev_device_get_devlinks_list_entry(device);
+        while (entry != IntPtr.Zero)
         {
-            string text = (string)UdevDispatcher.udev_list_entry_get_name(intPtr);
-            Logger.Log("Devlink = " + text);
-            intPtr = UdevDispatcher.udev_list_entry_get_next(intPtr);
+            string name = UdevDispatcher.udev_list_entry_get_name(entry);
+            Logger.Log("Devlink = " + name);
+            entry = UdevDispatcher.udev_list_entry_get_next(entry);
         }
     }
 
@@ -459,14 +459,14 @@ internal class InputDeviceMonitor : IDisposable
                 {
                     break;
                 }
-                IntPtr intPtr = UdevDispatcher.udev_monitor_receive_device(monitor);
-                if (intPtr == IntPtr.Zero)
+                IntPtr device = UdevDispatcher.udev_monitor_receive_device(monitor);
+                if (device == IntPtr.Zero)
                 {
                     break;
                 }
-                DeviceEventKey item = new DeviceEventKey((string)UdevDispatcher.udev_device_get_devnode(intPtr), (string)UdevDispatcher.udev_device_get_subsystem(intPtr), (string)UdevDispatcher.udev_device_get_devtype(intPtr), (string)UdevDispatcher.udev_device_get_action(intPtr));
-                pendingEvents.Enqueue(item);
-                UdevDispatcher.udev_device_unref(intPtr);
+                DeviceEventKey deviceEvent = new DeviceEventKey(UdevDispatcher.udev_device_get_devnode(device), UdevDispatcher.udev_device_get_subsystem(device), UdevDispatcher.udev_device_get_devtype(device), UdevDispatcher.udev_device_get_action(device));
+                pendingEvents.Enqueue(deviceEvent);
+                UdevDispatcher.udev_device_unref(device);
             }
         }
     }

@@ -395,8 +395,8 @@ internal partial class JoystickInputManager : PlatformInputManager {
             if (platform != InputPlatform.Linux) {
                 return;
             }
-            HardwareJoystickMap.Platform_Linux_Base platform_Linux_Base = (HardwareJoystickMap.Platform_Linux_Base)(object)_hardwareMap.map;
-            HardwareJoystickMap.Platform_Linux_Base.Axis[] axes_orig = platform_Linux_Base.Axes_orig;
+            HardwareJoystickMap.Platform_Linux_Base linuxMap = (HardwareJoystickMap.Platform_Linux_Base)_hardwareMap.map;
+            HardwareJoystickMap.Platform_Linux_Base.Axis[] axes_orig = linuxMap.Axes_orig;
             if (axes_orig == null) {
                 return;
             }
@@ -415,8 +415,8 @@ internal partial class JoystickInputManager : PlatformInputManager {
             if (platform != InputPlatform.Linux) {
                 return;
             }
-            HardwareJoystickMap.Platform_Linux_Base platform_Linux_Base = (HardwareJoystickMap.Platform_Linux_Base)(object)_hardwareMap.map;
-            HardwareJoystickMap.Platform_Linux_Base.Button[] buttons_orig = platform_Linux_Base.Buttons_orig;
+            HardwareJoystickMap.Platform_Linux_Base linuxMap = (HardwareJoystickMap.Platform_Linux_Base)_hardwareMap.map;
+            HardwareJoystickMap.Platform_Linux_Base.Button[] buttons_orig = linuxMap.Buttons_orig;
             if (buttons_orig == null) {
                 return;
             }
@@ -449,8 +449,8 @@ internal partial class JoystickInputManager : PlatformInputManager {
                 if (sourceButton < 0 || sourceButton >= hardwareButtonCount || sourceButton >= 256) {
                     return 0f;
                 }
-                bool flag = device.GetButtonValue(sourceButton);
-                if (!flag) {
+                bool pressed = device.GetButtonValue(sourceButton);
+                if (!pressed) {
                     return 0f;
                 }
                 // A pressed button drives the axis fully to +1 or -1, depending on the pole set in
@@ -466,27 +466,27 @@ internal partial class JoystickInputManager : PlatformInputManager {
                 if (hatValue < 0) {
                     return 0f;
                 }
-                float num;
+                float value;
                 if (platformAxis.sourceHatDirection == AxisDirection.Horizontal) {
-                    num = GetHatAxisValue(hatValue, AxisDirection.Horizontal);
+                    value = GetHatAxisValue(hatValue, AxisDirection.Horizontal);
                 } else {
-                    num = GetHatAxisValue(hatValue, AxisDirection.Vertical);
+                    value = GetHatAxisValue(hatValue, AxisDirection.Vertical);
                 }
                 // A half-range hat axis passes only its own side, so the opposite direction reads
                 // 0 rather than a negative value.
                 if (platformAxis.sourceHatRange != Rewired.AxisRange.Full) {
                     if (platformAxis.sourceHatRange == Rewired.AxisRange.Positive) {
-                        if (num < 0f) {
+                        if (value < 0f) {
                             return 0f;
                         }
-                    } else if (num > 0f) {
+                    } else if (value > 0f) {
                         return 0f;
                     }
                 }
                 if (platformAxis.invert) {
-                    num *= -1f;
+                    value *= -1f;
                 }
-                return num;
+                return value;
             }
             if (platformAxis.sourceType == HardwareElementSourceTypeWithHat.Axis) {
                 int sourceAxis = platformAxis.sourceAxis;
@@ -512,14 +512,14 @@ internal partial class JoystickInputManager : PlatformInputManager {
                 // A combo is true only if every required button is down; an empty list gives
                 // false.
                 if (platformButton.requireMultipleButtons) {
-                    bool flag = false;
+                    bool allPressed = false;
                     for (int i = 0; i < platformButton.requiredButtons.Length; i++) {
                         if (!device.GetButtonValue(platformButton.requiredButtons[i])) {
                             return false;
                         }
-                        flag = true;
+                        allPressed = true;
                     }
-                    return flag;
+                    return allPressed;
                 }
                 int sourceButton = platformButton.sourceButton;
                 if (sourceButton < 0 || sourceButton >= hardwareButtonCount || sourceButton >= 256) {
@@ -674,10 +674,10 @@ internal partial class JoystickInputManager : PlatformInputManager {
             if (_hardwareMap.useSystemName && !string.IsNullOrEmpty(systemDeviceName)) {
                 // Runs of whitespace in the system name collapse to single spaces; a name that is
                 // only whitespace keeps the map's own name.
-                string text = Regex.Replace(systemDeviceName, "\\s+", " ");
-                text = text.Trim();
-                if (!string.IsNullOrEmpty(text)) {
-                    _hardwareMap.controllerName = text;
+                string name = Regex.Replace(systemDeviceName, "\\s+", " ");
+                name = name.Trim();
+                if (!string.IsNullOrEmpty(name)) {
+                    _hardwareMap.controllerName = name;
                 }
             }
             // The map's counts replace the hardware-derived counts set earlier in
@@ -739,22 +739,22 @@ internal partial class JoystickInputManager : PlatformInputManager {
             if (!_isUnknownController) {
                 return null;
             }
-            UnknownControllerHat[] array = new UnknownControllerHat[2];
+            UnknownControllerHat[] hats = new UnknownControllerHat[2];
             for (int i = 0; i < 2; i++) {
-                int num = 128 + i * 8;
+                int firstButton = 128 + i * 8;
                 UnknownControllerHat.HatButtons hatButtons = new UnknownControllerHat.HatButtons(new[] {
-                    num,
-                    num+1,
-                    num+2,
-                    num+3,
-                    num+4,
-                    num+5,
-                    num+6,
-                    num+7,
+                    firstButton,
+                    firstButton+1,
+                    firstButton+2,
+                    firstButton+3,
+                    firstButton+4,
+                    firstButton+5,
+                    firstButton+6,
+                    firstButton+7,
                 });
-                array[i] = new UnknownControllerHat(hatButtons);
+                hats[i] = new UnknownControllerHat(hatButtons);
             }
-            return array;
+            return hats;
         }
 
         public static int CompareByInputManagerId(JoystickController c, JoystickController d) {
@@ -796,7 +796,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
         int previousCount = _joystickCount;
         _joysticks = new List<JoystickController>();
         int count = currentJoysticks.Count;
-        int num = 0;
+        int added = 0;
         for (int i = 0; i < count; i++) {
             if (currentJoysticks[i] == null) {
                 continue;
@@ -825,13 +825,13 @@ internal partial class JoystickInputManager : PlatformInputManager {
             item.device = joystick;
             item.SetupFromHardware();
             _joysticks.Add(item);
-            num++;
+            added++;
         }
-        _joystickCount = num;
+        _joystickCount = added;
         // Identities must be settled before any event fires, so that listeners see final ids.
-        AssignIds(previousCount, num, previousJoysticks, _joysticks);
-        for (int k = 0; k < num; k++) {
-            _UpdateControllerInfoEvent?.Invoke(new UpdateControllerInfoEventArgs((IInputManagerJoystickPublic)_joysticks[k]));
+        AssignIds(previousCount, added, previousJoysticks, _joysticks);
+        for (int k = 0; k < added; k++) {
+            _UpdateControllerInfoEvent?.Invoke(new UpdateControllerInfoEventArgs(_joysticks[k]));
         }
         // Disconnects are sent before connects, so a replaced id is freed before it is reused.
         FireChangeEvents(previousJoysticks, _joysticks, false);
@@ -915,17 +915,17 @@ internal partial class JoystickInputManager : PlatformInputManager {
         // The search runs to list.Count inclusive, so a free id always exists. For example, with
         // ids 0, 1, 2 in a list of 3, the result is 3.
         for (i = 0; i <= list.Count; i++) {
-            bool flag = true;
+            bool free = true;
             int count = list.Count;
             int j = 0;
             while (j < count) {
                 if (list[j] != null && list[j].inputManagerId == i) {
-                    flag = false;
+                    free = false;
                     break;
                 }
                 j++;
             }
-            if (flag) {
+            if (free) {
                 break;
             }
         }
@@ -986,10 +986,10 @@ internal partial class JoystickInputManager : PlatformInputManager {
             foreach (JoystickRegistry.JoystickRecord item in _registry.FindRecords(joystick, mode)) {
                 // A record whose rewired id is already taken, or which never got a manager id, is
                 // skipped.
-                if (ContainsRewiredId(list, item.rewiredId2)) {
+                if (ContainsRewiredId(list, item.rewiredId)) {
                     continue;
                 }
-                if (item.inputManagerId2 < 0) {
+                if (item.inputManagerId < 0) {
                     continue;
                 }
                 record = item;
@@ -998,15 +998,15 @@ internal partial class JoystickInputManager : PlatformInputManager {
             if (record == null) {
                 continue;
             }
-            int id = record.inputManagerId2;
+            int id = record.inputManagerId;
             // The stored manager id is kept only if it is free; otherwise a new one is chosen and
             // written back into the record.
             if (!IsInputManagerIdFree(list, id)) {
                 id = GetFreeInputManagerId(list);
-                record.inputManagerId2 = id;
+                record.inputManagerId = id;
             }
             joystick.inputManagerId = id;
-            joystick.rewiredId = record.rewiredId2;
+            joystick.rewiredId = record.rewiredId;
             _registry.AddOrUpdate(joystick);
         }
     }
@@ -1062,38 +1062,38 @@ internal partial class JoystickInputManager : PlatformInputManager {
 
     /// <summary>
     /// Raises an event for each controller in list whose hardware guid is absent from list2.
-    /// fireEvents selects connect (true) or disconnect (false); a null list2 makes every entry
+    /// connect chooses a connect event (true) or a disconnect event (false); a null list2 makes every entry
     /// count as new or gone.
     /// </summary>
-    private void FireChangeEvents(List<JoystickController> list, List<JoystickController> list2, bool fireEvents) {
+    private void FireChangeEvents(List<JoystickController> list, List<JoystickController> list2, bool connect) {
         if (list == null) {
             return;
         }
         int count = list.Count;
-        int num = ((list2 == null) ? 0 : list2.Count);
+        int count2 = ((list2 == null) ? 0 : list2.Count);
         for (int i = 0; i < count; i++) {
             JoystickController joystick = list[i];
             if (joystick == null) {
                 continue;
             }
-            bool flag = false;
+            bool found = false;
             if (list2 != null) {
-                for (int j = 0; j < num; j++) {
+                for (int j = 0; j < count2; j++) {
                     JoystickController other = list2[j];
                     if (other != null && joystick.hardwareGuid == other.hardwareGuid) {
-                        flag = true;
+                        found = true;
                         break;
                     }
                 }
             }
-            if (!flag) {
-                FireChangeEvent(joystick, fireEvents);
+            if (!found) {
+                FireChangeEvent(joystick, connect);
             }
         }
     }
 
-    private void FireChangeEvent(JoystickController joystick, bool fireEvents) {
-        if (fireEvents) {
+    private void FireChangeEvent(JoystickController joystick, bool connect) {
+        if (connect) {
             _DeviceConnectedEvent?.Invoke(joystick.ToBridgedController());
         } else {
             _DeviceDisconnectedEvent?.Invoke(joystick.ToControllerDisconnectedEventArgs());

@@ -16,13 +16,13 @@ internal partial class JoystickInputManager {
         }
 
         public class JoystickRecord {
-            public int rewiredId2;
+            public int rewiredId;
 
-            public Guid instanceGuid2;
+            public Guid instanceGuid;
 
             public Guid stableGuid;
 
-            public int inputManagerId2;
+            public int inputManagerId;
 
             public int hardwareAxisCount;
 
@@ -34,8 +34,8 @@ internal partial class JoystickInputManager {
             /// A shared rewired id matches regardless of the counts. Otherwise the axis, button and
             /// hat counts must be equal before the chosen guid is compared.
             /// </summary>
-            public bool Matches(JoystickController c, GuidMatchKind d) {
-                if (c.rewiredId == rewiredId2) {
+            public bool Matches(JoystickController c, GuidMatchKind kind) {
+                if (c.rewiredId == rewiredId) {
                     return true;
                 }
 
@@ -45,15 +45,15 @@ internal partial class JoystickInputManager {
                     return false;
                 }
 
-                if (d == GuidMatchKind.InstanceGuid) {
-                    return instanceGuid2 == c.hardwareGuid;
+                if (kind == GuidMatchKind.InstanceGuid) {
+                    return instanceGuid == c.hardwareGuid;
                 }
 
-                if (d == GuidMatchKind.PersistentGuid) {
+                if (kind == GuidMatchKind.PersistentGuid) {
                     return stableGuid == c.stableGuid;
                 }
 
-                throw new ArgumentOutOfRangeException("d");
+                throw new ArgumentOutOfRangeException("kind");
             }
         }
 
@@ -72,15 +72,15 @@ internal partial class JoystickInputManager {
                 return;
             }
 
-            int num = _records.Count;
-            for (int i = 0; i < num; i++) {
+            int count = _records.Count;
+            for (int i = 0; i < count; i++) {
                 if (!_records[i].Matches(c, GuidMatchKind.InstanceGuid)) {
                     continue;
                 }
-                _records[i].rewiredId2 = c.rewiredId;
-                _records[i].instanceGuid2 = c.hardwareGuid;
+                _records[i].rewiredId = c.rewiredId;
+                _records[i].instanceGuid = c.hardwareGuid;
                 _records[i].stableGuid = c.stableGuid;
-                _records[i].inputManagerId2 = c.inputManagerId;
+                _records[i].inputManagerId = c.inputManagerId;
                 _records[i].hardwareAxisCount = c.hardwareAxisCount;
                 _records[i].hardwareButtonCount = c.hardwareButtonCount;
                 _records[i].hardwareHatCount = c.hardwareHatCount;
@@ -91,10 +91,10 @@ internal partial class JoystickInputManager {
             }
 
             JoystickRecord item = new JoystickRecord {
-                rewiredId2 = c.rewiredId,
-                instanceGuid2 = c.hardwareGuid,
+                rewiredId = c.rewiredId,
+                instanceGuid = c.hardwareGuid,
                 stableGuid = c.stableGuid,
-                inputManagerId2 = c.inputManagerId,
+                inputManagerId = c.inputManagerId,
                 hardwareAxisCount = c.hardwareAxisCount,
                 hardwareButtonCount = c.hardwareButtonCount,
                 hardwareHatCount = c.hardwareHatCount
@@ -103,16 +103,16 @@ internal partial class JoystickInputManager {
             RemoveDuplicates(c.rewiredId, c.hardwareGuid, _records.Count - 1);
         }
 
-        public bool ContainsRecord(JoystickController c, GuidMatchKind d) {
-            int num = _records.Count;
-            int num2 = 0;
+        public bool ContainsRecord(JoystickController c, GuidMatchKind kind) {
+            int count = _records.Count;
+            int i = 0;
             while (true) {
-                if (num2 < num) {
-                    if (_records[num2].Matches(c, d)) {
+                if (i < count) {
+                    if (_records[i].Matches(c, kind)) {
                         break;
                     }
 
-                    num2++;
+                    i++;
                     continue;
                 }
 
@@ -126,23 +126,23 @@ internal partial class JoystickInputManager {
         /// The matches are produced lazily while the loop runs. Calling AddOrUpdate during the loop
         /// could change _records, so callers should stop before doing so.
         /// </summary>
-        public IEnumerable<JoystickRecord> FindRecords(JoystickController c, GuidMatchKind d) {
+        public IEnumerable<JoystickRecord> FindRecords(JoystickController c, GuidMatchKind kind) {
             int count = _records.Count;
             for (int i = 0; i < count; i++) {
-                if (_records[i].Matches(c, d)) {
+                if (_records[i].Matches(c, kind)) {
                     yield return _records[i];
                 }
             }
         }
 
-        private void RemoveDuplicates(int rewiredId, Guid systemGuid, int keepIndex) {
+        private void RemoveDuplicates(int rewiredId, Guid instanceGuid, int keepIndex) {
             // Scans backwards so that RemoveAt does not shift indexes still to be checked; the
             // kept index is below the removals, so it stays valid.
             for (int i = _records.Count - 1; i >= 0; i--) {
                 if (i == keepIndex) {
                     continue;
                 }
-                if (_records[i].rewiredId2 == rewiredId || _records[i].instanceGuid2 == systemGuid) {
+                if (_records[i].rewiredId == rewiredId || _records[i].instanceGuid == instanceGuid) {
                     _records.RemoveAt(i);
                 }
             }

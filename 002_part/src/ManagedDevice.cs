@@ -624,7 +624,7 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
                         }
                         else if (axesByCode != null && axesByCode.TryGetValue(code, out axis) && axis.Range.IsAbsolute)
                         {
-                            axis.Initialize(inputEvent.Value, time);
+                            axis.SetValue(inputEvent.Value, time);
                         }
                         break;
                 }
@@ -650,7 +650,7 @@ internal class ManagedDevice : DeviceMatcher, System.IDisposable, InputDeviceBas
 
             // Relative axes are skipped here because they have no absolute info to poll.
             axisBuffer.Refresh();
-            axes[i].Initialize(axisBuffer.Value, time);
+            axes[i].SetValue(axisBuffer.Value, time);
         }
 
         for (int i = 0; i < hatCount; i++)

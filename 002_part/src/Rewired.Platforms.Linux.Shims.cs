@@ -1,6 +1,6 @@
 internal class AxisRange
 {
-    public int DeadZone;
+    public int Zero;
     public float Timeout;
     /// <summary>
     /// Minimum and Maximum both start at int.MinValue until the four-argument constructor sets
@@ -17,7 +17,7 @@ internal class AxisRange
     {
         this.Minimum = minimum;
         this.Maximum = maximum;
-        this.DeadZone = zero;
+        this.Zero = zero;
         this.Timeout = timeout;
     }
 }
