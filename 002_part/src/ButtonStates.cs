@@ -1,7 +1,8 @@
 internal class ButtonStates
 {
     /// <summary>
-    /// Index stored alongside fifteen fixed flags.
+    /// The number of effects the device holds at once, stored alongside fifteen force-feedback
+    /// capability flags.
     /// </summary>
     public int EffectCount;
 
