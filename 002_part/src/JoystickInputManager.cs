@@ -845,10 +845,8 @@ internal partial class JoystickInputManager : PlatformInputManager {
     }
 
     private bool IsDeviceAttached(InputDeviceBase c) {
-        bool result = false;
         try {
-            result = c.IsAttached();
-            return result;
+            return c.IsAttached();
         } catch {
             return false;
         }
