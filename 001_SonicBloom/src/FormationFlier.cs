@@ -42,13 +42,13 @@ public class FormationFlier : MonoBehaviour {
 		foreach(var flier in Fliers) {
 			// Destroyed fliers compare equal to null through Unity's == and are skipped.
 			if (flier == null) continue;
-			var val = flier.Value;
-			val.position = transform.position;
+			var target = flier.Value;
+			target.position = transform.position;
 			// Translation is left out so the offset is only rotated and scaled; position supplies
 			// the translation. baseOffset (1,0,0) with a 90-degree z rotation and scale 2 gives
 			// (0,2,0).
-			val.offset = Matrix4x4.TRS(Vector3.zero, transform.rotation, transform.localScale).MultiplyPoint3x4(val.baseOffset);
-			flier.Value = val;
+			target.offset = Matrix4x4.TRS(Vector3.zero, transform.rotation, transform.localScale).MultiplyPoint3x4(target.baseOffset);
+			flier.Value = target;
 		}
 	}
 }
