@@ -98,11 +98,11 @@ public class OffscreenFollower : MonoBehaviour, IComparable<OffscreenFollower>
         // PlayerColor.
         if (!colored)
         {
-            var id2 = target.GetComponent<GameObjectEntity>();
-            var em2 = World.Active.GetOrCreateManager<EntityManager>();
-            if (em2.HasComponent<PlayerColor>(id2.Entity))
+            var goe = target.GetComponent<GameObjectEntity>();
+            var em = World.Active.GetOrCreateManager<EntityManager>();
+            if (em.HasComponent<PlayerColor>(goe.Entity))
             {
-                var c = em2.GetComponentData<PlayerColor>(id2.Entity);
+                var c = em.GetComponentData<PlayerColor>(goe.Entity);
                 SetColor(c.Value);
             }
         }
