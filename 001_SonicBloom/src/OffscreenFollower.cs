@@ -124,8 +124,7 @@ public class OffscreenFollower : MonoBehaviour, IComparable<OffscreenFollower>
         // Input is clamped first, so the output stays within the output range; remap01(2.5, 0, 5)
         // is 0.5. inLow must differ from inHigh.
         value = Mathf.Clamp(value, inLow, inHigh);
-        var result = outLow + (outHigh - outLow) * ((value - inLow) / (inHigh - inLow));
-        return result;
+        return outLow + (outHigh - outLow) * ((value - inLow) / (inHigh - inLow));
     }
 
     public float remap01(float value, float inLow, float inHigh)
