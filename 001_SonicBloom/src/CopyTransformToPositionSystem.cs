@@ -23,10 +23,9 @@ public class CopyTransformToPositionSystem : ComponentSystem{
         for(int i = 0; i < _data.Length; i++)
         {
             Vector3 pos = _data.Transforms[i].position;
-            var cmd = PostUpdateCommands;
             // Queued through PostUpdateCommands, so the component appears only after this update
             // ends.
-            cmd.AddComponent<Position2D>(_data.Entities[i], new Position2D { Value = new float2(pos.x, pos.y) });
+            PostUpdateCommands.AddComponent<Position2D>(_data.Entities[i], new Position2D { Value = new float2(pos.x, pos.y) });
         }
     }
 

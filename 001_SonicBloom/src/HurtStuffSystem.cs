@@ -132,8 +132,7 @@ public class HurtStuffSystem : ComponentSystem
                     // Changes go through PostUpdateCommands so the injected arrays stay valid
                     // while this loop runs; they apply after the update.
                     PostUpdateCommands.AddComponent(gameObjectEntity.Entity, attackLanded);
-                    var bufComands = PostUpdateCommands;
-                    bufComands.SetComponent(gameObjectEntity.Entity, new Position2D()
+                    PostUpdateCommands.SetComponent(gameObjectEntity.Entity, new Position2D()
                     {
                         Value = pos
                     });

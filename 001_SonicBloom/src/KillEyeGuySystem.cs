@@ -127,8 +127,7 @@ public class KillEyeGuySystem : ComponentSystem {
 
         // Only entities that are not flying, staggered or exhausted get Flying again.
         for (int i = 0; i < _toRefly.Length; i++) {
-            var comEntity = PostUpdateCommands;
-            comEntity.AddComponent(_toRefly.Entities[i], new Flying {
+            PostUpdateCommands.AddComponent(_toRefly.Entities[i], new Flying {
                 desiredLocation = _toRefly.AI[i].desiredPosition
             });
         }

@@ -54,10 +54,9 @@ public class RespawnCapsuleSystem : ComponentSystem {
                     // speed 10 at 0.1s gives 0.9 units.
                     if (hit.distance >= vel.magnitude*Time.unscaledDeltaTime*0.9f && !locked ) {
                         locked = true;
-                        EntityCommandBuffer commands = this.PostUpdateCommands;
                         // Added through the command buffer, so the lock takes effect after this
                         // update.
-                        commands.AddComponent<HitLocked>( _data.Entities[i], new HitLocked{ TTL = 0.5f, Scale = 0.5f } );
+                        PostUpdateCommands.AddComponent<HitLocked>( _data.Entities[i], new HitLocked{ TTL = 0.5f, Scale = 0.5f } );
                     }
                 
                     // Only hits within this frame's scaled travel count as contact.
@@ -78,10 +77,9 @@ public class RespawnCapsuleSystem : ComponentSystem {
                             _data.Positions[i] = new Position2D { Value = hit.point + vel*Time.deltaTime };
                             _data.Velocities[i] = new Velocity (new Vector2(0,0));
                             
-                            EntityCommandBuffer commands = this.PostUpdateCommands;
                             // Deferred; from the next update the capsule is excluded by the
                             // filter.
-                            commands.AddComponent( _data.Entities[i], new ReadyForRespawn() );
+                            PostUpdateCommands.AddComponent( _data.Entities[i], new ReadyForRespawn() );
                             // The capsule has landed and stopped, so the farther hits of this sweep
                             // are not reached.
                             break;
