@@ -212,8 +212,8 @@ public class LocalPlayerDataComponent : MonoBehaviour
         // animating.
         if (indicatorSize != 60 && tm != null)
         {
-            var indicatorOverride2 = ControllerId >= 0 ? $"\n\n<size={((int)indicatorSize)}%>P{ControllerId + 1}" : string.Empty;
-            tm.text =string.Empty+ (lastRemainingLives) + indicatorOverride2;
+            var indicatorOverride = ControllerId >= 0 ? $"\n\n<size={((int)indicatorSize)}%>P{ControllerId + 1}" : string.Empty;
+            tm.text =string.Empty+ (lastRemainingLives) + indicatorOverride;
         }
 
         // The counter is shown only while playing and before game over.
