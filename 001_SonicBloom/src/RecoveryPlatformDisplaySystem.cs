@@ -31,13 +31,13 @@ public class RecoveryPlatformDisplaySystem : ComponentSystem {
 			Color platColor = _playing.Colors[i].Value;
 			platColor.a = 0;
 
-			Color platColor2 = _playing.Platforms[i].platformSprite.color;
+			Color spriteColor = _playing.Platforms[i].platformSprite.color;
 			// The platform is detached so it can drift up 5 units per second and fade out on its
 			// own, instead of following the player.
 			if (_playing.Platforms[i].platformTransform.parent != null) {
 				_playing.Platforms[i].platformTransform.parent = null;
 			}
-			_playing.Platforms[i].platformSprite.color = Color.Lerp(platColor2, Color.clear, Time.deltaTime * 10f);
+			_playing.Platforms[i].platformSprite.color = Color.Lerp(spriteColor, Color.clear, Time.deltaTime * 10f);
 			_playing.Platforms[i].platformTransform.Translate(Vector3.up * Time.deltaTime * 5f);
 		}
 	}
