@@ -159,8 +159,8 @@ public class HurtStuffSystem : ComponentSystem
         // Effects spawn only after all hurters are processed, with one bonk sound per hit.
         foreach (var spawnFX in spawnInHurtPart)
         {
-            var thing = PrefabMethodFor(spawnFX.HurtSpawn);
-            thing(spawnFX.position, Quaternion.identity);
+            var spawnHit = PrefabMethodFor(spawnFX.HurtSpawn);
+            spawnHit(spawnFX.position, Quaternion.identity);
             
             CRBootstrap.Settings.PlayBonkSound();
         }
