@@ -49,7 +49,7 @@ public class PlaceCameraSystem : ComponentSystem
     private struct ScreenShakeFilter
     {
         public readonly int Length;
-        public ComponentDataArray<HitLocked> chunks;
+        public ComponentDataArray<HitLocked> HitLocked;
         public ComponentDataArray<Staggered> Staggered;
         public SubtractiveComponent<Grabbing> _grabsDontCount;
     }
@@ -67,7 +67,7 @@ public class PlaceCameraSystem : ComponentSystem
 
     protected override void OnUpdate()
     {
-        float g = 1f;
+        float weight = 1f;
         float largestTW  = 0f;
         Vector2 centerPos = Vector2.zero;
         if (_camera.Length < 1) { return; }
@@ -75,7 +75,7 @@ public class PlaceCameraSystem : ComponentSystem
         // framed area.
         Bounds b = new Bounds(_camera.Transforms[0].position, Vector3.zero);
         // Averaging weight; this stays 1 when there are no players, which avoids a divide by zero.
-        if (_players.Length > 0) { g = 1f / _players.Length; }
+        if (_players.Length > 0) { weight = 1f / _players.Length; }
         float maxX = float.NegativeInfinity;
         float maxY = float.NegativeInfinity;
         float minX = float.PositiveInfinity;
@@ -86,8 +86,8 @@ public class PlaceCameraSystem : ComponentSystem
         {
             float2 pos = _players.Positions[i].Value;
             float tot = Vector2.Distance(pos, Vector2.zero);
-            centerPos += (Vector2)pos * g;
-            largestTW += tot * g;
+            centerPos += (Vector2)pos * weight;
+            largestTW += tot * weight;
         }
         for (int i = 0; i < _players.Length; i++)
         {
@@ -122,7 +122,7 @@ public class PlaceCameraSystem : ComponentSystem
         // Shake strength is the largest HitLocked scale among staggered, non-grabbing fighters.
         for (int i = 0; i < _toShake.Length; i++)
         {
-            maxShake = math.max(maxShake, _toShake.chunks[i].Scale);
+            maxShake = math.max(maxShake, _toShake.HitLocked[i].Scale);
         }
         float realShake = 0f;
         for (int i = 0; i < _toAlsoShake.Length; i++)
