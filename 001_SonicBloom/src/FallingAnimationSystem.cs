@@ -27,7 +27,7 @@ public class FallingAnimationSystem : ComponentSystem
         public SubtractiveComponent<Blocking> _blockers;
         public SubtractiveComponent<PlayerStaticAttack> _staticAttackers;
         public SubtractiveComponent<Teching> Techers;
-        public SubtractiveComponent<DodgeRolling> _invincibles;
+        public SubtractiveComponent<DodgeRolling> _rollers;
         public SubtractiveComponent<Grabbing> _grabbers;
     }
 
