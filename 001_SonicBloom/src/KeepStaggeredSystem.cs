@@ -29,12 +29,12 @@ public class KeepStaggeredSystem : ComponentSystem {
 		}
 
 		for (int i = 0; i < _keepStaggered.Length; ++i) {
-			var power = _keepStaggered.Staggers[i];
-			power.TTL = Mathf.Infinity;
+			var stagger = _keepStaggered.Staggers[i];
+			stagger.TTL = Mathf.Infinity;
 			// Strength is only ever raised to minStrength, never lowered, and the stagger never
 			// runs out.
-			power.StaggerStrength = Mathf.Max(power.StaggerStrength, _keepStaggered.Baselines[i].minStrength);
-			_keepStaggered.Staggers[i] = power;
+			stagger.StaggerStrength = Mathf.Max(stagger.StaggerStrength, _keepStaggered.Baselines[i].minStrength);
+			_keepStaggered.Staggers[i] = stagger;
 		}
 	}
 
