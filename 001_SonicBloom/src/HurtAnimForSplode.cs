@@ -14,9 +14,9 @@ public class HurtAnimForSplode : MonoBehaviour {
 	void Update () {
 		// This searches the scene every frame. While any EyeGuyDeath exists, bobbing is off and
 		// the sprite jitters sideways by up to 0.1 units.
-		var prob = FindObjectOfType<EyeGuyDeath>();
+		var eyeGuyDeath = FindObjectOfType<EyeGuyDeath>();
 
-		if (prob != null)
+		if (eyeGuyDeath != null)
 		{
 			_baad.enabled = false;
 			_anim.Play("ExampleOw");
