@@ -44,12 +44,12 @@ public class GroundDistanceCheckSystem : ComponentSystem
                 // Rays at x-0.2, x and x+0.2, starting 0.5 above the position; the 0.5 is
                 // subtracted from hit distance, so a hit at 1.7 gives distance 1.2.
                 var pt = new Vector2((pos.x - .2f) + .2f*i, pos.y + .5f);
-                var g = Physics2D.RaycastNonAlloc(pt, gravDir, arr, Mathf.Infinity, mask);
+                var hitCount = Physics2D.RaycastNonAlloc(pt, gravDir, arr, Mathf.Infinity, mask);
                 // Only the first result is used; Physics2D sorts hits by distance, so it is the
                 // nearest.
                 var hitData = arr[0];
                 // With <=, a later ray at equal distance replaces the ground height.
-                if (g > 0 && hitData.collider != null && (hitData.distance - .5f) <= minDistance)
+                if (hitCount > 0 && hitData.collider != null && (hitData.distance - .5f) <= minDistance)
                 {
                     minDistance = hitData.distance - .5f;
                     groundData.distance = minDistance;
