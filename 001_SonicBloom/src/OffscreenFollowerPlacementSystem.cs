@@ -118,33 +118,33 @@ public class OffscreenFollowerPlacementSystem : ComponentSystem
 
                     if (inLeft > 0)
                     {
-                        if (slots.ContainsKey((int) inLeft + yHash))
+                        if (slots.ContainsKey(inLeft + yHash))
                         {
-                            var colliders = slots[(int) inLeft + yHash];
+                            var colliders = slots[inLeft + yHash];
                             colliders.Add(follower);
-                            slots[(int) inLeft + yHash] = colliders;
+                            slots[inLeft + yHash] = colliders;
                         }
                         else
                         {
                             // The first follower in a slot eases its offset back to zero.
                             follower.offset = Vector3.Lerp(follower.offset, Vector3.zero, Time.deltaTime * 5f);
-                            slots[(int) inLeft + yHash] = new List<OffscreenFollower> {follower};
+                            slots[inLeft + yHash] = new List<OffscreenFollower> {follower};
                         }
                     }
 
 
                     if (inRight > 0)
                     {
-                        if (slots.ContainsKey((int)inRight + yHash + 1000))
+                        if (slots.ContainsKey(inRight + yHash + 1000))
                         {
-                            var colliders = slots[(int)inRight + yHash + 1000];
+                            var colliders = slots[inRight + yHash + 1000];
                             colliders.Add(follower);
-                            slots[(int)inRight + yHash + 1000] = colliders;
+                            slots[inRight + yHash + 1000] = colliders;
                         }
                         else
                         {
                             follower.offset = Vector3.Lerp(follower.offset, Vector3.zero, Time.deltaTime * 5f);
-                            slots[(int)inRight + yHash + 1000] = new List<OffscreenFollower> {follower};
+                            slots[inRight + yHash + 1000] = new List<OffscreenFollower> {follower};
                         }
                     }
                 }
