@@ -154,17 +154,17 @@ public class OffscreenFollowerPlacementSystem : ComponentSystem
             // and becomes the anchor.
             foreach (var slot in slots)
             {
-                var d = slot.Value;
+                var members = slot.Value;
 
-                if (d.Count < 2)
+                if (members.Count < 2)
                     continue;
 
-                d.Sort();
+                members.Sort();
 
                 var last = Vector3.zero;
                 var dist = 0f;
 
-                foreach (var o in d)
+                foreach (var o in members)
                 {
                     // Spacing grows by at least 0.25 per member, so with scale 1 the second member
                     // gets dist 1.
