@@ -31,7 +31,7 @@ public class EyeStalk : MonoBehaviour {
 		// With no terminus, the tip drifts randomly near midPoint and emits 10 particles per
 		// second. The Lerp from the last tip at deltaTime * 3 smooths the jitter.
 		if (terminus == null) {
-			term = Vector3.Lerp (avatar.GetPosition (2), mid + ((Vector3)mid.normalized * .3f) + Random.onUnitSphere, Time.deltaTime * 3f);
+			term = Vector3.Lerp (avatar.GetPosition (2), mid + (mid.normalized * .3f) + Random.onUnitSphere, Time.deltaTime * 3f);
 			t_ps.localPosition = term;
 			t_ps.transform.up = term.normalized;
 			psEm.rateOverTime = 10;
