@@ -132,8 +132,7 @@ public class HurtStuffSystem : ComponentSystem
                     // Changes go through PostUpdateCommands so the injected arrays stay valid
                     // while this loop runs; they apply after the update.
                     PostUpdateCommands.AddComponent(gameObjectEntity.Entity, attackLanded);
-                    var bufComands = PostUpdateCommands;
-                    bufComands.SetComponent(gameObjectEntity.Entity, new Position2D()
+                    PostUpdateCommands.SetComponent(gameObjectEntity.Entity, new Position2D()
                     {
                         Value = pos
                     });
@@ -160,8 +159,8 @@ public class HurtStuffSystem : ComponentSystem
         // Effects spawn only after all hurters are processed, with one bonk sound per hit.
         foreach (var spawnFX in spawnInHurtPart)
         {
-            var thing = PrefabMethodFor(spawnFX.HurtSpawn);
-            thing(spawnFX.position, Quaternion.identity);
+            var spawnHit = PrefabMethodFor(spawnFX.HurtSpawn);
+            spawnHit(spawnFX.position, Quaternion.identity);
             
             CRBootstrap.Settings.PlayBonkSound();
         }

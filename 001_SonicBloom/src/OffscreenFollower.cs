@@ -98,11 +98,11 @@ public class OffscreenFollower : MonoBehaviour, IComparable<OffscreenFollower>
         // PlayerColor.
         if (!colored)
         {
-            var id2 = target.GetComponent<GameObjectEntity>();
-            var em2 = World.Active.GetOrCreateManager<EntityManager>();
-            if (em2.HasComponent<PlayerColor>(id2.Entity))
+            var goe = target.GetComponent<GameObjectEntity>();
+            var em = World.Active.GetOrCreateManager<EntityManager>();
+            if (em.HasComponent<PlayerColor>(goe.Entity))
             {
-                var c = em2.GetComponentData<PlayerColor>(id2.Entity);
+                var c = em.GetComponentData<PlayerColor>(goe.Entity);
                 SetColor(c.Value);
             }
         }
@@ -124,8 +124,7 @@ public class OffscreenFollower : MonoBehaviour, IComparable<OffscreenFollower>
         // Input is clamped first, so the output stays within the output range; remap01(2.5, 0, 5)
         // is 0.5. inLow must differ from inHigh.
         value = Mathf.Clamp(value, inLow, inHigh);
-        var result = outLow + (outHigh - outLow) * ((value - inLow) / (inHigh - inLow));
-        return result;
+        return outLow + (outHigh - outLow) * ((value - inLow) / (inHigh - inLow));
     }
 
     public float remap01(float value, float inLow, float inHigh)
