@@ -1060,8 +1060,8 @@ internal partial class JoystickInputManager : PlatformInputManager {
 
     /// <summary>
     /// Raises an event for each controller in list whose hardware guid is absent from list2.
-    /// connect chooses a connect event (true) or a disconnect event (false); a null list2 makes every entry
-    /// count as new or gone.
+    /// connect chooses a connect event (true) or a disconnect event (false); a null list2 makes
+    /// every entry count as new or gone.
     /// </summary>
     private void FireChangeEvents(List<JoystickController> list, List<JoystickController> list2, bool connect) {
         if (list == null) {
